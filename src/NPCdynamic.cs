@@ -318,7 +318,7 @@ public class NPCdynamic : Character
             randomX = (int)centerPosition.x + Random.Range(-searchRadius, searchRadius + 1);
             randomY = (int)centerPosition.y + Random.Range(-searchRadius, searchRadius + 1);
             
-            if (WorldMap.Instance.isPositionWalkable(randomX, randomY, isPlayerPos: false))
+            if (WorldMap.Instance.isPositionWalkable(randomX, randomY))
             {
                 foundWalkableTile = true;
             }
@@ -337,8 +337,8 @@ public class NPCdynamic : Character
         
         pathFinder = new PathFinder(minx, miny, maxx, maxy);
         
-        // Set the path to the random position (destinationMustBeWalkable = true)
-        setPath(pathFinder, randomX, randomY, destinationMustBeWalkable: true);
+        // Set the path to the random position
+        setPath(pathFinder, randomX, randomY);
     }
 
     /// <summary>
@@ -378,7 +378,7 @@ public class NPCdynamic : Character
             pathSteps.Add(direction);
         }
 
-        initiateMovement(justOne: true);
+        initiateMovement();
         return true;
     }
 
@@ -407,7 +407,7 @@ public class NPCdynamic : Character
         Vector2 direction = new Vector2(targetX - currentX, targetY - currentY);
         pathSteps.Add(direction);
 
-        initiateMovement(justOne: true);
+        initiateMovement();
         return true;
     }
 

@@ -58,7 +58,7 @@ public class WorldMap
         }
     }
 
-    public bool isPositionWalkable(int worldX, int worldY, bool debug)
+    public bool isPositionWalkable(int worldX, int worldY, bool debug = false)
     {
         // Before initWorldMap, and outside the grid, every position counts as unwalkable.
         if (gridArray == null) return false;

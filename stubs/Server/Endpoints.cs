@@ -1,0 +1,142 @@
+// Stands in for the game's backend: the REST endpoints. Parameters come from the query string (on
+// POST too); bodies are ignored. Every path but /auth/* needs "Authorization: Bearer <token>".
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Text.Json;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+namespace Server
+{
+    public static class Endpoints
+    {
+        private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions();
+
+        public static void Map(WebApplication app, GameState state, SocketHub hub)
+        {
+            // --- auth ---
+            app.MapPost("/auth/login", (HttpContext ctx) =>
+            {
+                lock (state)
+                {
+                    var account = state.FindLogin(Param(ctx, "email"), Param(ctx, "password"));
+                    if (account == null) return Json(new { status = "error", data = (object)null });
+                    return Json(new { status = "success", data = new { access_token = state.NewToken(account), user_name = account.Hero.Name } });
+                }
+            });
+
+            app.MapPost("/auth/register", (HttpContext ctx) =>
+            {
+                string name = Param(ctx, "name"), email = Param(ctx, "email");
+                lock (state)
+                {
+                    bool nameTaken = state.NameTaken(name), emailTaken = state.EmailTaken(email);
+                    if (nameTaken || emailTaken)
+                    {
+                        return Json(new { success = false, data = new {
+                            token = (string)null,
+                            name = nameTaken ? "The name has already been taken." : null,
+                            email = emailTaken ? "The email has already been taken." : null } });
+                    }
+                    var account = state.CreateAccount(name, IntParam(ctx, "raceId"), email, Param(ctx, "password"));
+                    return Json(new { success = true, data = new { token = state.NewToken(account), name, email } });
+                }
+            });
+
+            app.MapPost("/auth/registerGuest", (HttpContext ctx) =>
+            {
+                lock (state)
+                {
+                    string name;
+                    do name = "Guest" + Random.Shared.Next(1000, 10000); while (state.NameTaken(name));
+                    var account = state.CreateAccount(name, IntParam(ctx, "raceId"), null, null);
+                    return Json(new { success = true, data = new { token = state.NewToken(account), name, email = (string)null } });
+                }
+            });
+
+            // --- hero ---
+            Get(app, state, "/hero/getFullData", (ctx, hero) => new
+            {
+                serverStartTime = state.StartTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
+                heroData = GameState.FullData(hero)
+            });
+
+            Get(app, state, "/hero/getEssentialData", (ctx, hero) => new
+            {
+                heroData = GameState.Essentials(hero),
+                activeHeroes = hub.OnlineHeroes().Where(h => h != hero && h.World == hero.World).Select(GameState.Essentials).ToList()
+            });
+
+            Get(app, state, "/hero/equipment", (ctx, hero) => new
+            {
+                data = hero.Equipment.Select(i => new { type_id = i.TypeId, item_id = i.ItemGuid, hero_item_id = i.Id }).ToList()
+            });
+
+            Get(app, state, "/hero/occupations", (ctx, hero) => new
+            {
+                success = true,
+                data = hero.Occupations.Select(o => new { id = o.Key, experience = o.Value }).ToList()
+            });
+
+            // --- baggage ---
+            Get(app, state, "/baggage/info", (ctx, hero) => hero.Items.Select(i => GameState.Item(hero, i)).ToList());
+
+            // --- map ---
+            // No NPC data yet: every world has no NPCs and no monstra.
+            Get(app, state, "/map/loadNpcs", (ctx, hero) => new
+            {
+                success = true,
+                npcs = new object[0],
+                monstra = new object[0]
+            });
+
+            // --- quests ---
+            Get(app, state, "/quest/getAvailableQuestIds", (ctx, hero) => new
+            {
+                success = true,
+                heroData = new { world = hero.World, level = hero.Level, profession_id = 0, strength = 0, intelligence = 0, dexterity = 0, quickness = 0 },
+                questIds = hero.Quests.Select(q => new
+                {
+                    id = q.Id, unity_quest_id = q.QuestId, title = q.Title, status = q.Status,
+                    current_step = q.Step, is_completed = q.Status == "completed", objective_progress = q.ObjectiveProgress
+                }).ToList(),
+                availableCount = hero.Quests.Count(q => q.Status == "available"),
+                inProgressCount = hero.Quests.Count(q => q.Status == "in_progress"),
+                completedCount = hero.Quests.Count(q => q.Status == "completed"),
+                totalCount = hero.Quests.Count
+            });
+        }
+
+        /// <summary>
+        /// Maps an authenticated GET whose answer is computed under the state lock.
+        /// </summary>
+        private static void Get(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
+        {
+            app.MapGet(path, (HttpContext ctx) =>
+            {
+                lock (state)
+                {
+                    var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
+                    if (account == null) return Results.Unauthorized();
+                    return Json(answer(ctx, account.Hero));
+                }
+            });
+        }
+
+        private static IResult Json(object value)
+        {
+            return Results.Json(value, JsonOptions);
+        }
+
+        private static string Param(HttpContext ctx, string name)
+        {
+            return ctx.Request.Query[name].ToString();
+        }
+
+        private static int IntParam(HttpContext ctx, string name)
+        {
+            return int.TryParse(Param(ctx, name), out int value) ? value : 0;
+        }
+    }
+}
