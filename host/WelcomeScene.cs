@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 
 namespace Host
@@ -23,7 +24,8 @@ namespace Host
             Make.Obj("UISettings", null, typeof(UISettings));
             Make.Obj("TutorialManager", null, typeof(TutorialManager));
             Make.Obj("AdHocSoundPlayer", null, typeof(AudioSource), typeof(AudioSource), typeof(AdHocSoundPlayer));
-            Make.Obj("BrightnessController", null, typeof(Volume), typeof(BrightnessController));
+            Make.Obj("BrightnessController", null, typeof(Volume), typeof(BrightnessController))
+                .GetComponent<Volume>().profile.Add<ColorAdjustments>();
 
             Transform canvas = Make.Ui("WelcomeScreen", null, typeof(Canvas)).transform;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.Tilemaps;
 
 namespace Host
@@ -18,7 +19,8 @@ namespace Host
         {
             GameObject world = Make.Obj("World");
             world.tag = "World";
-            Make.Set(world.AddComponent<World>(), ("_worldConfig", config));
+            GameObject marker = Make.Prefab("LocationMarker", typeof(SpriteRenderer));
+            Make.Set(world.AddComponent<World>(), ("_worldConfig", config), ("_locationMarkerPrefab", marker));
 
             Transform grid = Make.Obj("Grid", world.transform).transform;
             Tilemap ground = Make.Obj("Ground", grid, typeof(Tilemap), typeof(TilemapRenderer)).GetComponent<Tilemap>();
@@ -40,7 +42,10 @@ namespace Host
             }
             foreach (Vector2Int cell in Trees) trees.SetTile(new Vector3Int(cell.x, cell.y, 0), tree);
 
-            Make.Obj("LocationsWrapper").tag = "LocationsWrapper";
+            GameObject locations = Make.Obj("LocationsWrapper");
+            locations.tag = "LocationsWrapper";
+            Make.Set(locations.AddComponent<CreateLocationMarkers>(),
+                ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));
         }
     }

@@ -50,7 +50,7 @@ public class HeroOccupations {
                 }
                 
                 // Yield event:
-                OnOccupationUpdated.Invoke();
+                OnOccupationUpdated?.Invoke();
             }
             else
             {
@@ -85,7 +85,7 @@ public class HeroOccupations {
         if (exp <= 0) return;
         // The indexer adds an id that was not loaded instead of throwing.
         occupations[id] = exp;
-        OnOccupationUpdated.Invoke();
+        OnOccupationUpdated?.Invoke();
     }
 
 }

@@ -190,7 +190,7 @@ namespace Server
 
         public static object Item(Hero h, HeroItem i)
         {
-            return new { hero_item_id = i.Id, hero_id = h.Id, item_id = i.ItemGuid, quantity = i.Quantity, price = (int?)null, durability = i.Durability };
+            return new { hero_item_id = i.Id, hero_id = h.Id, item_id = i.ItemGuid, quantity = i.Quantity, price = 0, durability = i.Durability };
         }
     }
 }

@@ -164,15 +164,16 @@ namespace StandIn
             }
         }
 
-        /// <summary>Destroys every object, unloads the scenes, drops queued work, PlayerPrefs and Resources
+        /// <summary>Destroys every scene object, unloads the scenes, drops queued work, PlayerPrefs and Resources
         /// caches and sceneLoaded handlers, clears QuitRequested and restarts time; keeps the scene builders.</summary>
         public static void Reset()
         {
+            // Prefabs are assets, not scene objects: they stay, as loaded assets may still refer to them.
             foreach (GameObject go in s_Objects.ToArray())
-                if (go.m_Transform.m_Parent == null)
+                if (go.m_Transform.m_Parent == null && !go.m_IsPrefab)
                     DestroyNow(go);
-            s_Objects.Clear();
-            s_Components.Clear();
+            s_Objects.RemoveAll(go => !IsLivePrefab(go));
+            s_Components.RemoveAll(c => !IsLivePrefab(c.m_GameObject));
             s_Sorted = null;
             s_Pending.Clear();
             s_DeferDepth = 0;
@@ -186,6 +187,7 @@ namespace StandIn
             s_Scenes.Clear();
             s_ActiveScene = null;
             SceneManager.ClearSceneLoaded();
+            Act.Reset();
             PlayerPrefs.Drop();
             Resources.Clear();
             QuitRequested = false;
@@ -208,6 +210,8 @@ namespace StandIn
             s_Components.Add(c);
             s_Sorted = null;
         }
+
+        private static bool IsLivePrefab(GameObject go) => !go.m_Destroyed && go.m_Transform.root.m_GameObject.m_IsPrefab;
 
         private static bool InScene(GameObject go) => !go.m_Destroyed && !go.m_Transform.root.m_GameObject.m_IsPrefab;
 

@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Host;
+using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json.Linq;
+using Server;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// One run of the game against a fresh server stand-in on a free loopback port: the host's scenes,
+/// the host's commands, and frames stepped until what is expected shows.
+/// </summary>
+public sealed class GameRun : IDisposable
+{
+    private readonly WebApplication _server;
+    private readonly StringWriter _out = new StringWriter();
+    private readonly Commands _commands;
+    public readonly string BaseUrl;
+    public readonly string DataDir = Path.Combine(Path.GetTempPath(), "tilegame-test-" + Guid.NewGuid().ToString("N"));
+    public readonly List<string> Errors = new List<string>();
+
+    public GameRun()
+    {
+        _server = ServerApp.Build("http://127.0.0.1:0");
+        _server.StartAsync().Wait();
+        BaseUrl = _server.Urls.First();
+        Globals.apiBasePath = BaseUrl;
+        _commands = new Commands(_out);
+        Engine.Logged += OnLogged;
+        Start();
+    }
+
+    private void OnLogged(LogType type, string message)
+    {
+        if (type == LogType.Error || type == LogType.Exception)
+            lock (Errors) Errors.Add(message);
+    }
+
+    /// <summary>Starts the program (again), as the player does; stored PlayerPrefs stay.</summary>
+    public void Start()
+    {
+        Engine.Reset();
+        Engine.DataPath = DataDir;
+        Scenes.Register();
+        SceneManager.LoadScene(Scenes.Welcome);
+        Engine.Step();
+    }
+
+    /// <summary>Runs the player's commands, each followed by a frame.</summary>
+    public void Do(params string[] lines)
+    {
+        foreach (string line in lines)
+        {
+            Assert.True(_commands.Run(line), line);
+            Assert.DoesNotContain("nothing on screen", _out.ToString());
+            Engine.Step();
+        }
+    }
+
+    public string Screen => _commands.Screen();
+
+    /// <summary>Steps frames until the screen shows the text; false after the time limit.</summary>
+    public bool WaitFor(string text, double seconds = 15) => Engine.RunUntil(() => Screen.Contains(text), seconds);
+
+    public bool WaitFor(Func<bool> condition, double seconds = 15) => Engine.RunUntil(condition, seconds);
+
+    public void EnterWorldAsGuest(string race = "Human")
+    {
+        Do("click PlayAsGuest", "click " + race, "click Submit");
+        Assert.True(WaitFor(" at (4,4)"), Screen);
+    }
+
+    /// <summary>Calls the server stand-in directly, as another player's client would.</summary>
+    public JObject Post(string pathAndQuery, string token = null)
+    {
+        using HttpClient http = new HttpClient();
+        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, BaseUrl + pathAndQuery);
+        if (token != null) request.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
+        return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+    }
+
+    public void Dispose()
+    {
+        Engine.Reset();
+        Engine.Logged -= OnLogged;
+        _server.StopAsync().Wait();
+        if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
+    }
+}
