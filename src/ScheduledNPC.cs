@@ -57,7 +57,7 @@ public abstract class ScheduledNPC : Character
 
         while (true)
         {
-            int day = _dayNight.GetDays(); Debug.Log("DBG day routine " + day);
+            int day = _dayNight.GetDays();
             yield return StartCoroutine(DayRoutine());
 
             // Next routine when the day changes (at midnight).
@@ -101,7 +101,7 @@ public abstract class ScheduledNPC : Character
             Mathf.Min(x, target.x) - PADDING, Mathf.Min(y, target.y) - PADDING,
             Mathf.Max(x, target.x) + PADDING, Mathf.Max(y, target.y) + PADDING);
 
-        Debug.Log("DBG WalkTo " + target + " from " + _cachedPosition); setPath(pathFinder, target.x, target.y); Debug.Log("DBG after setPath step=" + currentStep + " state=" + _currentState);
+        setPath(pathFinder, target.x, target.y);
     }
 
     protected IEnumerator WaitUntilArrived()
@@ -120,7 +120,6 @@ public abstract class ScheduledNPC : Character
     {
         while (_dayNight.GetHours() * 60 + _dayNight.GetMins() < h * 60 + m || _isPaused)
         {
-            if (Time.frameCount % 50 == 0) Debug.Log("DBG wait " + _dayNight.GetHours() + " " + _dayNight.name + " " + _isPaused);
             yield return null;
         }
     }

@@ -149,4 +149,20 @@ public class AccountTests
         Assert.Matches(@"hero Guest\d+ at \(4,4\)", screen);
         Assert.Empty(game.Errors);
     }
+
+    [Fact]
+    public void AnotherHeroEnteringAndLeavingTheWorldShowsAndGoes()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        string token = (string)game.Post("/auth/register?name=Arwen&raceId=2&email=arwen@rivendell.org&password=secret1")["data"]["token"];
+
+        using ClientWebSocket other = new ClientWebSocket();
+        other.Options.SetRequestHeader("Authorization", "Bearer " + token);
+        other.ConnectAsync(new System.Uri(game.BaseUrl.Replace("http", "ws") + "/ws"), default).Wait();
+        Assert.True(game.WaitFor("other hero Arwen, Elf, lvl 1 at (4,4)"), game.Screen);
+
+        other.CloseAsync(WebSocketCloseStatus.NormalClosure, "", default).Wait();
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("Arwen")), game.Screen);
+    }
 }
