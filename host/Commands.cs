@@ -66,11 +66,15 @@ namespace Host
         private static string After(string s) => s.Substring(s.LastIndexOf(' ') + 1);
         private static double Number(string s) => double.Parse(s, CultureInfo.InvariantCulture);
 
-        /// <summary>A click on the middle of world tile (x, y), through the camera like a real click.</summary>
+        /// <summary>
+        /// A click on world tile (x, y), through the camera like a real click. A character on tile
+        /// (x, y) stands at (x, y), and its tile reaches half a tile to each side; the click goes a
+        /// quarter tile above the feet, inside the hero's own click box too.
+        /// </summary>
         private void Tap(string rest, int button)
         {
             string[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            Vector3 world = new Vector3(int.Parse(xy[0]) + 0.25f, int.Parse(xy[1]) + 0.5f, 0);
+            Vector3 world = new Vector3(int.Parse(xy[0]), int.Parse(xy[1]) + 0.25f, 0);
             Vector3 screen = Camera.main.WorldToScreenPoint(world);
             Act.PressMouse(new Vector2(screen.x, screen.y), button);
         }

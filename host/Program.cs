@@ -1,3 +1,4 @@
+// The host: plays Unity's part for the game's scripts (see README).
 using System;
 using System.Collections.Concurrent;
 using System.Threading;

@@ -10,7 +10,7 @@ namespace Host
     /// </summary>
     public static class WorldScene
     {
-        public const int Size = 24;
+        public const int Size = 32;
 
         /// <summary>Tiles the hero cannot walk on inside the border: tree tiles.</summary>
         public static readonly Vector2Int[] Trees = { new Vector2Int(7, 7), new Vector2Int(8, 7), new Vector2Int(15, 3), new Vector2Int(3, 12) };
