@@ -1,4 +1,5 @@
 using System.Net.WebSockets;
+using System.Threading.Tasks;
 using StandIn;
 using UnityEngine;
 using Xunit;
@@ -151,7 +152,7 @@ public class AccountTests
     }
 
     [Fact]
-    public void AnotherHeroEnteringAndLeavingTheWorldShowsAndGoes()
+    public async Task AnotherHeroEnteringAndLeavingTheWorldShowsAndGoes()
     {
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
@@ -159,10 +160,10 @@ public class AccountTests
 
         using ClientWebSocket other = new ClientWebSocket();
         other.Options.SetRequestHeader("Authorization", "Bearer " + token);
-        other.ConnectAsync(new System.Uri(game.BaseUrl.Replace("http", "ws") + "/ws"), default).Wait();
+        await other.ConnectAsync(new System.Uri(game.BaseUrl.Replace("http", "ws") + "/ws"), default);
         Assert.True(game.WaitFor("other hero Arwen, Elf, lvl 1 at (4,4)"), game.Screen);
 
-        other.CloseAsync(WebSocketCloseStatus.NormalClosure, "", default).Wait();
+        await other.CloseAsync(WebSocketCloseStatus.NormalClosure, "", default);
         Assert.True(game.WaitFor(() => !game.Screen.Contains("Arwen")), game.Screen);
     }
 }
