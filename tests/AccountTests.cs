@@ -41,26 +41,34 @@ public class AccountTests
     }
 
     [Fact]
-    public void AShortOrUnconfirmedPasswordShowsTheFormsMessageAndSendsNothing()
+    public void InvalidFieldsShowTheFormsMessagesAndSendNothing()
     {
         using GameRun game = new GameRun();
-        FillRegistration(game, "Elrond", "elrond@rivendell.org", "abc", "abd");
+        FillRegistration(game, "E", "elrond.rivendell.org", "abc", "abd");
         Engine.RunFor(1);
 
         string screen = game.Screen;
+        Assert.Contains("\"The name needs at least two characters\"", screen);
+        Assert.Contains("\"This is not an email address\"", screen);
         Assert.Contains("\"The password needs at least six characters\"", screen);
         Assert.Contains("\"The passwords do not match\"", screen);
         Assert.DoesNotContain("Registering...", screen);
-        // The name and email are still free, so the form sent nothing.
-        Assert.True((bool)game.Post("/auth/register?name=Elrond&raceId=2&email=elrond@rivendell.org&password=secret1")["success"]);
+        // The name is still free, so the form sent nothing.
+        Assert.True((bool)game.Post("/auth/register?name=E&raceId=2&email=elrond@rivendell.org&password=secret1")["success"]);
     }
 
     [Fact]
     public void PlayAsGuestEntersTheWorld()
     {
         using GameRun game = new GameRun();
-        game.EnterWorldAsGuest();
+        // Without a race chosen, the choice cannot be submitted.
+        game.Do("click PlayAsGuest", "click Submit");
+        Engine.RunFor(0.5);
+        Assert.Contains("RaceChoicePage/Submit", game.Screen);
+        Assert.DoesNotContain("LoadingScreen", game.Screen);
 
+        game.Do("click Human", "click Submit");
+        Assert.True(game.WaitFor(" at (4,4)"), game.Screen);
         Assert.Matches(@"hero Guest\d+ at \(4,4\)", game.Screen);
         Assert.StartsWith("Guest", PlayerPrefs.GetString("loggedInAs"));
     }
