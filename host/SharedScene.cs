@@ -9,7 +9,7 @@ namespace Host
     /// The Shared scene, loaded over every world: the hero with the camera that follows it, the
     /// controllers of other heroes, NPCs, mining, quests and equipment, and the HUD they report to.
     /// </summary>
-    public static class SharedScene
+    public static partial class SharedScene
     {
         public static void Build()
         {

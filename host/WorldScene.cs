@@ -8,7 +8,7 @@ namespace Host
     /// A world scene: a small tile map walled at its border, with a few trees, the World object
     /// that names its config, and the wrapper that holds the world's locations.
     /// </summary>
-    public static class WorldScene
+    public static partial class WorldScene
     {
         public const int Size = 32;
 

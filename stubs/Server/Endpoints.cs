@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Server
 {
-    public static class Endpoints
+    public static partial class Endpoints
     {
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions();
 

@@ -14,7 +14,7 @@ namespace Server
         public Hero Hero;
     }
 
-    public class Hero
+    public partial class Hero
     {
         public int Id;
         public string Name;
@@ -82,7 +82,7 @@ namespace Server
         public string ObjectiveProgress;
     }
 
-    public class GameState
+    public partial class GameState
     {
         /// <summary>
         /// New heroes start in South Yobos on tile (4, 4).

@@ -12,7 +12,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Server
 {
-    public class SocketHub
+    public partial class SocketHub
     {
         /// <summary>
         /// One open socket of a hero.
