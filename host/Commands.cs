@@ -9,6 +9,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -41,6 +43,7 @@ namespace Host
                     case "wait": Engine.RunFor(Number(rest)); break;
                     case "click": Act.Click(Find(rest)); break;
                     case "rclick": Act.Click(Find(rest), PointerEventData.InputButton.Right); break;
+                    case "hover": Act.Hover(Find(rest)); break;
                     case "type":
                         string[] typed = rest.Split(' ', 2);
                         Act.Type(Find(typed[0]), typed.Length > 1 ? typed[1] : "");
@@ -139,6 +142,7 @@ namespace Host
                 World world = GameObject.FindWithTag("World")?.GetComponent<World>();
                 sb.AppendLine($"-- world: {world?.GetWorldName() ?? SceneManagerName()} --");
                 sb.AppendLine($"hero {HeroStats.Instance.GetName()} at {Tile(hero.transform)}");
+                Surroundings(sb);
                 foreach (HeroDynamic other in Object.FindObjectsOfType<HeroDynamic>())
                     sb.AppendLine($"other hero {other.GetText()} at {Tile(other.transform)}");
                 foreach (NPCdynamic npc in Object.FindObjectsOfType<NPCdynamic>())
@@ -152,6 +156,21 @@ namespace Host
             }
             return sb.ToString();
         }
+
+        /// <summary>What is heard and lit around the hero: the music, the light and the minimap's hero marker.</summary>
+        private static void Surroundings(StringBuilder sb)
+        {
+            if (Object.FindObjectOfType<WorldMusic>()?.GetComponent<AudioSource>() is AudioSource song)
+                sb.AppendLine($"music {song.clip?.name ?? "none"} {(song.isPlaying ? "playing" : "stopped")} at volume {Decimal(song.volume)}");
+            if (Object.FindObjectOfType<DayNight>() is DayNight dayNight
+                && dayNight.GetComponent<Volume>().profile.TryGet(out Vignette vignette))
+                sb.AppendLine($"light {Decimal(dayNight.GetComponent<Light2D>().intensity)}, vignette {Decimal(vignette.intensity.value)}");
+            if (GameObject.Find("Hero Marker") is GameObject marker)
+                sb.AppendLine($"minimap hero marker at ({Decimal(marker.transform.localPosition.x)},{Decimal(marker.transform.localPosition.y)})");
+        }
+
+        // Adding 0 turns -0 into 0.
+        private static string Decimal(float value) => (value + 0f).ToString("0.##", CultureInfo.InvariantCulture);
 
         private static string SceneManagerName() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 

@@ -47,6 +47,7 @@ namespace Host
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));
+            BuildEffects(config);
         }
     }
 }

@@ -224,7 +224,7 @@ public class MinimapController : MonoBehaviour {
 			// The tooltip under each marker stays hidden and only serves as a template;
 			// MinimapTooltipManager shows a clone in its overlay container.
 			tooltip.SetActive(false);
-			TMP_Text textComponent = tooltip.GetComponentInChildren<TMP_Text>();
+			TMP_Text textComponent = tooltip.GetComponentInChildren<TMP_Text>(true);
 			textComponent.text = location.name;
 			attachEventTriggersToShowHideTooltip(marker);
 		}

@@ -20,7 +20,7 @@ using Xunit;
 /// </summary>
 public sealed class GameRun : IDisposable
 {
-    private readonly WebApplication _server;
+    private WebApplication _server;
     private readonly StringWriter _out = new StringWriter();
     private readonly Commands _commands;
     public readonly string BaseUrl;
@@ -76,6 +76,19 @@ public sealed class GameRun : IDisposable
     {
         Do("click PlayAsGuest", "click " + race, "click Submit");
         Assert.True(WaitFor(" at (4,4)"), Screen);
+    }
+
+    /// <summary>The server stand-in's state, which a test changes (under its lock) where time or others would.</summary>
+    public GameState State => (GameState)_server.Services.GetService(typeof(GameState));
+
+    /// <summary>The server stops at once, dropping its connections.</summary>
+    public void StopServer() => _server.StopAsync(new System.Threading.CancellationToken(true)).Wait();
+
+    /// <summary>The server is back at the same address with the same state.</summary>
+    public void RestartServer()
+    {
+        _server = ServerApp.Build(BaseUrl, null, State);
+        _server.StartAsync().Wait();
     }
 
     /// <summary>Calls the server stand-in directly, as another player's client would.</summary>

@@ -96,7 +96,10 @@ namespace Server
             { ("Bread", 3), ("Health Potion", 2), ("Pickaxe", 1), ("Copper Ore", 2) };
 
         public readonly Catalog Catalog;
-        public readonly DateTime StartTime = DateTime.UtcNow;
+        /// <summary>
+        /// The game clock counts from here (one real second is one game minute).
+        /// </summary>
+        public DateTime StartTime = DateTime.UtcNow;
         public readonly List<Account> Accounts = new List<Account>();
         private readonly Dictionary<string, Account> tokens = new Dictionary<string, Account>();
         private int nextHeroId = 1;

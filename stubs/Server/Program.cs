@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace Server
@@ -23,16 +24,18 @@ namespace Server
     public static class ServerApp
     {
         /// <summary>
-        /// Listens on url, unless args (the command line) give --urls.
+        /// Listens on url, unless args (the command line) give --urls. A given state is served again
+        /// (a restart that kept its data); the state is the app's GameState service.
         /// </summary>
-        public static WebApplication Build(string url, string[] args = null)
+        public static WebApplication Build(string url, string[] args = null, GameState state = null)
         {
             var builder = WebApplication.CreateBuilder(args ?? new string[0]);
             builder.WebHost.UseUrls(args != null && builder.Configuration["urls"] != null ? builder.Configuration["urls"] : url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            state ??= new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
+            builder.Services.AddSingleton(state);
             var app = builder.Build();
 
-            var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
             var hub = new SocketHub(state);
             app.UseWebSockets();
             app.Map("/ws", hub.Handle);

@@ -70,6 +70,15 @@ namespace StandIn
             return go;
         }
 
+        /// <summary>A blank art asset (Sprite, AudioClip, Texture2D...) with that name: the game has no file for it.</summary>
+        public static T Placeholder<T>(string name) where T : Object
+        {
+            T asset = (T)UnitySerialization.New(typeof(T));
+            UnitySerialization.FillDefaults(asset);
+            asset.name = name;
+            return asset;
+        }
+
         /// <summary>Sets a public or [SerializeField] field (inherited private ones too) by name.</summary>
         public static void SetField(object target, string field, object value)
         {
@@ -135,7 +144,10 @@ namespace StandIn
             s_FixedTime += Time.s_DeltaTime;
             Time.s_InFixedUpdate = true;
             for (; s_FixedTime >= Time.fixedDeltaTime; s_FixedTime -= Time.fixedDeltaTime)
+            {
+                Time.s_FixedStepCount++;
                 CallEach(Sorted(), m => m.FixedUpdate);
+            }
             Time.s_InFixedUpdate = false;
 
             RunCoroutines();

@@ -11,6 +11,8 @@ namespace UnityEngine
         internal static float s_Time;
         internal static bool s_InFixedUpdate;
         internal static int s_FrameCount;
+        /// <summary>Fixed steps run so far, counted up as each starts.</summary>
+        internal static int s_FixedStepCount;
 
         /// <summary>Scaled seconds since the last frame; the fixed step inside FixedUpdate.</summary>
         public static float deltaTime => s_InFixedUpdate ? fixedDeltaTime : s_DeltaTime;

@@ -1,6 +1,8 @@
 // Stand-in host API (not Unity): StandIn.Act, the player's hands. It delivers pointer events to UI
 // objects the way Unity's input module does, types into fields and presses keys and mouse buttons.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -13,6 +15,8 @@ namespace StandIn
     {
         /// <summary>The UI object the pointer is on while an Act call runs, else null.</summary>
         internal static GameObject s_Over;
+
+        private static GameObject s_Hovered;
 
         /// <summary>
         /// A press and release on go. Pointer down goes to the nearest object (go or a parent) with
@@ -44,6 +48,34 @@ namespace StandIn
         public static void Drag(GameObject from, GameObject to)
         {
             Pointer(from, to, PointerEventData.InputButton.Left, true);
+        }
+
+        /// <summary>
+        /// The pointer moves onto go (rests there): the objects it leaves, from the last hovered one
+        /// up to the first parent shared with go, get pointer exit; those it enters, from go up, get
+        /// pointer enter, as in Unity's input module.
+        /// </summary>
+        public static void Hover(GameObject go)
+        {
+            if (!Reachable(go))
+                return;
+            GameObject[] entered = Chain(go), left = s_Hovered == null ? new GameObject[0] : Chain(s_Hovered);
+            PointerEventData eventData = new PointerEventData(EventSystem.current);
+            MoveTo(go, eventData);
+            foreach (GameObject o in left.Except(entered))
+                Execute<IPointerExitHandler>(o, h => h.OnPointerExit(eventData));
+            foreach (GameObject o in entered.Except(left))
+                Execute<IPointerEnterHandler>(o, h => h.OnPointerEnter(eventData));
+            s_Hovered = go;
+            s_Over = null;
+        }
+
+        private static GameObject[] Chain(GameObject go)
+        {
+            List<GameObject> chain = new List<GameObject>();
+            for (Transform t = go.transform; t != null; t = t.parent)
+                chain.Add(t.gameObject);
+            return chain.ToArray();
         }
 
         /// <summary>Keyboard.current[key].wasPressedThisFrame during the next frame; bound enabled actions start and perform now.</summary>
@@ -79,6 +111,7 @@ namespace StandIn
             Mouse.current.rightButton.Release();
             Mouse.current.position.m_Value = Vector2.zero;
             s_Over = null;
+            s_Hovered = null;
         }
 
         // The pointer sequence of Unity's input module: down, (drag), up, click.

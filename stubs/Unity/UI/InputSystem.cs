@@ -64,18 +64,24 @@ namespace UnityEngine.InputSystem
     public class ButtonControl : AxisControl
     {
         private int m_PressedFrame = -1;
+        private int m_FixedStepsAtPress;
 
         internal ButtonControl(string name) : base(name)
         {
         }
 
-        /// <summary>True during the frame after the one in which StandIn.Act pressed it.</summary>
-        public bool wasPressedThisFrame => m_PressedFrame == Time.frameCount;
+        /// <summary>True during the frame after the one in which StandIn.Act pressed it; read in FixedUpdate,
+        /// true during the first fixed step after the press (frames are shorter than a fixed step, so a frame
+        /// may have none), as a key held down across it.</summary>
+        public bool wasPressedThisFrame => Time.s_InFixedUpdate
+            ? m_PressedFrame >= 0 && Time.s_FixedStepCount == m_FixedStepsAtPress + 1
+            : m_PressedFrame == Time.frameCount;
 
         // Engine.Step counts the frame up as it starts, so the next frame is frameCount + 1.
         internal void Press()
         {
             m_PressedFrame = Time.frameCount + 1;
+            m_FixedStepsAtPress = Time.s_FixedStepCount;
         }
 
         internal void Release()

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Localization.Settings.LocalizationSettings / LocalizedStringDatabase (Localization
-// package): no tables are loaded, so every entry reads as its own key (e.g. "Year").
+// package): the string tables are StringTable assets under Resources/Localization, in the game's one language.
 using UnityEngine.Localization.Tables;
 
 namespace UnityEngine.Localization.Settings
@@ -21,12 +21,15 @@ namespace UnityEngine.Localization.Settings
     /// <summary>The string tables.</summary>
     public class LocalizedStringDatabase
     {
-        /// <summary>Returns the entry's key: the keys are the game's own (English) words.</summary>
+        /// <summary>The entry's text from its table; like Unity, a missing table or entry gives a "No translation
+        /// found" text.</summary>
         public string GetLocalizedString(TableReference tableReference, TableEntryReference tableEntryReference,
             Locale locale = null, FallbackBehavior fallbackBehavior = FallbackBehavior.UseProjectSettings,
             params object[] arguments)
         {
-            return tableEntryReference.Key;
+            StringTable table = Resources.Load<StringTable>("Localization/" + tableReference.TableCollectionName);
+            return table?.GetText(tableEntryReference.Key)
+                   ?? $"No translation found for '{tableEntryReference.Key}' in {tableReference.TableCollectionName}";
         }
     }
 }
