@@ -81,8 +81,8 @@ public sealed class GameRun : IDisposable
     /// <summary>The server stand-in's state, which a test changes (under its lock) where time or others would.</summary>
     public GameState State => (GameState)_server.Services.GetService(typeof(GameState));
 
-    /// <summary>The server stops at once, dropping its connections.</summary>
-    public void StopServer() => _server.StopAsync(new System.Threading.CancellationToken(true)).Wait();
+    /// <summary>The server stops, dropping its connections.</summary>
+    public void StopServer() => _server.StopAsync().Wait();
 
     /// <summary>The server is back at the same address with the same state.</summary>
     public void RestartServer()

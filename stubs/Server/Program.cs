@@ -37,6 +37,7 @@ namespace Server
             var app = builder.Build();
 
             var hub = new SocketHub(state);
+            app.Lifetime.ApplicationStopping.Register(hub.AbortAll);
             app.UseWebSockets();
             app.Map("/ws", hub.Handle);
             Endpoints.Map(app, state, hub);

@@ -79,9 +79,9 @@ namespace Server
                     await Dispatch(conn, frame.RootElement.GetProperty("action").GetString(), data);
                 }
             }
-            catch (WebSocketException)
+            catch (Exception e) when (e is WebSocketException || e is OperationCanceledException)
             {
-                // The client went away without a close handshake.
+                // The client went away without a close handshake, or the server stopped.
             }
             finally
             {
@@ -94,6 +94,14 @@ namespace Server
                 }
                 await Send(others, "hero_leaving_world", leaving);
             }
+        }
+
+        /// <summary>
+        /// Drops every socket at once, as a stopping server does.
+        /// </summary>
+        public void AbortAll()
+        {
+            lock (state) connections.ForEach(c => c.Socket.Abort());
         }
 
         private async Task Dispatch(Connection conn, string action, JsonElement data)
