@@ -73,6 +73,14 @@ namespace Host
             return target;
         }
 
+        /// <summary>A blank art asset (a sound or a picture) with its name, in place of the missing art.</summary>
+        public static T Art<T>(string name) where T : UnityEngine.Object
+        {
+            T art = (T)Activator.CreateInstance(typeof(T), true);
+            art.name = name;
+            return art;
+        }
+
         /// <summary>A prefab: an object outside the scene that the code instantiates.</summary>
         public static GameObject Prefab(string name, params Type[] components)
         {

@@ -23,7 +23,8 @@ namespace Host
             Make.Obj("MainThreadQueue", null, typeof(MainThreadQueue));
             Make.Obj("UISettings", null, typeof(UISettings));
             Make.Obj("TutorialManager", null, typeof(TutorialManager));
-            Make.Obj("AdHocSoundPlayer", null, typeof(AudioSource), typeof(AudioSource), typeof(AdHocSoundPlayer));
+            Make.Set(Make.Obj("AdHocSoundPlayer", null, typeof(AudioSource), typeof(AudioSource), typeof(AdHocSoundPlayer))
+                .GetComponent<AdHocSoundPlayer>(), ("levelUpSound", Make.Art<AudioClip>("LevelUp")));
             Make.Obj("BrightnessController", null, typeof(Volume), typeof(BrightnessController))
                 .GetComponent<Volume>().profile.Add<ColorAdjustments>();
 

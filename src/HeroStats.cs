@@ -171,7 +171,7 @@ public class HeroStats
         Debug.Log("Gained new Hero level: " + newLevel);
 
         // Trigger OnHeroLevelUp event
-        OnHeroLevelUp.Invoke(newLevel);
+        OnHeroLevelUp?.Invoke(newLevel);
         
         // Play level up sound
         AdHocSoundPlayer.Instance.PlayLevelUp();

@@ -57,11 +57,10 @@ public class Modal : MonoBehaviour
             }
 
             // Once the close reaches zero, the manager is told to show the next queued item, and
-            // this object is destroyed. OnModalClosed is raised without a null check, so it needs
-            // a subscriber.
+            // this object is destroyed.
             if ( goalScale == 0 && transform.localScale == new Vector3( goalScale, goalScale, goalScale ) )
             {
-                OnModalClosed( );
+                OnModalClosed?.Invoke( );
                 Destroy( gameObject );
             }
         }

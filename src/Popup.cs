@@ -68,11 +68,11 @@ public class Popup : MonoBehaviour
                 );
             }
 
-            // OnPopupClosed is raised before Destroy, and without a null check, so PopupManager
-            // has to be enabled when any popup finishes closing.
+            // OnPopupClosed is raised before Destroy, so an enabled PopupManager opens the next
+            // queued popup.
             if ( goalScale == 0 && transform.localScale == new Vector3( goalScale, goalScale, goalScale ) )
             {
-                OnPopupClosed( );
+                OnPopupClosed?.Invoke( );
                 Destroy( gameObject );
             }
         }

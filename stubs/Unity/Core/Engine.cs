@@ -541,6 +541,7 @@ namespace StandIn
             }
             s_Scenes.Add(name);
             s_ActiveScene ??= name;
+            int queued = s_ToDestroy.Count;
             BeginDefer();
             try
             {
@@ -553,6 +554,12 @@ namespace StandIn
             finally
             {
                 EndDefer();
+            }
+            // What the scene's own Awake destroyed (a duplicate singleton) goes now and never starts.
+            foreach (Object o in s_ToDestroy.Skip(queued).ToArray())
+            {
+                s_ToDestroy.Remove(o);
+                DestroyNow(o);
             }
             Run(() => SceneManager.RaiseSceneLoaded(new Scene(name), mode));
         }

@@ -1,4 +1,5 @@
-// Stand-in for Cinemachine 2.x CinemachineVirtualCamera and LensSettings: a plain holder of the lens; it drives no Camera.
+// Stand-in for Cinemachine 2.x CinemachineVirtualCamera, LensSettings and CinemachineBrain: the virtual
+// camera holds the lens, and the brain on a Camera gives it the live virtual camera's orthographic size.
 using System;
 using UnityEngine;
 
@@ -13,6 +14,17 @@ namespace Cinemachine
     public class CinemachineVirtualCamera : CinemachineVirtualCameraBase
     {
         public LensSettings m_Lens = LensSettings.Default;
+    }
+
+    /// <summary>Sits on the Camera; each frame the camera takes the lens of the active virtual camera.</summary>
+    public class CinemachineBrain : MonoBehaviour
+    {
+        private void LateUpdate()
+        {
+            CinemachineVirtualCamera live = FindObjectOfType<CinemachineVirtualCamera>();
+            if (live != null && live.enabled)
+                GetComponent<Camera>().orthographicSize = live.m_Lens.OrthographicSize;
+        }
     }
 
     /// <summary>Lens of a virtual camera.</summary>
