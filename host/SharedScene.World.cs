@@ -1,4 +1,5 @@
 using StandIn;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
@@ -15,13 +16,14 @@ namespace Host
     {
         private static void BuildWorldAround(Transform ui, Transform hero)
         {
-            Transform calendar = Make.Ui("Calendar", ui).transform;
+            // The calendar of the menus shows the date and time.
+            Transform calendar = ui.Find("Calendar");
             GameObject dayNight = Make.Obj("DayNight", null, typeof(Light2D), typeof(Volume));
             Volume volume = dayNight.GetComponent<Volume>();
             volume.profile.Add<Vignette>(true);
             volume.profile.Add<ColorAdjustments>(true);
             Make.Set(dayNight.AddComponent<DayNight>(),
-                ("timeDisplay", Make.Text("Time", calendar)), ("dateDisplay", Make.Text("Date", calendar)),
+                ("timeDisplay", Make.Text("Time", calendar)), ("dateDisplay", calendar.Find("Date").GetComponent<TextMeshProUGUI>()),
                 ("_ppv", volume), ("_globalLight", dayNight.GetComponent<Light2D>()));
 
             // The frame's size is what markers are placed in; the map image shows a part of the
@@ -37,17 +39,18 @@ namespace Host
             GameObject tooltip = Make.Prefab("Tooltip", typeof(RectTransform), typeof(Image));
             Make.Text("Text", tooltip.transform);
             GameObject camera = Make.Obj("MinimapCamera", null, typeof(Camera), typeof(MinimapGenerator), typeof(MinimapController));
-            Make.Set(camera.GetComponent<MinimapGenerator>(), ("paperTexture", Engine.Placeholder<Texture2D>("Paper")));
+            Make.Set(camera.GetComponent<MinimapGenerator>(), ("paperTexture", Make.Art<Texture2D>("Paper")));
             Make.Set(camera.GetComponent<MinimapController>(),
                 ("minimapImage", map), ("player", hero), ("minimap", frame.transform), ("locationMarkers", markers),
                 ("heroMarkerPrefab", Make.Prefab("HeroMarker", typeof(RectTransform), typeof(Image))),
                 ("markerPrefab", Make.Prefab("Marker", typeof(RectTransform), typeof(Image))), ("tooltipPrefab", tooltip),
-                ("questArrowSprite", Engine.Placeholder<Sprite>("QuestArrow")), ("minimapSize", 16f));
+                ("questArrowSprite", Make.Art<Sprite>("QuestArrow")), ("minimapSize", 16f));
 
             GameObject debugLogs = Make.Ui("DebugLogs", ui);
             Make.Text("Text", debugLogs.transform, "Debug log");
             debugLogs.SetActive(false);
-            Make.Set(ui.gameObject.AddComponent<ToggleDebugLogs>(), ("debugLogs", debugLogs));
+            Make.Set(ui.gameObject.AddComponent<ToggleDebugLogs>(), ("debugLogs", debugLogs),
+                ("shoutboxInputField", ui.Find("ShoutboxPanel/Input").GetComponent<TMP_InputField>()));
         }
     }
 }

@@ -1,4 +1,3 @@
-using StandIn;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 
@@ -45,7 +44,7 @@ namespace Host
         /// <summary>A blank clip of that many seconds.</summary>
         private static AudioClip Clip(string name, float seconds)
         {
-            return Make.Set(Engine.Placeholder<AudioClip>(name), ("m_Length", (object)seconds));
+            return Make.Set(Make.Art<AudioClip>(name), ("m_Length", (object)seconds));
         }
     }
 }

@@ -88,7 +88,7 @@ public class WorldAroundTests
     }
 
     [Fact]
-    public void TheWorldsMusicPlaysOnEntryAndTheKeysChangeTheSong()
+    public void TheWorldsMusicPlaysOnEntryAndFollowsTheKeysAndTheOptions()
     {
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
@@ -101,6 +101,15 @@ public class WorldAroundTests
         Assert.True(music.isPlaying);
         game.Do("key Comma");
         Assert.Equal(first, music.clip.name);
+        game.Do("key O", "click NextSong");
+        Assert.NotEqual(first, music.clip.name);
+        game.Do("click PrevSong");
+        Assert.Equal(first, music.clip.name);
+
+        game.Do("slide MusicVolume 3");
+        Assert.Contains("playing at volume 0.3", game.Screen);
+        game.Do("click MuteAllSound");
+        Assert.Contains("playing at volume 0\n", game.Screen);
         // Kept from the welcome screen.
         Assert.True(AdHocSoundPlayer.Instance != null && BrightnessController.Instance != null);
         Assert.Single(Object.FindObjectsOfType<AdHocSoundPlayer>());

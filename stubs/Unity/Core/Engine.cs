@@ -70,15 +70,6 @@ namespace StandIn
             return go;
         }
 
-        /// <summary>A blank art asset (Sprite, AudioClip, Texture2D...) with that name: the game has no file for it.</summary>
-        public static T Placeholder<T>(string name) where T : Object
-        {
-            T asset = (T)UnitySerialization.New(typeof(T));
-            UnitySerialization.FillDefaults(asset);
-            asset.name = name;
-            return asset;
-        }
-
         /// <summary>Sets a public or [SerializeField] field (inherited private ones too) by name.</summary>
         public static void SetField(object target, string field, object value)
         {
@@ -553,6 +544,7 @@ namespace StandIn
             }
             s_Scenes.Add(name);
             s_ActiveScene ??= name;
+            int queued = s_ToDestroy.Count;
             BeginDefer();
             try
             {
@@ -565,6 +557,12 @@ namespace StandIn
             finally
             {
                 EndDefer();
+            }
+            // What the scene's own Awake destroyed (a duplicate singleton) goes now and never starts.
+            foreach (Object o in s_ToDestroy.Skip(queued).ToArray())
+            {
+                s_ToDestroy.Remove(o);
+                DestroyNow(o);
             }
             Run(() => SceneManager.RaiseSceneLoaded(new Scene(name), mode));
         }
