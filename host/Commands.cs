@@ -52,6 +52,10 @@ namespace Host
                     case "tap": Tap(rest, 0); break;
                     case "rtap": Tap(rest, 1); break;
                     case "key": Act.PressKey(Enum.Parse<Key>(rest, true)); break;
+                    case "set":
+                        string[] setting = rest.Split(' ', 2);
+                        Inspector.Set(setting[0], setting.Length > 1 ? setting[1] : "");
+                        break;
                     default: _out.WriteLine($"unknown command: {parts[0]}"); break;
                 }
             }
@@ -138,9 +142,11 @@ namespace Host
             {
                 World world = GameObject.FindWithTag("World")?.GetComponent<World>();
                 sb.AppendLine($"-- world: {world?.GetWorldName() ?? SceneManagerName()} --");
-                sb.AppendLine($"hero {HeroStats.Instance.GetName()} at {Tile(hero.transform)}");
+                HeroFullData data = HeroStats.Instance.GetData();
+                sb.AppendLine($"hero {HeroStats.Instance.GetName()} at {Tile(hero.transform)}, {hero.GetComponent<Hero>().GetState()}, " +
+                    $"health {data.health}, stamina {data.stamina}");
                 foreach (HeroDynamic other in Object.FindObjectsOfType<HeroDynamic>())
-                    sb.AppendLine($"other hero {other.GetText()} at {Tile(other.transform)}");
+                    sb.AppendLine($"other hero {other.GetText()} at {Tile(other.transform)}, {other.GetState()}");
                 foreach (NPCdynamic npc in Object.FindObjectsOfType<NPCdynamic>())
                     sb.AppendLine($"npc {npc.name} at {Tile(npc.transform)}");
                 foreach (MonstrumDynamic monstrum in Object.FindObjectsOfType<MonstrumDynamic>())

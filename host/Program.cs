@@ -30,6 +30,8 @@ namespace Host
             reader.Start();
 
             Commands commands = new Commands(Console.Out);
+            // Each argument is a command run before the input's, e.g. "set Hero._designerMode true".
+            foreach (string arg in args) commands.Run(arg);
             while (!Engine.QuitRequested)
             {
                 if (lines.TryTake(out string line, 15))

@@ -1,3 +1,4 @@
+using System;
 using StandIn;
 using UnityEngine;
 
@@ -14,13 +15,24 @@ namespace Host
 
         public static void Register()
         {
-            Engine.RegisterScene(Welcome, WelcomeScene.Build);
-            Engine.RegisterScene(Shared, SharedScene.Build);
+            Inspector.Clear();
+            Register(Welcome, WelcomeScene.Build);
+            Register(Shared, SharedScene.Build);
             foreach (WorldConfigSO world in Resources.LoadAll<WorldConfigSO>("ScriptableObjects/Worlds"))
             {
                 WorldConfigSO config = world;
-                Engine.RegisterScene(config.sceneName, () => WorldScene.Build(config));
+                Register(config.sceneName, () => WorldScene.Build(config));
             }
+        }
+
+        /// <summary>The scene's objects get the player's Inspector values before they wake.</summary>
+        private static void Register(string name, Action build)
+        {
+            Engine.RegisterScene(name, () =>
+            {
+                build();
+                Inspector.Apply();
+            });
         }
     }
 }

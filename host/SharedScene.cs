@@ -47,6 +47,7 @@ namespace Host
             Hero heroCtrl = Make.Set(hero.AddComponent<Hero>(),
                 ("_mineCtrl", mines), ("_NPCCtrl", npcs), ("_actionMenu", actionMenu),
                 ("_popupManager", popups), ("_enterLocationPrompt", prompt));
+            BuildHeroArt(heroCtrl);
 
             HeroDynamic otherHero = Make.Prefab("OtherHero", typeof(HeroDynamic)).GetComponent<HeroDynamic>();
             Make.Set(otherHero, ("heroName", Make.Text("Name", otherHero.transform)));

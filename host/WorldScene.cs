@@ -5,8 +5,8 @@ using UnityEngine.Tilemaps;
 namespace Host
 {
     /// <summary>
-    /// A world scene: a small tile map walled at its border, with a few trees, the World object
-    /// that names its config, and the wrapper that holds the world's locations.
+    /// A world scene: a small tile map walled at its border, with a few trees and a road, the World
+    /// object that names its config, and the wrapper that holds the world's locations.
     /// </summary>
     public static partial class WorldScene
     {
@@ -25,7 +25,7 @@ namespace Host
             Transform grid = Make.Obj("Grid", world.transform).transform;
             Tilemap ground = Make.Obj("Ground", grid, typeof(Tilemap), typeof(TilemapRenderer)).GetComponent<Tilemap>();
             Tilemap walls = Make.Obj("Collision", grid, typeof(Tilemap), typeof(TilemapRenderer), typeof(TilemapCollider2D)).GetComponent<Tilemap>();
-            Tilemap trees = Make.Obj("Hero Layer Y-sort", grid, typeof(Tilemap), typeof(TilemapRenderer), typeof(TilemapCollider2D)).GetComponent<Tilemap>();
+            Tilemap trees = Make.Obj("Hero Layer Y-sort", grid, typeof(Tilemap), typeof(TilemapRenderer)).GetComponent<Tilemap>();
             TileBase grass = ScriptableObject.CreateInstance<Tile>();
             grass.name = "Grass";
             TileBase wall = ScriptableObject.CreateInstance<Tile>();
@@ -41,6 +41,7 @@ namespace Host
                 }
             }
             foreach (Vector2Int cell in Trees) trees.SetTile(new Vector3Int(cell.x, cell.y, 0), tree);
+            BuildWalkability(grid);
 
             GameObject locations = Make.Obj("LocationsWrapper");
             locations.tag = "LocationsWrapper";

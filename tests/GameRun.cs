@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using Host;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Server;
 using StandIn;
@@ -86,6 +87,12 @@ public sealed class GameRun : IDisposable
         if (token != null) request.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
         return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
     }
+
+    /// <summary>The server's record of the hero this game plays.</summary>
+    public Server.Hero ServerHero => State.Accounts.Select(a => a.Hero).First(h => h.Name == PlayerPrefs.GetString("loggedInAs"));
+
+    /// <summary>The server stand-in's state; lock it around changes.</summary>
+    public GameState State => _server.Services.GetRequiredService<GameState>();
 
     public void Dispose()
     {

@@ -106,6 +106,8 @@ namespace Server
                 completedCount = hero.Quests.Count(q => q.Status == "completed"),
                 totalCount = hero.Quests.Count
             });
+
+            MapCamping(app, state);
         }
 
         /// <summary>
@@ -113,15 +115,25 @@ namespace Server
         /// </summary>
         private static void Get(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
         {
-            app.MapGet(path, (HttpContext ctx) =>
+            app.MapGet(path, (HttpContext ctx) => Answer(ctx, state, answer));
+        }
+
+        /// <summary>
+        /// Maps an authenticated POST whose answer is computed under the state lock.
+        /// </summary>
+        private static void Post(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
+        {
+            app.MapPost(path, (HttpContext ctx) => Answer(ctx, state, answer));
+        }
+
+        private static IResult Answer(HttpContext ctx, GameState state, Func<HttpContext, Hero, object> answer)
+        {
+            lock (state)
             {
-                lock (state)
-                {
-                    var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
-                    if (account == null) return Results.Unauthorized();
-                    return Json(answer(ctx, account.Hero));
-                }
-            });
+                var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
+                if (account == null) return Results.Unauthorized();
+                return Json(answer(ctx, account.Hero));
+            }
         }
 
         private static IResult Json(object value)

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace Server
@@ -30,9 +31,11 @@ namespace Server
             var builder = WebApplication.CreateBuilder(args ?? new string[0]);
             builder.WebHost.UseUrls(args != null && builder.Configuration["urls"] != null ? builder.Configuration["urls"] : url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
+            // Tests reach the state through app.Services, where only time or another player could change it.
+            builder.Services.AddSingleton(state);
             var app = builder.Build();
 
-            var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
             var hub = new SocketHub(state);
             app.UseWebSockets();
             app.Map("/ws", hub.Handle);

@@ -121,7 +121,13 @@ namespace Server
                     await Send(everyone, "shoutbox_message", line);
                     break;
                 }
-                // registerNewPath, updateHeroPosition, updateHeroWorld: not handled yet.
+                case "registerNewPath":
+                    await RegisterNewPath(conn, data);
+                    break;
+                case "updateHeroPosition":
+                    await UpdateHeroPosition(conn, data);
+                    break;
+                // updateHeroWorld: not handled yet.
             }
         }
 
