@@ -28,6 +28,24 @@ public class WalkTests
     }
 
     [Fact]
+    public void ATapOnAWallOrATreePlaysTheErrorSoundShowsWhyAndTheHeroStays()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        AudioSource sound = AdHocSoundPlayer.Instance.GetComponent<AudioSource>();
+
+        game.Do("tap 0 4");
+        Assert.Equal("Error", sound.clip?.name);
+        Assert.True(game.WaitFor("\"No way there\""), game.Screen);
+
+        sound.clip = null;
+        game.Do("tap 7 7");
+        Assert.Equal("Error", sound.clip?.name);
+        Engine.RunFor(0.5);
+        Assert.Contains(" at (4,4), idle", game.Screen);
+    }
+
+    [Fact]
     public void ATapDuringAWalkIsWalkedOnceTheStepEnds()
     {
         using GameRun game = new GameRun();
