@@ -1112,6 +1112,7 @@ public class Hero : Character
         if (!_heroStats.HasStamina())
         {
             UIManager.Instance.ShowWarningBubble("Too weak to move.");
+            transform.position = _heroStats.GetPosition();
             return false;
         }
 

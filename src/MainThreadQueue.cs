@@ -31,6 +31,17 @@ public class MainThreadQueue : MonoBehaviour
     }
 
     /// <summary>
+    /// Work still queued when the game's queue goes was for objects that went with it.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (_instance == this)
+        {
+            _actions.Clear();
+        }
+    }
+
+    /// <summary>
     /// Safe to call from any thread.
     /// </summary>
     public static void ExecuteOnMainThread(Action action)

@@ -20,7 +20,7 @@ public class WalkTests
         game.Do("tap 6 4");
         Assert.True(game.WaitFor(() => game.ServerHero.X == 5), game.Screen);
         Assert.True(game.WaitFor(" at (6,4), idle, health 100, stamina 98"), game.Screen);
-        Assert.Equal((6, 4, 98), (game.ServerHero.X, game.ServerHero.Y, game.ServerHero.Stamina));
+        Assert.True(game.WaitFor(() => (game.ServerHero.X, game.ServerHero.Y, game.ServerHero.Stamina) == (6, 4, 98)));
 
         game.Start();
         game.Do("click Play");
@@ -56,7 +56,7 @@ public class WalkTests
         game.Do("tap 4 8");
 
         Assert.True(game.WaitFor(" at (4,8), idle"), game.Screen);
-        Assert.Equal((4, 8), (game.ServerHero.X, game.ServerHero.Y));
+        Assert.True(game.WaitFor(() => (game.ServerHero.X, game.ServerHero.Y) == (4, 8)));
     }
 
     [Fact]
@@ -75,20 +75,24 @@ public class WalkTests
     }
 
     [Fact]
-    public void WithoutStaminaTheHeroDoesNotWalk()
+    public void WhenTheStaminaRunsOutTheHeroStopsOnItsLastStepAndWalksNoMore()
     {
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        lock (game.State) game.ServerHero.Stamina = 0;
+        lock (game.State) game.ServerHero.Stamina = 2;
         game.Start();
         game.Do("click Play");
-        Assert.True(game.WaitFor(" at (4,4), idle, health 100, stamina 0"), game.Screen);
+        Assert.True(game.WaitFor(" at (4,4), idle, health 100, stamina 2"), game.Screen);
 
-        game.Do("tap 6 4");
-
+        game.Do("tap 10 4");
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Too weak to move.\""), game.Screen);
+        Assert.True(game.WaitFor(" at (6,4), idle, health 100, stamina 0"), game.Screen);
+        Assert.Equal((6, 4), (game.ServerHero.X, game.ServerHero.Y));
+
+        game.Do("tap 6 2");
+        Assert.True(game.WaitFor("TutorialPopup(Clone)/Title  \"Too tired\""), game.Screen);
         Engine.RunFor(0.5);
-        Assert.Contains(" at (4,4), idle", game.Screen);
+        Assert.Contains(" at (6,4), idle", game.Screen);
     }
 
     [Fact]
