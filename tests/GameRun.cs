@@ -77,6 +77,8 @@ public sealed class GameRun : IDisposable
     {
         Do("click PlayAsGuest", "click " + race, "click Submit");
         Assert.True(WaitFor(" at (4,4)"), Screen);
+        // A player waits for the connection before talking or walking.
+        Assert.True(WaitFor(() => WebSockets.Instance.IsConnected()));
     }
 
     /// <summary>Calls the server stand-in directly, as another player's client would.</summary>
