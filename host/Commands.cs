@@ -80,7 +80,8 @@ namespace Host
         }
 
         /// <summary>
-        /// The active object with that name, or the one whose path ends with "A/B/C".
+        /// The active object with that name, or the one whose path ends with "A/B/C". A name may
+        /// also be the picture an object shows (e.g. an item slot's "Bread").
         /// </summary>
         public static GameObject Find(string path)
         {
@@ -91,7 +92,7 @@ namespace Host
                 if (!Visible(t)) continue;
                 Transform node = t;
                 int i = wanted.Length - 1;
-                while (i >= 0 && node != null && node.name == wanted[i])
+                while (i >= 0 && node != null && (node.name == wanted[i] || Picture(node) == wanted[i]))
                 {
                     node = node.parent;
                     i--;
@@ -104,6 +105,23 @@ namespace Host
         private static string PathOf(Transform t)
         {
             return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        }
+
+        /// <summary>The path with each sibling's place, so that objects of one name stay apart, each with its children.</summary>
+        private static string OrderOf(Transform t)
+        {
+            string own = t.name;
+            if (t.parent == null) return own;
+            for (int i = 0; i < t.parent.childCount; i++)
+                if (t.parent.GetChild(i) == t) own += "\u0001" + i.ToString("D4");
+            return OrderOf(t.parent) + "/" + own;
+        }
+
+        /// <summary>The name of the picture an Image shows, or null.</summary>
+        private static string Picture(Transform t)
+        {
+            Image image = t.GetComponent<Image>();
+            return image != null && image.sprite != null ? image.sprite.name : null;
         }
 
         /// <summary>Active and not inside a faded-out CanvasGroup.</summary>
@@ -126,7 +144,7 @@ namespace Host
             StringBuilder sb = new StringBuilder();
             List<Transform> all = Object.FindObjectsOfType<GameObject>().Select(go => go.transform)
                 .Where(t => t is RectTransform && Visible(t))
-                .OrderBy(PathOf, StringComparer.Ordinal).ToList();
+                .OrderBy(OrderOf, StringComparer.Ordinal).ToList();
             foreach (Transform t in all)
             {
                 string shown = Describe(t);
@@ -160,7 +178,16 @@ namespace Host
             return $"({Mathf.RoundToInt(t.position.x)},{Mathf.RoundToInt(t.position.y)})";
         }
 
+        /// <summary>What the object shows, led by its picture if it has one.</summary>
         private static string Describe(Transform t)
+        {
+            string shown = Shows(t);
+            string picture = Picture(t);
+            if (picture == null) return shown;
+            return $"[image {picture}]" + (shown != null ? " " + shown : "");
+        }
+
+        private static string Shows(Transform t)
         {
             GameObject go = t.gameObject;
             if (go.GetComponent<Button>() is Button button)

@@ -71,6 +71,7 @@ namespace Host
             foreach (string slot in new[] { "RightHand", "LeftHand", "Chest", "Head", "Shoulders", "Shins", "Feet", "Palms" })
                 Engine.SetField(equipment, "eqSlot" + slot, equipment.transform.Find(slot).gameObject);
             BuildMenus(ui, heroCtrl, actionMenu);
+            BuildInventory(ui);
         }
     }
 }

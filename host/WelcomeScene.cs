@@ -24,7 +24,8 @@ namespace Host
             Make.Obj("UISettings", null, typeof(UISettings));
             Make.Obj("TutorialManager", null, typeof(TutorialManager));
             Make.Set(Make.Obj("AdHocSoundPlayer", null, typeof(AudioSource), typeof(AudioSource), typeof(AdHocSoundPlayer))
-                .GetComponent<AdHocSoundPlayer>(), ("levelUpSound", Make.Art<AudioClip>("LevelUp")));
+                .GetComponent<AdHocSoundPlayer>(), ("levelUpSound", Make.Art<AudioClip>("LevelUp")),
+                ("eatingSound", Make.Art<AudioClip>("Eating")), ("drinkingSound", Make.Art<AudioClip>("Drinking")));
             Make.Obj("BrightnessController", null, typeof(Volume), typeof(BrightnessController))
                 .GetComponent<Volume>().profile.Add<ColorAdjustments>();
 

@@ -136,8 +136,8 @@ public class EquipmentCtrl : MonoBehaviour
   }
   void ClearEquipment()
   {
-    eqSlotRightHand.GetComponent<EquipmentItem>().ResetSlot();
-    eqSlotChest.GetComponent<EquipmentItem>().ResetSlot();
+    foreach (EquipmentItem slot in GetComponentsInChildren<EquipmentItem>())
+      slot.ResetSlot();
   }
   public void PopulateEquipment()
   {
@@ -190,6 +190,7 @@ public class EquipmentCtrl : MonoBehaviour
     if (eqSlot == null)
     {
       Debug.Log("Not an EQ, not equipping...");
+      return;
     }
     Debug.Log("Equipping: " + itemSlot.item.name);
     dressUpItem(itemSlot, eqSlot);

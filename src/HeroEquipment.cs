@@ -11,8 +11,8 @@ public class HeroEquipment
 {
     private static readonly HeroEquipment instance;
     /// <summary>
-    /// Holds at most one item per slot; a two-handed weapon sits in both Hands and Shield, so the
-    /// same item object can appear twice.
+    /// Holds at most one item per slot; a two-handed weapon sits in both RightHand and LeftHand, so
+    /// the same item object can appear twice.
     /// </summary>
     private Dictionary<EquipmentPlacement, HeroEquipmentItem> equipment = new Dictionary<EquipmentPlacement, HeroEquipmentItem>();
     private WeaponSO _weaponUsed;
@@ -60,7 +60,7 @@ public class HeroEquipment
                     case 18:
                         // Dictionary.Add throws if the slot is already filled, so two items mapped
                         // to one slot in a response stop the rest of the load and the event.
-                        equipment.Add(EquipmentPlacement.Hands, item);
+                        equipment.Add(EquipmentPlacement.RightHand, item);
                         // load the weapon into the hands:
                         _weaponUsed = (WeaponSO)WorldProps.Instance.getItemById(item.item_id);
                         break;
@@ -68,12 +68,12 @@ public class HeroEquipment
                     case 20:
                     case 21:
                         // Two handed weapon:
-                        equipment.Add(EquipmentPlacement.Hands, item);
-                        equipment.Add(EquipmentPlacement.Shield, item);
+                        equipment.Add(EquipmentPlacement.RightHand, item);
+                        equipment.Add(EquipmentPlacement.LeftHand, item);
                         _weaponUsed = (WeaponSO)WorldProps.Instance.getItemById(item.item_id);
                         break;
                     case 24:
-                        equipment.Add(EquipmentPlacement.Shield, item);
+                        equipment.Add(EquipmentPlacement.LeftHand, item);
                         break;
                     case 22:
                         equipment.Add(EquipmentPlacement.Head, item);
@@ -85,13 +85,13 @@ public class HeroEquipment
                         equipment.Add(EquipmentPlacement.Chest, item);
                         break;
                     case 26:
-                        equipment.Add(EquipmentPlacement.Gloves, item);
+                        equipment.Add(EquipmentPlacement.Palms, item);
                         break;
                     case 27:
-                        equipment.Add(EquipmentPlacement.Legs, item);
+                        equipment.Add(EquipmentPlacement.Shins, item);
                         break;
                     case 28:
-                        equipment.Add(EquipmentPlacement.Boots, item);
+                        equipment.Add(EquipmentPlacement.Feet, item);
                         break;
                     case 33:
                         equipment.Add(EquipmentPlacement.LFinger, item);
@@ -113,8 +113,7 @@ public class HeroEquipment
             }
 
             PrintHeroEquipmentToConsole();
-            // Invoke without a null check throws if no listener has subscribed yet.
-            OnEquipmentUpdated.Invoke();
+            OnEquipmentUpdated?.Invoke();
         });
     }
 

@@ -54,7 +54,7 @@ public class HeroInventory {
                 inventory.Add(item.hero_item_id, item);
             }
             PrintHeroInventoryToConsole();
-            OnInventoryUpdated.Invoke();
+            OnInventoryUpdated?.Invoke();
         });
     }
 

@@ -28,20 +28,13 @@ public enum ArmourType
 }
 
 /// <summary>
-/// Equipment slots. Two naming sets are in use: HeroEquipment files the server's items under the
-/// first set, and the equipment panel's slot objects are named after the second (only Head and
-/// Chest are in both).
+/// Equipment slots. The equipment panel's slot objects are named after them.
 /// </summary>
 public enum EquipmentPlacement
 {
-    Hands,
-    Shield,
     Head,
     Neck,
     Chest,
-    Gloves,
-    Legs,
-    Boots,
     LFinger,
     RFinger,
     LEar,

@@ -134,7 +134,7 @@ public class MenuTests
         Assert.True(game.WaitFor("GenericPopup(Clone)/Title  \"Done\""), game.Screen);
         // Its close button is wired in Start, on the frame after it opens.
         game.Do("wait 0.1", "click OK");
-        Assert.True(game.WaitFor(() => !game.Screen.Contains("(Clone)")), game.Screen);
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("Popup(Clone)")), game.Screen);
         Assert.Equal(new[] { "yes", "no", "amount 3" }, answers);
     }
 

@@ -106,6 +106,8 @@ namespace Server
                 completedCount = hero.Quests.Count(q => q.Status == "completed"),
                 totalCount = hero.Quests.Count
             });
+
+            MapBaggage(app, state);
         }
 
         /// <summary>
@@ -114,6 +116,22 @@ namespace Server
         private static void Get(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
         {
             app.MapGet(path, (HttpContext ctx) =>
+            {
+                lock (state)
+                {
+                    var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
+                    if (account == null) return Results.Unauthorized();
+                    return Json(answer(ctx, account.Hero));
+                }
+            });
+        }
+
+        /// <summary>
+        /// Maps an authenticated POST whose answer is computed under the state lock.
+        /// </summary>
+        private static void Post(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
+        {
+            app.MapPost(path, (HttpContext ctx) =>
             {
                 lock (state)
                 {

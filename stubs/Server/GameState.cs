@@ -41,7 +41,7 @@ namespace Server
         public int OccupationFinish;
         public List<HeroItem> Items = new List<HeroItem>();
         /// <summary>
-        /// Worn items; none yet.
+        /// Worn items, out of the baggage.
         /// </summary>
         public List<HeroItem> Equipment = new List<HeroItem>();
         /// <summary>
@@ -93,7 +93,7 @@ namespace Server
         /// What a new hero carries: item asset name and quantity.
         /// </summary>
         private static readonly (string name, int quantity)[] StartingItems =
-            { ("Bread", 3), ("Health Potion", 2), ("Pickaxe", 1), ("Copper Ore", 2) };
+            { ("Short Sword", 1), ("Leather Armour", 1), ("Bread", 3), ("Health Potion", 2), ("Pickaxe", 1), ("Copper Ore", 2) };
 
         public readonly Catalog Catalog;
         public readonly DateTime StartTime = DateTime.UtcNow;

@@ -108,7 +108,7 @@ namespace StandIn
                 Thread.Sleep(TimeSpan.FromSeconds(left));
         }
 
-        /// <summary>One frame: posted actions, Start, Update, FixedUpdate, coroutines and Invokes, LateUpdate,
+        /// <summary>One frame: Start, Update, FixedUpdate, posted actions, coroutines and Invokes, LateUpdate,
         /// end-of-frame destroys, pending async scene loads.</summary>
         public static void Step()
         {
@@ -119,9 +119,6 @@ namespace StandIn
             Time.s_DeltaTime = unscaled * Time.timeScale;
             Time.s_Time += Time.s_DeltaTime;
             Time.s_FrameCount++;
-
-            for (int n = s_Posted.Count; n > 0 && s_Posted.TryDequeue(out Action action); n--)
-                Run(action);
 
             Component[] sorted = Sorted();
             foreach (Component c in sorted)
@@ -138,6 +135,10 @@ namespace StandIn
                 CallEach(Sorted(), m => m.FixedUpdate);
             Time.s_InFixedUpdate = false;
 
+            // Posted work (web replies) runs where Unity resumes the coroutine that waited for the
+            // request: after Update, so an object that came with a loaded scene has started.
+            for (int n = s_Posted.Count; n > 0 && s_Posted.TryDequeue(out Action action); n--)
+                Run(action);
             RunCoroutines();
             RunInvokes();
             CallEach(Sorted(), m => m.LateUpdate);
