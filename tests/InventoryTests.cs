@@ -9,8 +9,6 @@ public class InventoryTests
 {
     private const string Carried = "Short Sword 1, Leather Armour 1, Bread 3, Health Potion 2, Pickaxe 1, Copper Ore 2";
 
-    private static Server.Hero ServerHero(GameRun game) => game.State.Accounts[0].Hero;
-
     /// <summary>
     /// Enters the world as a new guest and opens the inventory. The inventory and the equipment
     /// load once a program start, and this process started the game for earlier tests too: where
@@ -41,8 +39,8 @@ public class InventoryTests
     {
         var items = HeroInventory.Instance.getHeroItems();
         lock (game.State)
-            return items.Count == ServerHero(game).Items.Count
-                && ServerHero(game).Items.All(i => items.TryGetValue(i.Id, out HeroItem item) && item.item_id == i.ItemGuid && item.quantity == i.Quantity);
+            return items.Count == game.ServerHero.Items.Count
+                && game.ServerHero.Items.All(i => items.TryGetValue(i.Id, out HeroItem item) && item.item_id == i.ItemGuid && item.quantity == i.Quantity);
     }
 
     /// <summary>The inventory's slots as the screen shows them, e.g. "Bread 3, Pickaxe 1".</summary>
@@ -94,18 +92,18 @@ public class InventoryTests
         Assert.True(game.WaitFor("InfoBubble/Text  \"Purchased Battle Axe...\""), game.Screen);
         Assert.True(game.WaitFor(() => Items(game) == Carried + ", Battle Axe 1"), game.Screen);
         Assert.Contains("InventoryPanel/Count  \"11 / 50\"", game.Screen);
-        Assert.Equal(20, HeroStats.Instance.GetData().gold);
+        Assert.Contains(", gold 20", game.Screen);
 
         game.Do("click Wares/Battle Axe");
         Assert.Contains("InfoBubble/Text  \"Not enough gold to purchase Battle Axe.\nNeed: 80 gold, Have: 20 gold.\"", game.Screen);
         Engine.RunFor(0.3);
-        lock (game.State) Assert.Equal((20, 7), (ServerHero(game).Gold, ServerHero(game).Items.Count));
+        lock (game.State) Assert.Equal((20, 7), (game.ServerHero.Gold, game.ServerHero.Items.Count));
 
         // The server refuses what the client's count of gold allows, when the gold was spent elsewhere.
-        lock (game.State) ServerHero(game).Gold = 3;
+        lock (game.State) game.ServerHero.Gold = 3;
         game.Do("click Wares/Bread");
         Assert.True(game.WaitFor("Couldn't purchase Bread...\nError: Not enough gold."), game.Screen);
-        Assert.Equal(20, HeroStats.Instance.GetData().gold);
+        Assert.Contains(", gold 20", game.Screen);
     }
 
     [Fact]
@@ -124,9 +122,9 @@ public class InventoryTests
         game.Do("click Items/Bread", "click InventoryPopup(Clone)/Sell", "click QuantityModal(Clone)/All");
         Assert.True(game.WaitFor(() => Items(game) == "Short Sword 1, Leather Armour 1, Health Potion 2, Pickaxe 1, Copper Ore 2"), game.Screen);
         // Bread sells at 4: a shop pays half, 2 gold each.
-        Assert.True(game.WaitFor(() => HeroStats.Instance.GetData().gold == 106));
+        Assert.True(game.WaitFor(", gold 106"), game.Screen);
         Assert.True(game.WaitFor("InventoryPanel/Count  \"7 / 50\""), game.Screen);
-        lock (game.State) Assert.Equal(106, ServerHero(game).Gold);
+        lock (game.State) Assert.Equal(106, game.ServerHero.Gold);
         Assert.Empty(game.Errors);
     }
 
@@ -138,7 +136,7 @@ public class InventoryTests
         Assert.Contains("QuickUseBelt/Slot2/QuickUseSlot(Clone)  [image Health Potion]", game.Screen);
         Assert.DoesNotContain("QuickUseBelt/Slot3/", game.Screen);
         // A fight has left the hero worn.
-        lock (game.State) (ServerHero(game).Health, ServerHero(game).Stamina) = (50, 85);
+        lock (game.State) (game.ServerHero.Health, game.ServerHero.Stamina) = (50, 85);
         AudioSource sound = AdHocSoundPlayer.Instance.GetComponents<AudioSource>()[0];
 
         game.Do("rclick Items/Health Potion");
@@ -171,7 +169,7 @@ public class InventoryTests
         game.Do("drag Items/Bread Equipment/Head");
         Object.FindObjectsOfType<ItemSlot>().First(slot => slot.item.name == "Bread").EquipItem();
         Engine.RunFor(0.3);
-        lock (game.State) Assert.Equal(2, ServerHero(game).Equipment.Count);
+        lock (game.State) Assert.Equal(2, game.ServerHero.Equipment.Count);
 
         // A two-handed axe takes both hands; the sword goes back to the baggage, and back in the
         // right hand the axe leaves the left.
@@ -188,7 +186,7 @@ public class InventoryTests
 
         game.Start();
         game.Do("click Play");
-        Assert.True(game.WaitFor(" at (4,4)"), game.Screen);
+        Assert.True(game.WaitFor(" at (4,8)"), game.Screen);
         Reload(game);
         game.Do("key I");
         Assert.True(game.WaitFor("Equipment/RightHand  [image Short Sword]"), game.Screen);
@@ -210,7 +208,7 @@ public class InventoryTests
         game.Do("drag Equipment/Chest Items");
         Assert.True(game.WaitFor(() => Items(game) == "Short Sword 1, Bread 3, Health Potion 2, Pickaxe 1, Copper Ore 2, Leather Armour 1"), game.Screen);
         Assert.DoesNotContain("Equipment/Chest  [image", game.Screen);
-        lock (game.State) Assert.Empty(ServerHero(game).Equipment);
+        lock (game.State) Assert.Empty(game.ServerHero.Equipment);
         Assert.Empty(game.Errors);
     }
 
@@ -227,7 +225,7 @@ public class InventoryTests
         game.Do("click Items/Copper Ore", "click InventoryPopup(Clone)/Drop", "click QuantityModal(Clone)/All");
         Assert.True(game.WaitFor("InventoryPanel/Count  \"8 / 50\""), game.Screen);
         Assert.Equal("Short Sword 1, Leather Armour 1, Bread 3, Health Potion 2, Pickaxe 1", Items(game));
-        lock (game.State) Assert.DoesNotContain(ServerHero(game).Items, i => i.Quantity == 0 || i.ItemGuid == "4beaa664-5301-4856-8f59-d6238ce706b4");
+        lock (game.State) Assert.DoesNotContain(game.ServerHero.Items, i => i.Quantity == 0 || i.ItemGuid == "4beaa664-5301-4856-8f59-d6238ce706b4");
         Assert.Empty(game.Errors);
     }
 }

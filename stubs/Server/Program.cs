@@ -19,8 +19,7 @@ namespace Server
 
     /// <summary>
     /// Builds the server; each Build has its own state. Tests call Build("http://127.0.0.1:0"),
-    /// StartAsync, read the bound address from Urls and StopAsync at the end; the state is the
-    /// GameState service.
+    /// StartAsync, read the bound address from Urls and StopAsync at the end.
     /// </summary>
     public static class ServerApp
     {
@@ -33,6 +32,7 @@ namespace Server
             builder.WebHost.UseUrls(args != null && builder.Configuration["urls"] != null ? builder.Configuration["urls"] : url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
+            // Tests reach the state through app.Services, where only time or another player could change it.
             builder.Services.AddSingleton(state);
             var app = builder.Build();
 
