@@ -164,6 +164,8 @@ public class MenuTests
         game.Do("click ShoutboxPanel/Close");
         Assert.DoesNotContain("ShoutboxPanel", game.Screen);
         game.Start();
+        // The history is asked for as the world starts, over the connection the welcome screen opens.
+        Assert.True(game.WaitFor(() => WebSockets.Instance.IsConnected()));
         game.Do("click Play");
         Assert.True(game.WaitFor(" at (4,4)"), game.Screen);
         Engine.RunFor(1);
@@ -179,6 +181,8 @@ public class MenuTests
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
         string name = PlayerPrefs.GetString("loggedInAs");
+        // The world's own loads (other heroes, NPCs, quests) answer before the player quits.
+        Engine.RunFor(1);
 
         game.Do("key M", "click QuitToMenu");
         Assert.Contains("\"Logged in as " + name + "\"", game.Screen);
