@@ -32,9 +32,12 @@ namespace Host
             ActionMenu actionMenu = Make.Set(actionMenuPanel.AddComponent<ActionMenu>(),
                 ("_heroText", Make.Text("Text", actionMenuPanel.transform)),
                 ("_attackButton", Make.Button("Attack", actionMenuPanel.transform, "Attack")));
-            GameObject promptPanel = Make.Panel("EnterLocationPrompt", ui).gameObject;
+            // Hidden by deactivation, so it starts inactive: its Awake runs on the first Show.
+            GameObject promptPanel = Make.Ui("EnterLocationPrompt", ui, typeof(Image));
+            promptPanel.SetActive(false);
             EnterLocationPromptCtrl prompt = Make.Set(promptPanel.AddComponent<EnterLocationPromptCtrl>(),
-                ("_enterButton", Make.Button("Enter", promptPanel.transform, "Enter")));
+                ("_enterButton", Make.Button("Enter", promptPanel.transform, "Enter")),
+                ("_locationName", Make.Text("LocationName", promptPanel.transform)));
 
             GameObject hero = Make.Obj("Hero", null, typeof(AudioSource), typeof(BoxCollider2D), typeof(WebSocketsMapMovement));
             hero.tag = "Player";
@@ -70,6 +73,8 @@ namespace Host
             }
             foreach (string slot in new[] { "RightHand", "LeftHand", "Chest", "Head", "Shoulders", "Shins", "Feet", "Palms" })
                 Engine.SetField(equipment, "eqSlot" + slot, equipment.transform.Find(slot).gameObject);
+
+            AddLocationPanels(ui);
         }
     }
 }

@@ -44,6 +44,7 @@ namespace Host
 
             GameObject locations = Make.Obj("LocationsWrapper");
             locations.tag = "LocationsWrapper";
+            AddLocations(config, locations.transform);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));

@@ -270,9 +270,6 @@ public class PassageCtrl : MonoBehaviour
         }
 
         UIManager.Instance.ShowInfoBubble("You are entering the passage...");
-        // The loader starts before the request is sent. Scenes load only later, when the response
-        // reports a different world.
-        gameObject.GetComponent<CombinedLoader>().InitiateLoader();
 
         IPromise use = RestClient.Post(new RequestHelper
         {
@@ -331,6 +328,7 @@ public class PassageCtrl : MonoBehaviour
                 if (needsSceneReload)
                 {
                     Debug.Log($"[PassageCtrl] Loading new scene for world {resData.playerData.world}");
+                    gameObject.GetComponent<CombinedLoader>().InitiateLoader();
                     gameObject.GetComponent<CombinedLoader>().LoadScenes();
                 }
                 else

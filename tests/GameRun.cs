@@ -65,6 +65,9 @@ public sealed class GameRun : IDisposable
         }
     }
 
+    /// <summary>The server stand-in's state; lock it around reads and changes.</summary>
+    public GameState State => (GameState)_server.Services.GetService(typeof(GameState));
+
     public string Screen => _commands.Screen();
 
     /// <summary>Steps frames until the screen shows the text; false after the time limit.</summary>

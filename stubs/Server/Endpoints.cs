@@ -59,12 +59,12 @@ namespace Server
             Get(app, state, "/hero/getFullData", (ctx, hero) => new
             {
                 serverStartTime = state.StartTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
-                heroData = GameState.FullData(hero)
+                heroData = GameState.FullData(hero.Landed())
             });
 
             Get(app, state, "/hero/getEssentialData", (ctx, hero) => new
             {
-                heroData = GameState.Essentials(hero),
+                heroData = GameState.Essentials(hero.Landed()),
                 activeHeroes = hub.OnlineHeroes().Where(h => h != hero && h.World == hero.World).Select(GameState.Essentials).ToList()
             });
 
@@ -106,6 +106,8 @@ namespace Server
                 completedCount = hero.Quests.Count(q => q.Status == "completed"),
                 totalCount = hero.Quests.Count
             });
+
+            MapLocations(app, state);
         }
 
         /// <summary>
@@ -114,6 +116,22 @@ namespace Server
         private static void Get(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
         {
             app.MapGet(path, (HttpContext ctx) =>
+            {
+                lock (state)
+                {
+                    var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
+                    if (account == null) return Results.Unauthorized();
+                    return Json(answer(ctx, account.Hero));
+                }
+            });
+        }
+
+        /// <summary>
+        /// Maps an authenticated POST whose answer is computed under the state lock.
+        /// </summary>
+        private static void Post(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
+        {
+            app.MapPost(path, (HttpContext ctx) =>
             {
                 lock (state)
                 {

@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace Server
@@ -18,7 +19,8 @@ namespace Server
 
     /// <summary>
     /// Builds the server; each Build has its own state. Tests call Build("http://127.0.0.1:0"),
-    /// StartAsync, read the bound address from Urls and StopAsync at the end.
+    /// StartAsync, read the bound address from Urls and StopAsync at the end; the state is the
+    /// GameState service.
     /// </summary>
     public static class ServerApp
     {
@@ -30,9 +32,10 @@ namespace Server
             var builder = WebApplication.CreateBuilder(args ?? new string[0]);
             builder.WebHost.UseUrls(args != null && builder.Configuration["urls"] != null ? builder.Configuration["urls"] : url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
+            builder.Services.AddSingleton(state);
             var app = builder.Build();
 
-            var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
             var hub = new SocketHub(state);
             app.UseWebSockets();
             app.Map("/ws", hub.Handle);

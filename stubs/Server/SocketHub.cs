@@ -121,7 +121,17 @@ namespace Server
                     await Send(everyone, "shoutbox_message", line);
                     break;
                 }
-                // registerNewPath, updateHeroPosition, updateHeroWorld: not handled yet.
+                case "updateHeroWorld":
+                {
+                    // The admin teleport to another world: where the hero now stands.
+                    lock (state)
+                    {
+                        var hero = conn.Hero;
+                        (hero.World, hero.X, hero.Y) = (data.GetProperty("worldId").GetInt32(), data.GetProperty("x").GetInt32(), data.GetProperty("y").GetInt32());
+                    }
+                    break;
+                }
+                // registerNewPath, updateHeroPosition: not handled yet.
             }
         }
 
