@@ -7,20 +7,12 @@ namespace Host
     public static partial class SharedScene
     {
         /// <summary>
-        /// The panels the world's locations open (passage, port, bank), the sea journey panel, and
-        /// the "Game" object that reloads the world. Built after the hero, whose Start finds the
-        /// bank and port panels by tag before they hide themselves in theirs.
+        /// The panels the world's locations open (passage, port, bank) and the sea journey panel.
+        /// Built after the hero, whose Start finds the bank and port panels by tag before they
+        /// hide themselves in theirs.
         /// </summary>
         private static void AddLocationPanels(Transform ui)
         {
-            GameObject loading = Make.Ui("LoadingScreen", ui);
-            Slider progress = Make.Slider("ProgressBar", loading.transform);
-            TextMeshProUGUI loadingText = Make.Text("LoadingText", loading.transform);
-            TextMeshProUGUI timerText = Make.Text("TimerText", loading.transform);
-            loading.SetActive(false);
-            GameObject game = Make.Obj("Game", null, typeof(SceneLoader));
-            Loader(game, loading, progress, loadingText, timerText);
-
             CanvasGroup passage = Make.Panel("PassagePanel", ui);
             TopBar(passage.transform);
             Transform passageOps = Make.Ui("OpsWrapper", passage.transform).transform;
@@ -30,7 +22,11 @@ namespace Host
             Make.Button("WalkThruButton", passageOps, "Walk through");
             passage.gameObject.AddComponent<PassageCtrl>();
             passage.gameObject.AddComponent<SceneLoader>();
-            Loader(passage.gameObject, loading, progress, loadingText, timerText);
+            // The same loading screen as the "Game" object's loader (SharedScene.Menus.cs).
+            Transform loading = ui.Find("LoadingScreen");
+            Make.Set(passage.gameObject.AddComponent<CombinedLoader>(), ("loadingScreen", loading.gameObject),
+                ("progressBar", loading.Find("ProgressBar").GetComponent<Slider>()),
+                ("loadingText", loading.Find("LoadingText").GetComponent<TMP_Text>()), ("timerText", loading.Find("TimerText").GetComponent<TMP_Text>()));
 
             GameObject port = Make.Ui("PortPanel", ui, typeof(Image));
             port.tag = "PortUIWrapper";
@@ -61,10 +57,10 @@ namespace Host
             bank.AddComponent<BankCtrl>();
 
             // JourneyInfo reads its texts in Awake when a journey is on, so they are set before it
-            // becomes active.
+            // becomes active. The camp button hides during the journey.
             GameObject journey = Make.Panel("JourneyPanel", ui).gameObject;
             journey.SetActive(false);
-            Make.Set(journey.AddComponent<JourneyInfo>(),
+            Make.Set(journey.AddComponent<JourneyInfo>(), ("campStartButton", ui.Find("UIMenu/StartCampButton").gameObject),
                 ("journeyMessageText", Make.Text("Message", journey.transform)), ("realTimeText", Make.Text("RealTime", journey.transform)));
             journey.SetActive(true);
         }
@@ -75,12 +71,6 @@ namespace Host
             Transform bar = Make.Ui("Top Bar", panel).transform;
             Make.Text("Title", bar);
             Make.Button("CloseButton", bar, "Close");
-        }
-
-        private static void Loader(GameObject go, GameObject screen, Slider progress, TMP_Text text, TMP_Text timer)
-        {
-            Make.Set(go.AddComponent<CombinedLoader>(),
-                ("loadingScreen", screen), ("progressBar", progress), ("loadingText", text), ("timerText", timer));
         }
     }
 }
