@@ -82,6 +82,41 @@ public class LocationTests
     }
 
     [Fact]
+    public void BelowItsLevelAPassageShowsTheLockedTutorialAndLetsNobodyThrough()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+
+        WalkTo(game, 11, 8);
+        Assert.True(game.WaitFor("TutorialSmallPopup(Clone)/Title  \"Locked\""), game.Screen);
+        Assert.Contains("PassagePanel/Top Bar/Title  \"Old Mine Gate\"", game.Screen);
+        game.Do("click OK", "click WalkThruButton");
+
+        Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Reach Level 2 to use this passage.\""), game.Screen);
+        Engine.RunFor(0.5);
+        Assert.Contains(HeroAt(11, 8), game.Screen);
+        lock (game.State) Assert.Equal((4, 11, 8), (ServerHero(game).World, ServerHero(game).X, ServerHero(game).Y));
+    }
+
+    [Fact]
+    public void TheAdminTeleportsToALocationOfTheWorldAndToTheExitOfAnotherWorld()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        game.Do("key A");
+        Assert.Contains("AdminPanel/Locations  [dropdown 0] --- choose --- | %Exit Road to Naggaroe's Landing | Hidden Path | Old Mine Gate | South Yobos Port | South Yobos Bank", game.Screen);
+
+        game.Do("select AdminPanel/Locations 4");
+        Assert.True(game.WaitFor(HeroAt(10, 2)), game.Screen);
+        Assert.True(game.WaitFor(() => { lock (game.State) return (ServerHero(game).X, ServerHero(game).Y) == (10, 2); }));
+
+        game.Do("select AdminPanel/Worlds 1");
+        Assert.True(game.WaitFor("-- world: Naggaroe's Landing --"), game.Screen);
+        Assert.True(game.WaitFor(HeroAt(3, 3)), game.Screen);
+        Assert.True(game.WaitFor(() => { lock (game.State) return (ServerHero(game).World, ServerHero(game).X, ServerHero(game).Y) == (1, 3, 3); }));
+    }
+
+    [Fact]
     public void TheBankMovesThePercentOfGoldBetweenPocketAndBank()
     {
         using GameRun game = new GameRun();
@@ -117,6 +152,7 @@ public class LocationTests
         game.Do("click Sail");
         Assert.True(game.WaitFor("UI/JourneyPanel/Message  \"Destination: Naggaroe's Landing Port<br>Arriving in:"), game.Screen);
         Assert.Contains("UI/WorldName/Text  \"South Yobos → Naggaroes Landing\"", game.Screen);
+        Assert.DoesNotContain("StartCampButton", game.Screen);
         lock (game.State) Assert.Equal((70, "journey"), (ServerHero(game).Gold, ServerHero(game).OccupiedWith));
 
         game.Start();
