@@ -5,18 +5,17 @@ using Xunit;
 /// <summary>The world's locations: the entry prompt, passages, the port and sea journey, the bank.</summary>
 public class LocationTests
 {
-    private static Server.Hero ServerHero(GameRun game) => game.State.Accounts[0].Hero;
-
     private static string HeroAt(int x, int y) => $"hero {HeroStats.Instance.GetName()} at ({x},{y})";
 
-    /// <summary>Walks the hero to the tile and waits until it stands there.</summary>
+    /// <summary>
+    /// Walks the hero to the tile and waits until it stands there and the server has its last step.
+    /// </summary>
     private static void WalkTo(GameRun game, int x, int y)
     {
         game.Do($"tap {x} {y}");
         // The screen rounds; the walk ends when the hero stands exactly on the tile.
         Assert.True(game.WaitFor(() => (Vector2)GameObject.FindWithTag("Player").transform.position == new Vector2(x, y)), game.Screen);
-        // The server keeps the hero's tile as the steps report it; it stands there now.
-        lock (game.State) (ServerHero(game).X, ServerHero(game).Y) = (x, y);
+        Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.X, game.ServerHero.Y) == (x, y); }));
     }
 
     /// <summary>Waits for the entry prompt to name the location, and clicks its button.</summary>
@@ -61,7 +60,7 @@ public class LocationTests
         Assert.True(game.WaitFor("-- world: Naggaroe's Landing --"), game.Screen);
         Assert.True(game.WaitFor(HeroAt(4, 3)), game.Screen);
         Assert.Contains("UI/WorldName/Text  \"Naggaroe's Landing\"", game.Screen);
-        lock (game.State) Assert.Equal((1, 4, 3), (ServerHero(game).World, ServerHero(game).X, ServerHero(game).Y));
+        lock (game.State) Assert.Equal((1, 4, 3), (game.ServerHero.World, game.ServerHero.X, game.ServerHero.Y));
         Assert.Empty(game.Errors);
     }
 
@@ -78,7 +77,7 @@ public class LocationTests
         Assert.True(game.WaitFor(HeroAt(26, 25)), game.Screen);
         Assert.Contains("-- world: South Yobos --", game.Screen);
         Assert.DoesNotContain("LoadingScreen", game.Screen);
-        lock (game.State) Assert.Equal((4, 26, 25), (ServerHero(game).World, ServerHero(game).X, ServerHero(game).Y));
+        lock (game.State) Assert.Equal((4, 26, 25), (game.ServerHero.World, game.ServerHero.X, game.ServerHero.Y));
     }
 
     [Fact]
@@ -95,7 +94,7 @@ public class LocationTests
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Reach Level 2 to use this passage.\""), game.Screen);
         Engine.RunFor(0.5);
         Assert.Contains(HeroAt(11, 8), game.Screen);
-        lock (game.State) Assert.Equal((4, 11, 8), (ServerHero(game).World, ServerHero(game).X, ServerHero(game).Y));
+        lock (game.State) Assert.Equal((4, 11, 8), (game.ServerHero.World, game.ServerHero.X, game.ServerHero.Y));
     }
 
     [Fact]
@@ -108,12 +107,12 @@ public class LocationTests
 
         game.Do("select AdminPanel/Locations 4");
         Assert.True(game.WaitFor(HeroAt(10, 2)), game.Screen);
-        Assert.True(game.WaitFor(() => { lock (game.State) return (ServerHero(game).X, ServerHero(game).Y) == (10, 2); }));
+        Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.X, game.ServerHero.Y) == (10, 2); }));
 
         game.Do("select AdminPanel/Worlds 1");
         Assert.True(game.WaitFor("-- world: Naggaroe's Landing --"), game.Screen);
         Assert.True(game.WaitFor(HeroAt(3, 3)), game.Screen);
-        Assert.True(game.WaitFor(() => { lock (game.State) return (ServerHero(game).World, ServerHero(game).X, ServerHero(game).Y) == (1, 3, 3); }));
+        Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.World, game.ServerHero.X, game.ServerHero.Y) == (1, 3, 3); }));
     }
 
     [Fact]
@@ -135,7 +134,7 @@ public class LocationTests
         Assert.True(game.WaitFor("UI/BankPanel/OpsWrapper/Bank Amount  \"45\""), game.Screen);
         Assert.Contains("UI/BankPanel/OpsWrapper/Pocket Amount  \"55\"", game.Screen);
         Assert.Equal(55, HeroStats.Instance.GetData().gold);
-        lock (game.State) Assert.Equal((55, 45), (ServerHero(game).Gold, ServerHero(game).Bank));
+        lock (game.State) Assert.Equal((55, 45), (game.ServerHero.Gold, game.ServerHero.Bank));
     }
 
     [Fact]
@@ -153,7 +152,7 @@ public class LocationTests
         Assert.True(game.WaitFor("UI/JourneyPanel/Message  \"Destination: Naggaroe's Landing Port<br>Arriving in:"), game.Screen);
         Assert.Contains("UI/WorldName/Text  \"South Yobos → Naggaroes Landing\"", game.Screen);
         Assert.DoesNotContain("StartCampButton", game.Screen);
-        lock (game.State) Assert.Equal((70, "journey"), (ServerHero(game).Gold, ServerHero(game).OccupiedWith));
+        lock (game.State) Assert.Equal((70, "journey"), (game.ServerHero.Gold, game.ServerHero.OccupiedWith));
 
         game.Start();
         game.Do("click Play");
@@ -163,7 +162,7 @@ public class LocationTests
         Assert.True(game.WaitFor(() => !game.Screen.Contains("JourneyPanel") && game.Screen.Contains("-- world: Naggaroe's Landing --")), game.Screen);
         Assert.True(game.WaitFor(HeroAt(8, 2)), game.Screen);
         Assert.Contains("UI/WorldName/Text  \"Naggaroe's Landing\"", game.Screen);
-        lock (game.State) Assert.Equal("", ServerHero(game).OccupiedWith);
+        lock (game.State) Assert.Equal("", game.ServerHero.OccupiedWith);
     }
 
     [Fact]
@@ -183,6 +182,6 @@ public class LocationTests
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Not enough gold to travel to Naggaroe's Landing Port.\nNeed: 30 gold, Have: 0 gold.\""), game.Screen);
         Engine.RunFor(0.5);
         Assert.DoesNotContain("JourneyPanel", game.Screen);
-        lock (game.State) Assert.Equal((4, ""), (ServerHero(game).World, ServerHero(game).OccupiedWith));
+        lock (game.State) Assert.Equal((4, ""), (game.ServerHero.World, game.ServerHero.OccupiedWith));
     }
 }

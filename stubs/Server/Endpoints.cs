@@ -107,6 +107,7 @@ namespace Server
                 totalCount = hero.Quests.Count
             });
 
+            MapCamping(app, state);
             MapLocations(app, state);
         }
 
@@ -115,15 +116,7 @@ namespace Server
         /// </summary>
         private static void Get(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
         {
-            app.MapGet(path, (HttpContext ctx) =>
-            {
-                lock (state)
-                {
-                    var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
-                    if (account == null) return Results.Unauthorized();
-                    return Json(answer(ctx, account.Hero));
-                }
-            });
+            app.MapGet(path, (HttpContext ctx) => Answer(ctx, state, answer));
         }
 
         /// <summary>
@@ -131,15 +124,17 @@ namespace Server
         /// </summary>
         private static void Post(WebApplication app, GameState state, string path, Func<HttpContext, Hero, object> answer)
         {
-            app.MapPost(path, (HttpContext ctx) =>
+            app.MapPost(path, (HttpContext ctx) => Answer(ctx, state, answer));
+        }
+
+        private static IResult Answer(HttpContext ctx, GameState state, Func<HttpContext, Hero, object> answer)
+        {
+            lock (state)
             {
-                lock (state)
-                {
-                    var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
-                    if (account == null) return Results.Unauthorized();
-                    return Json(answer(ctx, account.Hero));
-                }
-            });
+                var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
+                if (account == null) return Results.Unauthorized();
+                return Json(answer(ctx, account.Hero));
+            }
         }
 
         private static IResult Json(object value)

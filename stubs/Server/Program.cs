@@ -33,6 +33,7 @@ namespace Server
             builder.WebHost.UseUrls(args != null && builder.Configuration["urls"] != null ? builder.Configuration["urls"] : url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
             var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
+            // Tests reach the state through app.Services, where only time or another player could change it.
             builder.Services.AddSingleton(state);
             var app = builder.Build();
 

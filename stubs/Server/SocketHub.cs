@@ -121,6 +121,12 @@ namespace Server
                     await Send(everyone, "shoutbox_message", line);
                     break;
                 }
+                case "registerNewPath":
+                    await RegisterNewPath(conn, data);
+                    break;
+                case "updateHeroPosition":
+                    await UpdateHeroPosition(conn, data);
+                    break;
                 case "updateHeroWorld":
                 {
                     // The admin teleport to another world: where the hero now stands.
@@ -131,7 +137,6 @@ namespace Server
                     }
                     break;
                 }
-                // registerNewPath, updateHeroPosition: not handled yet.
             }
         }
 
