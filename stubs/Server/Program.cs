@@ -19,8 +19,7 @@ namespace Server
 
     /// <summary>
     /// Builds the server; each Build has its own state. Tests call Build("http://127.0.0.1:0"),
-    /// StartAsync, read the bound address from Urls and StopAsync at the end; the state is the
-    /// GameState service.
+    /// StartAsync, read the bound address from Urls and StopAsync at the end.
     /// </summary>
     public static class ServerApp
     {
