@@ -59,12 +59,12 @@ namespace Server
             Get(app, state, "/hero/getFullData", (ctx, hero) => new
             {
                 serverStartTime = state.StartTime.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture),
-                heroData = GameState.FullData(hero)
+                heroData = GameState.FullData(hero.Landed())
             });
 
             Get(app, state, "/hero/getEssentialData", (ctx, hero) => new
             {
-                heroData = GameState.Essentials(hero),
+                heroData = GameState.Essentials(hero.Landed()),
                 activeHeroes = hub.OnlineHeroes().Where(h => h != hero && h.World == hero.World).Select(GameState.Essentials).ToList()
             });
 
@@ -108,6 +108,7 @@ namespace Server
             });
 
             MapCamping(app, state);
+            MapLocations(app, state);
         }
 
         /// <summary>
