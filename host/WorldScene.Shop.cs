@@ -4,7 +4,11 @@ namespace Host
 {
     public static partial class WorldScene
     {
-        /// <summary>South Yobos' shop, on tile (4, 8): a Location of kind Shop that opens the shop panel.</summary>
+        /// <summary>
+        /// South Yobos' shop, on tile (4, 8): a plain Location of kind Shop, which opens the shop
+        /// panel. It has no class of its own, so it stands outside the Locations table, whose kind
+        /// is the Location class.
+        /// </summary>
         private static void AddShop(WorldConfigSO config, Transform wrapper)
         {
             if (config.sceneName != "SouthYobos") return;

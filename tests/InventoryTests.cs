@@ -50,12 +50,12 @@ public class InventoryTests
             .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value));
     }
 
-    /// <summary>Walks onto the shop's tile and taps the hero there, which enters the shop.</summary>
+    /// <summary>Walks onto the shop's tile and enters it through the prompt.</summary>
     private static void EnterShop(GameRun game)
     {
         game.Do("tap 4 8");
-        Assert.True(game.WaitFor(() => (Vector2)GameObject.FindWithTag("Player").transform.position == new Vector2(4, 8)), game.Screen);
-        game.Do("tap 4 8");
+        Assert.True(game.WaitFor("UI/EnterLocationPrompt/LocationName  \"South Yobos Shop\""), game.Screen);
+        game.Do("click Enter");
         Assert.True(game.WaitFor("ShopPanel/Top Bar/Title  \"South Yobos Shop\""), game.Screen);
     }
 

@@ -127,7 +127,16 @@ namespace Server
                 case "updateHeroPosition":
                     await UpdateHeroPosition(conn, data);
                     break;
-                // updateHeroWorld: not handled yet.
+                case "updateHeroWorld":
+                {
+                    // The admin teleport to another world: where the hero now stands.
+                    lock (state)
+                    {
+                        var hero = conn.Hero;
+                        (hero.World, hero.X, hero.Y) = (data.GetProperty("worldId").GetInt32(), data.GetProperty("x").GetInt32(), data.GetProperty("y").GetInt32());
+                    }
+                    break;
+                }
             }
         }
 
