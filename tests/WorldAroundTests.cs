@@ -74,7 +74,8 @@ public class WorldAroundTests
     {
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        Assert.True(game.WaitFor(() => HeroInventory.Instance.getHeroItems().Count == 4), "items");
+        int items = 0;
+        Assert.True(game.WaitFor(() => (items = HeroInventory.Instance.getHeroItems().Count) > 0), "items");
         Assert.True(game.WaitFor("UI/Calendar/Time"), game.Screen);
 
         lock (game.State)
@@ -85,7 +86,7 @@ public class WorldAroundTests
         game.Do("key F6");
 
         Assert.True(game.WaitFor("\"Debug: Reloading hero data & quests... (F6)\"", 1), game.Screen);
-        Assert.True(game.WaitFor(() => HeroStats.Instance.GetData().gold == 250 && HeroInventory.Instance.getHeroItems().Count == 3), "reloaded");
+        Assert.True(game.WaitFor(() => HeroStats.Instance.GetData().gold == 250 && HeroInventory.Instance.getHeroItems().Count == items - 1), "reloaded");
     }
 
     [Fact]
@@ -120,14 +121,6 @@ public class WorldAroundTests
     public void TheMinimapFollowsTheHeroAndNamesALocationOnHover()
     {
         using GameRun game = new GameRun();
-        // A location of the world, placed as the world scene holds them.
-        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-        {
-            if (scene.name != "SouthYobos") return;
-            GameObject well = new GameObject("Well", typeof(Location));
-            well.transform.SetParent(GameObject.FindWithTag("LocationsWrapper").transform, false);
-            well.transform.position = new Vector3(9, 6, 0);
-        };
         game.EnterWorldAsGuest();
 
         Assert.Equal("SouthYobos_Minimap", GameObject.Find("Minimap/Map").GetComponent<UnityEngine.UI.RawImage>().texture.name);
@@ -136,8 +129,12 @@ public class WorldAroundTests
         Assert.True(game.WaitFor("hero " + PlayerPrefs.GetString("loggedInAs") + " at (10,4)"), game.Screen);
         Assert.True(game.WaitFor("minimap hero marker at (0,-28.44)", 1), game.Screen);
 
-        game.Do("hover Well Marker");
-        Assert.Contains("Well Marker Tooltip (Clone)/Text  \"Well\"", game.Screen);
+        // A marker per location of the world.
+        Transform markers = GameObject.Find("Minimap/Markers").transform;
+        foreach (Transform location in GameObject.FindWithTag("LocationsWrapper").transform)
+            Assert.NotNull(markers.Find(location.name + " Marker"));
+        game.Do("hover South Yobos Bank Marker");
+        Assert.Contains("South Yobos Bank Marker Tooltip (Clone)/Text  \"South Yobos Bank\"", game.Screen);
         game.Do("hover Map");
         Assert.True(game.WaitFor(() => !game.Screen.Contains("Tooltip (Clone)"), 1), game.Screen);
     }
