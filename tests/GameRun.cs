@@ -21,7 +21,7 @@ using Xunit;
 /// </summary>
 public sealed class GameRun : IDisposable
 {
-    private readonly WebApplication _server;
+    private WebApplication _server;
     private readonly StringWriter _out = new StringWriter();
     private readonly Commands _commands;
     public readonly string BaseUrl;
@@ -79,6 +79,16 @@ public sealed class GameRun : IDisposable
         Assert.True(WaitFor(" at (4,4)"), Screen);
         // A player waits for the connection before talking or walking.
         Assert.True(WaitFor(() => WebSockets.Instance.IsConnected()));
+    }
+
+    /// <summary>The server stops, dropping its connections.</summary>
+    public void StopServer() => _server.StopAsync().Wait();
+
+    /// <summary>The server is back at the same address with the same state.</summary>
+    public void RestartServer()
+    {
+        _server = ServerApp.Build(BaseUrl, null, State);
+        _server.StartAsync().Wait();
     }
 
     /// <summary>Calls the server stand-in directly, as another player's client would.</summary>

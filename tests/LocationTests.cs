@@ -109,7 +109,7 @@ public class LocationTests
         Assert.True(game.WaitFor(HeroAt(10, 2)), game.Screen);
         Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.X, game.ServerHero.Y) == (10, 2); }));
 
-        game.Do("select AdminPanel/Worlds 1");
+        game.Do("select AdminPanel/Worlds 2");
         Assert.True(game.WaitFor("-- world: Naggaroe's Landing --"), game.Screen);
         Assert.True(game.WaitFor(HeroAt(3, 3)), game.Screen);
         Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.World, game.ServerHero.X, game.ServerHero.Y) == (1, 3, 3); }));

@@ -132,7 +132,10 @@ namespace StandIn
             s_FixedTime += Time.s_DeltaTime;
             Time.s_InFixedUpdate = true;
             for (; s_FixedTime >= Time.fixedDeltaTime; s_FixedTime -= Time.fixedDeltaTime)
+            {
+                Time.s_FixedStepCount++;
                 CallEach(Sorted(), m => m.FixedUpdate);
+            }
             Time.s_InFixedUpdate = false;
 
             // Posted work (web replies) runs where Unity resumes the coroutine that waited for the
