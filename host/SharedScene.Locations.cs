@@ -57,10 +57,11 @@ namespace Host
             bank.AddComponent<BankCtrl>();
 
             // JourneyInfo reads its texts in Awake when a journey is on, so they are set before it
-            // becomes active. The camp button hides during the journey.
+            // becomes active. The minimap and the camp button hide during the journey.
             GameObject journey = Make.Panel("JourneyPanel", ui).gameObject;
             journey.SetActive(false);
-            Make.Set(journey.AddComponent<JourneyInfo>(), ("campStartButton", ui.Find("UIMenu/StartCampButton").gameObject),
+            Make.Set(journey.AddComponent<JourneyInfo>(), ("minimapWrapper", ui.Find("Minimap").gameObject),
+                ("campStartButton", ui.Find("UIMenu/StartCampButton").gameObject),
                 ("journeyMessageText", Make.Text("Message", journey.transform)), ("realTimeText", Make.Text("RealTime", journey.transform)));
             journey.SetActive(true);
         }

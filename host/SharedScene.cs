@@ -75,9 +75,9 @@ namespace Host
             foreach (string slot in new[] { "RightHand", "LeftHand", "Chest", "Head", "Shoulders", "Shins", "Feet", "Palms" })
                 Engine.SetField(equipment, "eqSlot" + slot, equipment.transform.Find(slot).gameObject);
             BuildMenus(ui, heroCtrl, actionMenu);
+            BuildWorldAround(ui, hero.transform);
             AddLocationPanels(ui);
             BuildInventory(ui);
-            BuildWorldAround(ui, hero.transform);
         }
     }
 }

@@ -152,6 +152,7 @@ public class LocationTests
         Assert.True(game.WaitFor("UI/JourneyPanel/Message  \"Destination: Naggaroe's Landing Port<br>Arriving in:"), game.Screen);
         Assert.Contains("UI/WorldName/Text  \"South Yobos → Naggaroes Landing\"", game.Screen);
         Assert.DoesNotContain("StartCampButton", game.Screen);
+        Assert.Null(GameObject.Find("Minimap"));
         lock (game.State) Assert.Equal((70, "journey"), (game.ServerHero.Gold, game.ServerHero.OccupiedWith));
 
         game.Start();
