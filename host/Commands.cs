@@ -177,6 +177,7 @@ namespace Host
                     sb.AppendLine($"{location.type.ToString().ToLowerInvariant()} {location.name} at {Tile(location.transform)}");
                 foreach (Ore ore in Object.FindObjectsOfType<Ore>())
                     sb.AppendLine($"ore {ore.name} at {Tile(ore.transform)}");
+                QuestSigns(sb);
             }
             return sb.ToString();
         }
@@ -191,6 +192,29 @@ namespace Host
                 sb.AppendLine($"light {Decimal(dayNight.GetComponent<Light2D>().intensity)}, vignette {Decimal(vignette.intensity.value)}");
             if (GameObject.Find("Hero Marker") is GameObject marker)
                 sb.AppendLine($"minimap hero marker at ({Decimal(marker.transform.localPosition.x)},{Decimal(marker.transform.localPosition.y)})");
+        }
+
+        /// <summary>
+        /// What quests put in the world: the items to pick up, the marker over a place or an item
+        /// and the icon over an NPC, and the minimap's quest marker (an arrow at its edge when the
+        /// place is farther).
+        /// </summary>
+        private static void QuestSigns(StringBuilder sb)
+        {
+            foreach (GameObject go in Object.FindObjectsOfType<GameObject>())
+            {
+                if (go.name.StartsWith("QuestItem_"))
+                    sb.AppendLine($"quest item {go.name.Substring("QuestItem_".Length)} at {Tile(go.transform)}");
+                else if (go.name.StartsWith("QuestMarker") || go.name == "QuestDialogIcon")
+                {
+                    Transform over = go.transform.parent;
+                    string name = over.GetComponent<NPCdynamic>()?.GetNPCSO()?.name ?? over.name.Replace("QuestItem_", "");
+                    sb.AppendLine($"quest marker over {name} at {Tile(over)}");
+                }
+            }
+            if (GameObject.Find("Quest Marker") is GameObject pointer)
+                sb.AppendLine($"minimap quest {(pointer.GetComponent<Image>().sprite?.name == "QuestArrow" ? "arrow" : "marker")} at " +
+                    $"({Decimal(pointer.transform.localPosition.x)},{Decimal(pointer.transform.localPosition.y)})");
         }
 
         // Adding 0 turns -0 into 0.

@@ -61,7 +61,7 @@ namespace Host
             overlay.tag = "overlay";
             Make.Set(overlay.AddComponent<QuestDialogOverlay>(), ("closeButton", Make.Button("Close", overlay.transform, "Close")));
             GameObject tracked = Make.Ui("TrackedQuest", ui);
-            Make.Set(Make.Obj("Quests", null, typeof(QuestTracker), typeof(InitQuests)).GetComponent<QuestTracker>(),
+            QuestTracker quests = Make.Set(Make.Obj("Quests", null, typeof(QuestTracker), typeof(InitQuests)).GetComponent<QuestTracker>(),
                 ("_popupManager", popups), ("activeQuestWrapper", tracked),
                 ("activeQuestTitle", Make.Text("Title", tracked.transform)), ("activeQuestStepInfo", Make.Text("Step", tracked.transform)));
 
@@ -78,6 +78,7 @@ namespace Host
             BuildWorldAround(ui, hero.transform);
             AddLocationPanels(ui);
             BuildInventory(ui);
+            BuildQuests(ui, quests);
         }
     }
 }

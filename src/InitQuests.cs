@@ -230,11 +230,13 @@ public class InitQuests : MonoBehaviour
         Debug.Log($"[DEBUG] Finished processing {allQuestIds.Length} quests. QuestsToInitialize: {questsToInitialize.Count}, Completed: {_completedQuestIds.Count}");
         
         // This order matters: quests must be active before RestoreTrackedQuest checks
-        // activeQuests, and listeners of OnQuestsInitialized see the finished state.
+        // activeQuests, and listeners of OnQuestsInitialized see the finished state. The saved id
+        // is read first, as adding the first quest in progress tracks that one and saves it.
+        string savedQuestID = PlayerPrefs.GetString("TrackedQuestID", "");
         InitializeQuestsWithProgress(allQuestIds);
 
         // Restore PlayerPrefs tracked quest now that quests are loaded
-        RestoreTrackedQuest();
+        RestoreTrackedQuest(savedQuestID);
 
         // Broadcast event that quests have been initialized from API
         OnQuestsInitialized?.Invoke();
@@ -263,9 +265,8 @@ public class InitQuests : MonoBehaviour
     /// A saved id is dropped from PlayerPrefs when the quest no longer exists or is not active
     /// after the load.
     /// </summary>
-    private void RestoreTrackedQuest()
+    private void RestoreTrackedQuest(string savedQuestID)
     {
-        string savedQuestID = PlayerPrefs.GetString("TrackedQuestID", "");
         if (string.IsNullOrEmpty(savedQuestID))
             return;
 

@@ -270,9 +270,18 @@ public class QuestTracker : MonoBehaviour
         // Delete all instantiated trigger objects (markers, quest triggers)
         foreach (var quest in activeQuests)
         {
+            // The trigger object is the location or NPC itself for Activate steps, so only what the
+            // step put on it goes.
             if (quest.CurrentStepTriggerObject != null)
             {
-                Destroy(quest.CurrentStepTriggerObject);
+                foreach (Transform child in quest.CurrentStepTriggerObject.transform)
+                {
+                    if (child.name.Contains("QuestMarker") || child.name.Contains("QuestTrigger"))
+                    {
+                        Destroy(child.gameObject);
+                    }
+                }
+                quest.CurrentStepTriggerObject.GetComponent<NPCdynamic>()?.HideQuestDialogIcon();
             }
         }
 

@@ -444,8 +444,8 @@ public class WorldProps
     /// </summary>
     [CanBeNull]
     public static GameObject GetLocationBySO(LocationSO prepTarget) {
-        // Build cache on first access
-        if (Instance._cachedLocations == null) {
+        // Build cache on first access, and again once the scene it indexed is gone
+        if (Instance._cachedLocations == null || Instance._cachedLocationsWrapper == null) {
             Instance.BuildLocationCache();
         }
 

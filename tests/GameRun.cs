@@ -79,6 +79,10 @@ public sealed class GameRun : IDisposable
         Assert.True(WaitFor(" at (4,4)"), Screen);
         // A player waits for the connection before talking or walking.
         Assert.True(WaitFor(() => WebSockets.Instance.IsConnected()));
+        // A new hero is told first about the quest NPCs around it.
+        Assert.True(WaitFor("TutorialPopup(Clone)/Title  \"Quests\""), Screen);
+        Do("wait 0", "click OK");
+        Assert.True(WaitFor(() => !Screen.Contains("TutorialPopup")), Screen);
     }
 
     /// <summary>The server stops, dropping its connections.</summary>

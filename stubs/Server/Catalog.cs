@@ -30,7 +30,7 @@ namespace Server
         public int Health, Stamina, Mana;
     }
 
-    public class Catalog
+    public partial class Catalog
     {
         public readonly Dictionary<string, ItemInfo> ItemsByName = new Dictionary<string, ItemInfo>();
         /// <summary>
@@ -95,6 +95,7 @@ namespace Server
                     catalog.Prices[guid] = catalog.Prices.TryGetValue(guid, out int other) ? Math.Min(other, price) : price;
                 }
             }
+            catalog.LoadQuests(resourcesRoot);
             return catalog;
         }
     }

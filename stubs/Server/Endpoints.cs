@@ -91,25 +91,10 @@ namespace Server
                 monstra = new object[0]
             });
 
-            // --- quests ---
-            Get(app, state, "/quest/getAvailableQuestIds", (ctx, hero) => new
-            {
-                success = true,
-                heroData = new { world = hero.World, level = hero.Level, profession_id = 0, strength = 0, intelligence = 0, dexterity = 0, quickness = 0 },
-                questIds = hero.Quests.Select(q => new
-                {
-                    id = q.Id, unity_quest_id = q.QuestId, title = q.Title, status = q.Status,
-                    current_step = q.Step, is_completed = q.Status == "completed", objective_progress = q.ObjectiveProgress
-                }).ToList(),
-                availableCount = hero.Quests.Count(q => q.Status == "available"),
-                inProgressCount = hero.Quests.Count(q => q.Status == "in_progress"),
-                completedCount = hero.Quests.Count(q => q.Status == "completed"),
-                totalCount = hero.Quests.Count
-            });
-
             MapCamping(app, state);
             MapLocations(app, state);
             MapBaggage(app, state);
+            MapQuests(app, state);
         }
 
         /// <summary>
@@ -134,7 +119,8 @@ namespace Server
             {
                 var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
                 if (account == null) return Results.Unauthorized();
-                return Json(answer(ctx, account.Hero));
+                object answered = answer(ctx, account.Hero);
+                return answered as IResult ?? Json(answered);
             }
         }
 

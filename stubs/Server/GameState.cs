@@ -49,7 +49,7 @@ namespace Server
         /// </summary>
         public Dictionary<string, int> Occupations = new Dictionary<string, int>();
         /// <summary>
-        /// The hero's quest progress; none yet.
+        /// The quests the hero took, in progress or completed.
         /// </summary>
         public List<QuestProgress> Quests = new List<QuestProgress>();
 
@@ -80,6 +80,10 @@ namespace Server
         public string Status;
         public int Step;
         public string ObjectiveProgress;
+        /// <summary>
+        /// Whether the items of the step's Bring objectives were taken.
+        /// </summary>
+        public bool Delivered;
     }
 
     public partial class GameState

@@ -260,10 +260,13 @@ namespace UnityEngine
             return body != null && body == b.GetComponentInParent<Rigidbody2D>();
         }
 
-        /// <summary>Calls the message on every MonoBehaviour of the collider's object (disabled ones too, like Unity).</summary>
+        /// <summary>
+        /// Calls the message on every MonoBehaviour of the collider's object (disabled ones too, like
+        /// Unity); an object that was deactivated gets none, only the collider it left.
+        /// </summary>
         private static void Send(Collider2D target, string message, Collider2D other)
         {
-            if (target == null)
+            if (target == null || !target.gameObject.activeInHierarchy)
                 return;
             foreach (MonoBehaviour mb in target.GetComponents<MonoBehaviour>())
             {
