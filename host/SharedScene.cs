@@ -76,6 +76,7 @@ namespace Host
                 Engine.SetField(equipment, "eqSlot" + slot, equipment.transform.Find(slot).gameObject);
             BuildMenus(ui, heroCtrl, actionMenu);
             AddLocationPanels(ui);
+            BuildMining(ui, mines, popups);
         }
     }
 }

@@ -21,6 +21,7 @@ namespace Host
                 ("Old Mine Gate", typeof(Passage), "Passages/Old Mine Gate", 11, 8),
                 ("South Yobos Port", typeof(Port), "Ports/South Yobos Port", 10, 2),
                 ("South Yobos Bank", typeof(Bank), "Banks/South Yobos Bank", 6, 6),
+                ("Yobos Mine Entrance", typeof(Passage), "Passages/Yobos Mine Entrance", 13, 2),
             },
             ["NaggaroesLanding"] = new[]
             {
@@ -29,6 +30,10 @@ namespace Host
                 ("Temple Stairs", typeof(Passage), "Passages/Temple Stairs", 11, 8),
                 ("Naggaroe's Landing Port", typeof(Port), "Ports/Naggaroe's Landing Port", 8, 2),
                 ("Naggaroe's Landing Bank", typeof(Bank), "Banks/Naggaroe's Landing Bank", 6, 6),
+            },
+            ["YobosMine"] = new[]
+            {
+                ("%Exit Mine Exit", typeof(Passage), "Passages/Mine Exit", 3, 3),
             },
         };
 

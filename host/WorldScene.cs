@@ -46,6 +46,7 @@ namespace Host
             GameObject locations = Make.Obj("LocationsWrapper");
             locations.tag = "LocationsWrapper";
             AddLocations(config, locations.transform);
+            AddMines(config, world.GetComponent<World>(), locations.transform);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));

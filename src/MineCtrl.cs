@@ -163,6 +163,7 @@ public class MineCtrl : MonoBehaviour {
 
     private void areaMineEntered(MineSO mineInfo) {
         _isAreaMine = true;
+        _isSpotMine = false;
         EnterMine(mineInfo, "areaMineEntered");
     }
 

@@ -103,7 +103,7 @@ public class LocationTests
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
         game.Do("key A");
-        Assert.Contains("AdminPanel/Locations  [dropdown 0] --- choose --- | %Exit Road to Naggaroe's Landing | Hidden Path | Old Mine Gate | South Yobos Port | South Yobos Bank", game.Screen);
+        Assert.Contains("AdminPanel/Locations  [dropdown 0] --- choose --- | %Exit Road to Naggaroe's Landing | Hidden Path | Old Mine Gate | South Yobos Port | South Yobos Bank | Yobos Mine Entrance | Copper Pit | Iron Vein", game.Screen);
 
         game.Do("select AdminPanel/Locations 4");
         Assert.True(game.WaitFor(HeroAt(10, 2)), game.Screen);

@@ -32,7 +32,7 @@ public class MenuTests
             Assert.DoesNotContain(panel, screen);
 
         game.Do("click MenuButton", "click MaeteriaMedallions");
-        Assert.Contains("MMPanel/MMAmount  \"Your MM: 0\"", game.Screen);
+        Assert.Contains("MMPanel/MMAmount  \"Your MM: 20\"", game.Screen);
         Assert.DoesNotContain("MenuPanel", game.Screen);
         game.Do("click MMPanel/Top Bar/CloseButton", "click Calendar");
         Assert.Contains("MenuPanel/Options", game.Screen);

@@ -109,6 +109,7 @@ namespace Server
 
             MapCamping(app, state);
             MapLocations(app, state);
+            MapMining(app, state);
         }
 
         /// <summary>

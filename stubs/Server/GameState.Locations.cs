@@ -55,6 +55,8 @@ namespace Server
             ("Passages/Hidden Path", 4, 9, 5),
             ("Passages/Old Mine Gate", 4, 11, 8),
             ("Ports/South Yobos Port", 4, 10, 2),
+            ("Passages/Yobos Mine Entrance", 4, 13, 2),
+            ("Passages/Mine Exit", 5, 3, 3),
             ("Passages/Road to South Yobos", 1, 3, 3),
             ("Passages/Cliff Path", 1, 9, 5),
             ("Passages/Temple Stairs", 1, 11, 8),

@@ -23,9 +23,9 @@ namespace Server
         public int Experience;
         public int XpForNextLevel = 100;
         public int SkillPoints;
-        public int WisdomPoints;
+        public int WisdomPoints = 3;
         public int Gold = 100;
-        public int MM;
+        public int MM = 20;
         public int World = GameState.StartWorld;
         public int X = GameState.StartX;
         public int Y = GameState.StartY;
