@@ -9,6 +9,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
@@ -41,6 +43,7 @@ namespace Host
                     case "wait": Engine.RunFor(Number(rest)); break;
                     case "click": Act.Click(Find(rest)); break;
                     case "rclick": Act.Click(Find(rest), PointerEventData.InputButton.Right); break;
+                    case "hover": Act.Hover(Find(rest)); break;
                     case "type":
                         string[] typed = rest.Split(' ', 2);
                         Act.Type(Find(typed[0]), typed.Length > 1 ? typed[1] : "");
@@ -84,7 +87,8 @@ namespace Host
         }
 
         /// <summary>
-        /// The active object with that name, or the one whose path ends with "A/B/C".
+        /// The active object with that name, or the one whose path ends with "A/B/C". A name may
+        /// also be the picture an object shows (e.g. an item slot's "Bread").
         /// </summary>
         public static GameObject Find(string path)
         {
@@ -95,7 +99,7 @@ namespace Host
                 if (!Visible(t)) continue;
                 Transform node = t;
                 int i = wanted.Length - 1;
-                while (i >= 0 && node != null && node.name == wanted[i])
+                while (i >= 0 && node != null && (node.name == wanted[i] || Picture(node) == wanted[i]))
                 {
                     node = node.parent;
                     i--;
@@ -108,6 +112,23 @@ namespace Host
         private static string PathOf(Transform t)
         {
             return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        }
+
+        /// <summary>The path with each sibling's place, so that objects of one name stay apart, each with its children.</summary>
+        private static string OrderOf(Transform t)
+        {
+            string own = t.name;
+            if (t.parent == null) return own;
+            for (int i = 0; i < t.parent.childCount; i++)
+                if (t.parent.GetChild(i) == t) own += "\u0001" + i.ToString("D4");
+            return OrderOf(t.parent) + "/" + own;
+        }
+
+        /// <summary>The name of the picture an Image shows, or null.</summary>
+        private static string Picture(Transform t)
+        {
+            Image image = t.GetComponent<Image>();
+            return image != null && image.sprite != null ? image.sprite.name : null;
         }
 
         /// <summary>Active and not inside a faded-out CanvasGroup.</summary>
@@ -130,7 +151,7 @@ namespace Host
             StringBuilder sb = new StringBuilder();
             List<Transform> all = Object.FindObjectsOfType<GameObject>().Select(go => go.transform)
                 .Where(t => t is RectTransform && Visible(t))
-                .OrderBy(PathOf, StringComparer.Ordinal).ToList();
+                .OrderBy(OrderOf, StringComparer.Ordinal).ToList();
             foreach (Transform t in all)
             {
                 string shown = Describe(t);
@@ -144,7 +165,8 @@ namespace Host
                 sb.AppendLine($"-- world: {world?.GetWorldName() ?? SceneManagerName()} --");
                 HeroFullData data = HeroStats.Instance.GetData();
                 sb.AppendLine($"hero {HeroStats.Instance.GetName()} at {Tile(hero.transform)}, {hero.GetComponent<Hero>().GetState()}, " +
-                    $"health {data.health}, stamina {data.stamina}");
+                    $"health {data.health}, stamina {data.stamina}, gold {data.gold}");
+                Surroundings(sb);
                 foreach (HeroDynamic other in Object.FindObjectsOfType<HeroDynamic>())
                     sb.AppendLine($"other hero {other.GetText()} at {Tile(other.transform)}, {other.GetState()}");
                 foreach (NPCdynamic npc in Object.FindObjectsOfType<NPCdynamic>())
@@ -159,6 +181,21 @@ namespace Host
             return sb.ToString();
         }
 
+        /// <summary>What is heard and lit around the hero: the music, the light and the minimap's hero marker.</summary>
+        private static void Surroundings(StringBuilder sb)
+        {
+            if (Object.FindObjectOfType<WorldMusic>()?.GetComponent<AudioSource>() is AudioSource song)
+                sb.AppendLine($"music {song.clip?.name ?? "none"} {(song.isPlaying ? "playing" : "stopped")} at volume {Decimal(song.volume)}");
+            if (Object.FindObjectOfType<DayNight>() is DayNight dayNight
+                && dayNight.GetComponent<Volume>().profile.TryGet(out Vignette vignette))
+                sb.AppendLine($"light {Decimal(dayNight.GetComponent<Light2D>().intensity)}, vignette {Decimal(vignette.intensity.value)}");
+            if (GameObject.Find("Hero Marker") is GameObject marker)
+                sb.AppendLine($"minimap hero marker at ({Decimal(marker.transform.localPosition.x)},{Decimal(marker.transform.localPosition.y)})");
+        }
+
+        // Adding 0 turns -0 into 0.
+        private static string Decimal(float value) => (value + 0f).ToString("0.##", CultureInfo.InvariantCulture);
+
         private static string SceneManagerName() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
         private static string Tile(Transform t)
@@ -166,7 +203,16 @@ namespace Host
             return $"({Mathf.RoundToInt(t.position.x)},{Mathf.RoundToInt(t.position.y)})";
         }
 
+        /// <summary>What the object shows, led by its picture if it has one.</summary>
         private static string Describe(Transform t)
+        {
+            string shown = Shows(t);
+            string picture = Picture(t);
+            if (picture == null) return shown;
+            return $"[image {picture}]" + (shown != null ? " " + shown : "");
+        }
+
+        private static string Shows(Transform t)
         {
             GameObject go = t.gameObject;
             if (go.GetComponent<Button>() is Button button)

@@ -18,7 +18,7 @@ namespace Host
             ["SouthYobos"] = new[]
             {
                 ("Copper Pit", typeof(AreaMine), 18, 14, 20, 16),
-                ("Iron Vein", typeof(SpotMine), 14, 10, 14, 10),
+                ("Ruby Vein", typeof(SpotMine), 14, 10, 14, 10),
             },
         };
 

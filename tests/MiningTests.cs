@@ -114,11 +114,11 @@ public class MiningTests
     {
         using GameRun game = new GameRun();
         PlayAt(game, 14, 8);
-        string vein = Resources.Load<MineSO>("ScriptableObjects/Locations/Mines/Iron Vein").guid;
+        string vein = Resources.Load<MineSO>("ScriptableObjects/Locations/Mines/Ruby Vein").guid;
 
         WalkTo(game, 14, 10);
         Assert.True(game.WaitFor("UI/MineStatus/Progress/Text  \"Mined 0 / 3\""), game.Screen);
-        Assert.Contains("UI/MineStatus/Title  \"Iron Vein\"", game.Screen);
+        Assert.Contains("UI/MineStatus/Title  \"Ruby Vein\"", game.Screen);
         game.Do("click MineButton");
         Assert.True(game.WaitFor(() => Left(game, vein) == 2), game.Screen);
         Assert.True(game.WaitFor("UI/MineStatus/Progress/Text  \"Mined 1 / 3\""), game.Screen);

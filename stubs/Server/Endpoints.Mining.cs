@@ -37,7 +37,7 @@ namespace Server
                 var ores = Mines.Of(hero, mine);
                 var ore = ores.Ores.FirstOrDefault(o => hero.World == mine.World && o.X == hero.X && o.Y == hero.Y);
                 var tool = hero.Items.FirstOrDefault(i => i.ItemGuid == mine.ToolGuid && (i.Durability ?? 1) > 0);
-                string refusal = tool == null ? $"You need a {state.Catalog.ItemsByName.Values.First(i => i.Guid == mine.ToolGuid).Name}."
+                string refusal = tool == null ? $"You need a {state.Catalog.ItemByGuid(mine.ToolGuid).Name}."
                     : hero.Stamina < MiningStamina ? "You are too tired to mine."
                     : hero.BaggageTaken >= hero.BaggageMax + hero.BaggageExtra ? "Your baggage is full."
                     : ores.Ores.Count == 0 ? "The mine is exhausted."
@@ -46,14 +46,15 @@ namespace Server
 
                 ores.Ores.Remove(ore);
                 if (ores.Ores.Count == 0) ores.Timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + mine.RegenMinutes * 60;
-                var (stack, isNew) = state.AddItem(hero, ore.ItemGuid, 1);
+                bool newStack = !hero.Items.Any(i => i.ItemGuid == ore.ItemGuid);
+                state.AddItem(hero, state.Catalog.ItemByGuid(ore.ItemGuid), 1);
                 var changes = new Dictionary<string, int> { [ore.ItemGuid] = 1 };
                 hero.Stamina -= MiningStamina;
                 bool consumed = tool.Durability != null && --tool.Durability == 0;
                 if (consumed)
                 {
                     tool.Durability = mine.ToolDurability;
-                    if (--tool.Quantity == 0) hero.Items.Remove(tool);
+                    GameState.TakeItem(hero, tool, 1);
                     changes[mine.ToolGuid] = -1;
                 }
                 object levelUp = null;
@@ -70,7 +71,7 @@ namespace Server
                     minedOre = new { id = ore.ItemGuid, amount = 1, minedInFull = true },
                     mineStatus = Status(ores), heroData = MiningData(hero, mine),
                     expGained = MiningExperience, staminaUsed = MiningStamina,
-                    inventoryChanges = changes, minedOreHeroItem = isNew ? GameState.Item(hero, stack) : null,
+                    inventoryChanges = changes, minedOreHeroItem = newStack ? GameState.Item(hero, hero.Items.Last(i => i.ItemGuid == ore.ItemGuid)) : null,
                     toolUsageInfo = new { toolConsumed = consumed, durabilityRemaining = consumed ? 0 : tool.Durability ?? 0 },
                     occupationLevelUp = levelUp
                 };

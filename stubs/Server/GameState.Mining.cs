@@ -58,7 +58,7 @@ namespace Server
         {
             ("Yobos Mine", 5, 6, 2, 11, 4),
             ("Copper Pit", 4, 18, 14, 20, 16),
-            ("Iron Vein", 4, 14, 10, 14, 10),
+            ("Ruby Vein", 4, 14, 10, 14, 10),
         };
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace Server
                     RegenMinutes = json.GetProperty("regenTimeMinutes").GetInt32()
                 };
                 mine.OccupationName = mines.Occupations[mine.OccupationGuid];
-                mine.ToolDurability = catalog.ItemsByName.Values.First(i => i.Guid == mine.ToolGuid).Durability;
+                mine.ToolDurability = catalog.ItemByGuid(mine.ToolGuid).Durability;
                 foreach (var ore in json.GetProperty("ores").EnumerateArray())
                     mine.Ores.Add((GuidOf(ore.GetProperty("ore")), ore.GetProperty("probability").GetInt32()));
                 foreach (var level in json.GetProperty("occupationLevels").EnumerateArray())
@@ -141,26 +141,6 @@ namespace Server
                 state.Ores.Add(new OreSpot { ItemGuid = item, X = x, Y = y });
             }
             return state;
-        }
-    }
-
-    public partial class GameState
-    {
-        /// <summary>
-        /// Puts the items on the hero's stack of that item, or on a new stack; true when new.
-        /// </summary>
-        public (HeroItem stack, bool isNew) AddItem(Hero hero, string itemGuid, int quantity)
-        {
-            var stack = hero.Items.FirstOrDefault(i => i.ItemGuid == itemGuid);
-            if (stack != null)
-            {
-                stack.Quantity += quantity;
-                return (stack, false);
-            }
-            var durability = Catalog.ItemsByName.Values.First(i => i.Guid == itemGuid).Durability;
-            stack = new HeroItem { Id = nextHeroItemId++, ItemGuid = itemGuid, Quantity = quantity, Durability = durability };
-            hero.Items.Add(stack);
-            return (stack, true);
         }
     }
 }
