@@ -169,9 +169,7 @@ public class ProdQueue : MonoBehaviour
                     // initializeSlot gives index 2, the third position.
                     prodQueueSlot.transform.SetSiblingIndex(_totalSlots - _freeSlots - 1);
                     Debug.Log("Adding occupation EXP: "+prodLineSlot.prodLine.occupationExp);
-                    // The event is invoked without a null check, so at least one subscriber must
-                    // be attached before production starts.
-                    OnProductionStarted(prodStartResponse, prodLineSlot.prodLine.occupationExp);
+                    OnProductionStarted?.Invoke(prodStartResponse, prodLineSlot.prodLine.occupationExp);
                     Debug.Log("Adding hero EXP: " + prodLineSlot.prodLine.heroExp);
                     HeroStats.Instance.AddExp(prodLineSlot.prodLine.heroExp);
                     HeroStats.Instance.updateNumericStat("baggage_taken",prodStartResponse.baggage_taken);

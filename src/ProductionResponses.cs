@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// An item being produced. id is the production's id (produced_item_id in requests) and
 /// ready_in_seconds the time left, zero or less when it is ready.
@@ -37,4 +39,14 @@ public class CollectProducedResponse
     public int baggage_taken;
     public HeroItem heroItem;
     public string message;
+}
+
+/// <summary>
+/// Reply of GET /production/production-queue: the hero's queue and how many entries it can hold.
+/// </summary>
+[System.Serializable]
+public class ProdQueueResponse
+{
+    public List<ProdQueueItem> queue;
+    public int queue_capacity;
 }
