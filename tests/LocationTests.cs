@@ -109,7 +109,7 @@ public class LocationTests
         Assert.True(game.WaitFor(HeroAt(10, 2)), game.Screen);
         Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.X, game.ServerHero.Y) == (10, 2); }));
 
-        game.Do("select AdminPanel/Worlds 1");
+        game.Do("select AdminPanel/Worlds 2");
         Assert.True(game.WaitFor("-- world: Naggaroe's Landing --"), game.Screen);
         Assert.True(game.WaitFor(HeroAt(3, 3)), game.Screen);
         Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.World, game.ServerHero.X, game.ServerHero.Y) == (1, 3, 3); }));
@@ -152,6 +152,7 @@ public class LocationTests
         Assert.True(game.WaitFor("UI/JourneyPanel/Message  \"Destination: Naggaroe's Landing Port<br>Arriving in:"), game.Screen);
         Assert.Contains("UI/WorldName/Text  \"South Yobos → Naggaroes Landing\"", game.Screen);
         Assert.DoesNotContain("StartCampButton", game.Screen);
+        Assert.Null(GameObject.Find("Minimap"));
         lock (game.State) Assert.Equal((70, "journey"), (game.ServerHero.Gold, game.ServerHero.OccupiedWith));
 
         game.Start();
