@@ -78,6 +78,7 @@ namespace Host
             BuildWorldAround(ui, hero.transform);
             AddLocationPanels(ui);
             BuildInventory(ui);
+            BuildProduction(ui);
         }
     }
 }
