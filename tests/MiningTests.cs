@@ -161,7 +161,10 @@ public class MiningTests
     public void AnEmptiedMineCountsDownAndYesRegeneratesItForTheMM()
     {
         using GameRun game = new GameRun();
-        PlayAt(game, 19, 15);
+        game.EnterWorldAsGuest();
+        // The hero bought MM outside the game.
+        lock (game.State) (game.ServerHero.X, game.ServerHero.Y, game.ServerHero.MM) = (19, 15, 20);
+        Play(game, 19, 15);
         Ores(game, CopperPit);
         for (int i = 0; i < 3; i++) MineNext(game, CopperPit);
 
@@ -188,9 +191,7 @@ public class MiningTests
     public void WithTooLittleMMTheShopOpensTheMMPanelAndOnceTheTimeIsUpTheFreeButtonRegenerates()
     {
         using GameRun game = new GameRun();
-        game.EnterWorldAsGuest();
-        lock (game.State) (game.ServerHero.X, game.ServerHero.Y, game.ServerHero.MM) = (19, 15, 5);
-        Play(game, 19, 15);
+        PlayAt(game, 19, 15);
         Ores(game, CopperPit);
         for (int i = 0; i < 3; i++) MineNext(game, CopperPit);
         Assert.True(game.WaitFor("AllCollected/RegenerateOresForMM"), game.Screen);
@@ -199,7 +200,7 @@ public class MiningTests
         game.Do("click RegenerateOresForMM");
         Assert.True(game.WaitFor("UI/ActionSmallPopup(Clone)/Title  \"Not enough MM\""), game.Screen);
         game.Do("click Action");
-        Assert.True(game.WaitFor("UI/MMPanel/MMAmount  \"Your MM: 5\""), game.Screen);
+        Assert.True(game.WaitFor("UI/MMPanel/MMAmount  \"Your MM: 0\""), game.Screen);
 
         // Ten minutes pass.
         lock (game.State) game.ServerHero.Mines[CopperPit].Timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 1;
@@ -207,7 +208,7 @@ public class MiningTests
         Assert.True(game.WaitFor("UI/MineStatus/AllCollected/NewAvailableIn  \"Click here to re-generate resources...\""), game.Screen);
         game.Do("click RegenerateOres");
         Assert.True(game.WaitFor("UI/MineStatus/Progress/Text  \"Mined 0 / 3\""), game.Screen);
-        lock (game.State) Assert.Equal((3, 5), (game.ServerHero.Mines[CopperPit].Ores.Count, game.ServerHero.MM));
+        lock (game.State) Assert.Equal((3, 0), (game.ServerHero.Mines[CopperPit].Ores.Count, game.ServerHero.MM));
     }
 
     [Fact]

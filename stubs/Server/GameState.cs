@@ -25,7 +25,7 @@ namespace Server
         public int SkillPoints;
         public int WisdomPoints = 3;
         public int Gold = 100;
-        public int MM = 20;
+        public int MM;
         public int World = GameState.StartWorld;
         public int X = GameState.StartX;
         public int Y = GameState.StartY;
