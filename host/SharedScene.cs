@@ -79,6 +79,7 @@ namespace Host
             AddLocationPanels(ui);
             BuildInventory(ui);
             BuildProduction(ui);
+            BuildMining(ui, mines, popups);
         }
     }
 }

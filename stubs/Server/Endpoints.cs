@@ -111,6 +111,7 @@ namespace Server
             MapLocations(app, state);
             MapBaggage(app, state);
             MapProduction(app, state);
+            MapMining(app, state);
         }
 
         /// <summary>
