@@ -36,7 +36,7 @@ namespace Server
                         ? "You don't have the ingredients." : null;
                 if (refusal != null) return new { success = false, message = refusal };
                 var production = state.StartProduction(hero, line);
-                hero.Experience += line.HeroExp;
+                hero.GainExperience(line.HeroExp);
                 return new { success = true, message = "", producedItem = QueueItem(production), baggage_taken = hero.BaggageTaken };
             });
 
