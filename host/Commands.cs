@@ -147,10 +147,12 @@ namespace Host
                     $"health {data.health}, stamina {data.stamina}");
                 foreach (HeroDynamic other in Object.FindObjectsOfType<HeroDynamic>())
                     sb.AppendLine($"other hero {other.GetText()} at {Tile(other.transform)}, {other.GetState()}");
-                foreach (NPCdynamic npc in Object.FindObjectsOfType<NPCdynamic>())
-                    sb.AppendLine($"npc {npc.name} at {Tile(npc.transform)}");
-                foreach (MonstrumDynamic monstrum in Object.FindObjectsOfType<MonstrumDynamic>())
-                    sb.AppendLine($"monstrum {monstrum.name} at {Tile(monstrum.transform)}");
+                // NPCs out of sight (killed, or inside a building) are not listed.
+                foreach (Character npc in Object.FindObjectsOfType<Character>().Where(c => !(c is Hero) && !(c is HeroDynamic)))
+                {
+                    if (npc.spriteRenderer == null || npc.spriteRenderer.enabled)
+                        sb.AppendLine($"{(npc is MonstrumDynamic ? "monstrum" : "npc")} {npc.name} at {Tile(npc.transform)}, {npc.GetState()}");
+                }
                 foreach (Location location in Object.FindObjectsOfType<Location>())
                     sb.AppendLine($"{location.type.ToString().ToLowerInvariant()} {location.name} at {Tile(location.transform)}");
                 foreach (Ore ore in Object.FindObjectsOfType<Ore>())

@@ -1,6 +1,7 @@
 // The host: plays Unity's part for the game's scripts (see README).
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Threading;
 using StandIn;
 using UnityEngine.SceneManagement;
@@ -16,6 +17,8 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            // Files the game reads by relative path (e.g. Assets/AccessiblePositions) lie beside the binaries.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Scenes.Register();
             SceneManager.LoadScene(Scenes.Welcome);
             Engine.Step();

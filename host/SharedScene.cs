@@ -48,8 +48,9 @@ namespace Host
                 ("_mineCtrl", mines), ("_NPCCtrl", npcs), ("_actionMenu", actionMenu),
                 ("_popupManager", popups), ("_enterLocationPrompt", prompt));
             BuildHeroArt(heroCtrl);
+            BuildFights(ui, npcs);
 
-            HeroDynamic otherHero = Make.Prefab("OtherHero", typeof(HeroDynamic)).GetComponent<HeroDynamic>();
+            HeroDynamic otherHero = Make.Prefab("OtherHero", typeof(HeroDynamic), typeof(BoxCollider2D)).GetComponent<HeroDynamic>();
             Make.Set(otherHero, ("heroName", Make.Text("Name", otherHero.transform)));
             Make.Set(Make.Obj("OtherHeroes", null, typeof(HeroesCtrl)).GetComponent<HeroesCtrl>(),
                 ("_myHero", heroCtrl), ("_heroDynamicPrefab", otherHero));

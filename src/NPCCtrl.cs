@@ -837,6 +837,7 @@ public class NPCCtrl : MonoBehaviour {
         .Catch(err =>
         {
             Debug.Log(err.Message);
+            AbortFight("Fight cancelled (target no longer available)");
         });
     }
 

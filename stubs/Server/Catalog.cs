@@ -20,7 +20,7 @@ namespace Server
         public int? Durability;
     }
 
-    public class Catalog
+    public partial class Catalog
     {
         public readonly Dictionary<string, ItemInfo> ItemsByName = new Dictionary<string, ItemInfo>();
 
@@ -43,6 +43,7 @@ namespace Server
                 }
                 catalog.ItemsByName.Add(item.Name, item);
             }
+            catalog.LoadNpcs(resourcesRoot);
             return catalog;
         }
     }

@@ -82,15 +82,6 @@ namespace Server
             // --- baggage ---
             Get(app, state, "/baggage/info", (ctx, hero) => hero.Items.Select(i => GameState.Item(hero, i)).ToList());
 
-            // --- map ---
-            // No NPC data yet: every world has no NPCs and no monstra.
-            Get(app, state, "/map/loadNpcs", (ctx, hero) => new
-            {
-                success = true,
-                npcs = new object[0],
-                monstra = new object[0]
-            });
-
             // --- quests ---
             Get(app, state, "/quest/getAvailableQuestIds", (ctx, hero) => new
             {
@@ -108,6 +99,7 @@ namespace Server
             });
 
             MapCamping(app, state);
+            MapFights(app, state, hub);
         }
 
         /// <summary>

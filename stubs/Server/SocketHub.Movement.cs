@@ -26,6 +26,7 @@ namespace Server
                     startX = data.GetProperty("startX").GetInt32(),
                     startY = data.GetProperty("startY").GetInt32()
                 };
+                conn.Hero.PathEnd = PathEnd(data.GetProperty("startX").GetInt32(), data.GetProperty("startY").GetInt32(), data.GetProperty("path").GetString());
             }
             await Send(others, "hero_new_path", path);
         }
@@ -56,6 +57,7 @@ namespace Server
                 }
             }
             if (refusal != null) await Send(new List<Connection> { conn }, "hero_update_position", refusal);
+            else AttackIfNextToAggressiveNpc(conn.Hero);
         }
     }
 }

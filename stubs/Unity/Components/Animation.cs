@@ -76,7 +76,12 @@ namespace UnityEngine
             }
         }
 
-        public void Play(string stateName) => Play(stateName, -1, 0f);
+        /// <summary>Without a time, the state already playing goes on; another one starts from its beginning.</summary>
+        public void Play(string stateName)
+        {
+            if (m_State != stateName)
+                Play(stateName, -1, 0f);
+        }
 
         public void Play(string stateName, int layer, float normalizedTime)
         {

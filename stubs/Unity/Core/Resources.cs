@@ -120,7 +120,7 @@ namespace UnityEngine
 
         /// <summary>An asset field's value: a ScriptableObject of the game is another asset's path; a GameObject is a
         /// name, or {"name": ..., "components": [...]}, giving a placeholder prefab; a component is a placeholder
-        /// prefab's component; anything else (art) is a blank object with that name.</summary>
+        /// prefab's component; anything else (art) is a blank object with that name (or {"name": ..., fields}).</summary>
         private static Object Resolve(JToken token, Type type)
         {
             if (token.Type == JTokenType.Null)
@@ -139,8 +139,19 @@ namespace UnityEngine
             if (type == typeof(GameObject))
             {
                 if (token is JObject shape)
-                    placeholder = Engine.Prefab((string)shape["name"],
-                        (shape["components"] ?? new JArray()).Select(c => FindType((string)c)).Where(t => t != null).ToArray());
+                {
+                    placeholder = Engine.Prefab((string)shape["name"]);
+                    // A component is its class name, or {"script": class name, field: value, ...}.
+                    foreach (JToken c in shape["components"] ?? new JArray())
+                    {
+                        Type componentType = FindType(c is JObject values ? (string)values["script"] : (string)c);
+                        if (componentType == null)
+                            continue;
+                        Component component = ((GameObject)placeholder).AddComponent(componentType);
+                        if (c is JObject fields)
+                            Populate(fields, component);
+                    }
+                }
                 else
                     placeholder = Engine.Prefab((string)token);
             }
@@ -148,11 +159,20 @@ namespace UnityEngine
                 placeholder = Engine.Prefab((string)token, type).GetComponent(type);
             else if (!type.IsAbstract)
             {
+                // Art is its name, or {"name": name, field: value, ...} (e.g. an animator controller's clips).
                 placeholder = (Object)UnitySerialization.New(type);
                 UnitySerialization.FillDefaults(placeholder);
-                placeholder.name = (string)token;
+                if (token is JObject fields)
+                    Populate(fields, placeholder);
+                placeholder.name = token is JObject named ? (string)named["name"] : (string)token;
             }
             return s_Placeholders[key] = placeholder;
+        }
+
+        private static void Populate(JObject fields, object target)
+        {
+            using (JsonReader reader = fields.CreateReader())
+                s_Serializer.Populate(reader, target);
         }
 
         private sealed class ReferenceConverter : JsonConverter
