@@ -45,9 +45,12 @@ namespace Host
 
             GameObject locations = Make.Obj("LocationsWrapper");
             locations.tag = "LocationsWrapper";
+            AddLocations(config, locations.transform);
+            AddShop(config, locations.transform);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));
+            BuildEffects(config);
             BuildNPCs(config, world.GetComponent<World>());
         }
     }

@@ -74,13 +74,17 @@ public class FightTests
     {
         using GameRun game = new GameRun();
         ClearNpcs(game);
-        Npc rat = Place(game, "Rat", 8, 3);
+        Npc rat = Place(game, "Rat", 14, 24);
         game.EnterWorldAsGuest();
+        // The hero walked there earlier.
+        lock (game.State) (game.ServerHero.X, game.ServerHero.Y) = (10, 24);
+        game.Start();
+        game.Do("click Play");
 
-        Assert.True(game.WaitFor("npc Rat at (8,3), idle"), game.Screen);
+        Assert.True(game.WaitFor("npc Rat at (14,24), idle"), game.Screen);
         Assert.Contains("monstrum Troll at (24,24), idle", game.Screen);
         lock (game.State) rat.NextMoveAt = DateTime.MinValue;
-        Assert.True(game.WaitFor(() => { lock (game.State) return (rat.X, rat.Y) != (8, 3); }), game.Screen);
+        Assert.True(game.WaitFor(() => { lock (game.State) return (rat.X, rat.Y) != (14, 24); }), game.Screen);
         Assert.True(game.WaitFor($"npc Rat at ({rat.X},{rat.Y}), idle"), game.Screen);
 
         // Further than beside the hero, it is walked to.
@@ -115,7 +119,7 @@ public class FightTests
         }
 
         Assert.Equal("Rat", killed?.name);
-        Assert.DoesNotContain("npc Rat", game.Screen);
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("npc Rat")), game.Screen);
         Server.Hero hero = game.ServerHero;
         Assert.Contains($" at (4,4), idle, health {hero.Health}, stamina {hero.Stamina}", game.Screen);
         Assert.Equal(10, hero.Experience);
@@ -141,7 +145,7 @@ public class FightTests
 
         game.Do("tap 5 4");
 
-        Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Defeated!\""), game.Screen + string.Join("\n", game.Errors));
+        Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Defeated!\""), game.Screen);
         Assert.True(game.WaitFor(" at (4,4), dead, health 0"), game.Screen);
         Assert.NotNull(GameObject.Find("StatusAnimation_Dead"));
         Assert.Contains("npc Goblin at (5,4), idle", game.Screen);
@@ -287,11 +291,12 @@ public class FightTests
 
         game.Do("tap 3 4");
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Victory! +10 XP\""), game.Screen);
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("npc Rat at (3,4)")), game.Screen);
         string file = Path.GetFileName(Directory.GetFiles(game.DataDir, "last_npc_fight_*.json").Single());
         Assert.Contains("\"winner\":\"attacker\"", File.ReadAllText(Path.Combine(game.DataDir, file)));
         (int health, int stamina) before = (game.ServerHero.Health, game.ServerHero.Stamina);
 
-        game.Do("set NPCCtrl.useLocalFightJson true", "set NPCCtrl.localFightJsonFilename " + file, "tap 5 4");
+        game.Do("click OK", "set NPCCtrl.useLocalFightJson true", "set NPCCtrl.localFightJsonFilename " + file, "tap 5 4");
 
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"[DEBUG] Victory! (NPC will respawn in 3 seconds)\""), game.Screen);
         Assert.Equal(before, (game.ServerHero.Health, game.ServerHero.Stamina));
@@ -299,16 +304,24 @@ public class FightTests
         Assert.Single(Directory.GetFiles(game.DataDir, "last_npc_fight_*.json"));
     }
 
+    /// <summary>The game time began that many game minutes (real seconds) ago.</summary>
+    private static void StartClock(GameRun game, int minutesAgo)
+    {
+        lock (game.State) game.State.StartTime = DateTime.UtcNow.AddSeconds(-minutesAgo);
+    }
+
     [Fact]
-    public void CasualNpcsAndAnimalsAppearAndStrollBetweenTheirTargets()
+    public void CasualNpcsAndAnimalsAppearAndStrollBetweenTheirTargetsByDay()
     {
         using GameRun game = new GameRun();
+        StartClock(game, 12 * 60);
         game.EnterWorldAsGuest();
         Assert.True(game.WaitFor(() => UnityEngine.Object.FindObjectsOfType<CasualNPCBehaviour>().Length >= 8), game.Screen);
         Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<AnimalBehaviour>().Length);
 
         Vector2Int Tile(Component c) => new Vector2Int(Mathf.RoundToInt(c.transform.position.x), Mathf.RoundToInt(c.transform.position.y));
-        Vector2Int[] targets = WorldScene.MovementGraph.Concat(WorldScene.NPCPassages).ToArray();
+        Vector2Int[] targets = NPCPathFinderMenager.Instance.GetNPCTargets().ToArray();
+        Assert.Contains(WorldScene.NPCPassages[0], targets);
         NPCdynamic stroller = null;
         // One on its way from one target to another, further from any than a step aside.
         Assert.True(game.WaitFor(() => (stroller = UnityEngine.Object.FindObjectsOfType<CasualNPCBehaviour>().Select(c => c.GetComponent<NPCdynamic>())
@@ -316,5 +329,19 @@ public class FightTests
         Assert.True(game.WaitFor(() => !stroller.IsMoving(), 30), game.Screen);
         Assert.Contains(Tile(stroller), targets);
         Assert.Empty(game.Errors);
+    }
+
+    [Fact]
+    public void TheBlacksmithGoesToWorkAtSeven()
+    {
+        using GameRun game = new GameRun();
+        StartClock(game, 6 * 60 + 56);
+        game.EnterWorldAsGuest();
+        Blacksmith blacksmith = UnityEngine.Object.FindObjectOfType<Blacksmith>();
+        Assert.Contains($"npc Blacksmith at ({WorldScene.BlacksmithHut.x},{WorldScene.BlacksmithHut.y}), idle", game.Screen);
+
+        Assert.True(game.WaitFor($"npc Blacksmith at ({WorldScene.BlacksmithWork.x},{WorldScene.BlacksmithWork.y}), idle"), game.Screen);
+        Assert.True(game.WaitFor(() => blacksmith.animator.GetCurrentAnimatorStateInfo(0).IsName("Working")), game.Screen);
+        Assert.True(UnityEngine.Object.FindObjectOfType<DayNight>().GetHours() >= 7);
     }
 }
