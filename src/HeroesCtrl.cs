@@ -99,7 +99,7 @@ public class HeroesCtrl : MonoBehaviour
 
     private void Start()
     {
-        LoadActiveHeroes();
+        Initialize();
     }
 
     /// <summary>

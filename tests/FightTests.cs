@@ -230,6 +230,9 @@ public class FightTests
         game.EnterWorldAsGuest();
         Assert.True(game.WaitFor("other hero Arwen, Elf, lvl 1 at (6,4), idle"), game.Screen);
         lock (game.State) game.ServerHero.Level = 10;
+        // The player left for the menu and came back.
+        game.Do("key M", "click QuitToMenu", "click Play");
+        Assert.True(game.WaitFor("other hero Arwen, Elf, lvl 1 at (6,4), idle"), game.Screen);
         Task<string> arwenSees = Receive(socket, "pvp_fight_result");
 
         game.Do("rtap 6 4");
