@@ -101,6 +101,7 @@ namespace Server
             MapCamping(app, state);
             MapLocations(app, state);
             MapBaggage(app, state);
+            MapProduction(app, state);
             MapFights(app, state, hub);
         }
 
