@@ -80,6 +80,7 @@ namespace Host
             AddLocationPanels(ui);
             BuildInventory(ui);
             BuildProduction(ui);
+            BuildMining(ui, mines, popups);
         }
     }
 }

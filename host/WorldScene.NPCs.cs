@@ -17,7 +17,7 @@ namespace Host
             { new Vector2Int(13, 4), new Vector2Int(20, 8), new Vector2Int(12, 13), new Vector2Int(24, 19), new Vector2Int(8, 18) };
         /// <summary>Where the road leaves the world, at its two ends.</summary>
         public static readonly Vector2Int[] NPCPassages = { new Vector2Int(1, 6), new Vector2Int(30, 5) };
-        public static readonly Vector2Int BlacksmithWork = new Vector2Int(12, 3), BlacksmithHut = new Vector2Int(13, 2);
+        public static readonly Vector2Int BlacksmithWork = new Vector2Int(11, 4), BlacksmithHut = new Vector2Int(12, 4);
 
         private static void BuildNPCs(WorldConfigSO config, World world)
         {

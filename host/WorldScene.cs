@@ -48,6 +48,7 @@ namespace Host
             AddLocations(config, locations.transform);
             AddShop(config, locations.transform);
             AddProduction(config, locations.transform);
+            AddMines(config, world.GetComponent<World>(), locations.transform);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));

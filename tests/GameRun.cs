@@ -111,6 +111,8 @@ public sealed class GameRun : IDisposable
         Engine.Reset();
         Engine.Logged -= OnLogged;
         _server.StopAsync().Wait();
+        // Disposing also ends its settings file watcher; the user's watchers are few and shared.
+        _server.DisposeAsync().AsTask().Wait();
         if (Directory.Exists(DataDir)) Directory.Delete(DataDir, true);
     }
 }

@@ -102,6 +102,7 @@ namespace Server
             MapLocations(app, state);
             MapBaggage(app, state);
             MapProduction(app, state);
+            MapMining(app, state);
             MapFights(app, state, hub);
         }
 

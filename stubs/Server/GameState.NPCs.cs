@@ -181,7 +181,7 @@ namespace Server
         {
             hero.Health = side.Health;
             hero.Stamina = side.Stamina;
-            hero.AddExperience(experience);
+            hero.GainExperience(experience);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Server
         public int Experience;
         public int XpForNextLevel = 100;
         public int SkillPoints;
-        public int WisdomPoints;
+        public int WisdomPoints = 3;
         public int Gold = 100;
         public int MM;
         public int World = GameState.StartWorld;
