@@ -53,6 +53,7 @@ namespace Host
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));
             BuildEffects(config);
+            BuildNPCs(config, world.GetComponent<World>());
         }
     }
 }
