@@ -51,8 +51,9 @@ namespace Host
                 ("_mineCtrl", mines), ("_NPCCtrl", npcs), ("_actionMenu", actionMenu),
                 ("_popupManager", popups), ("_enterLocationPrompt", prompt));
             BuildHeroArt(heroCtrl);
+            BuildFights(ui, npcs);
 
-            HeroDynamic otherHero = Make.Prefab("OtherHero", typeof(HeroDynamic)).GetComponent<HeroDynamic>();
+            HeroDynamic otherHero = Make.Prefab("OtherHero", typeof(HeroDynamic), typeof(BoxCollider2D)).GetComponent<HeroDynamic>();
             Make.Set(otherHero, ("heroName", Make.Text("Name", otherHero.transform)));
             Make.Set(Make.Obj("OtherHeroes", null, typeof(HeroesCtrl)).GetComponent<HeroesCtrl>(),
                 ("_myHero", heroCtrl), ("_heroDynamicPrefab", otherHero));
@@ -78,6 +79,8 @@ namespace Host
             BuildWorldAround(ui, hero.transform);
             AddLocationPanels(ui);
             BuildInventory(ui);
+            BuildProduction(ui);
+            BuildMining(ui, mines, popups);
             BuildQuests(ui, quests);
         }
     }

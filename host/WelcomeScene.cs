@@ -25,7 +25,10 @@ namespace Host
             Make.Obj("TutorialManager", null, typeof(TutorialManager));
             Make.Set(Make.Obj("AdHocSoundPlayer", null, typeof(AudioSource), typeof(AudioSource), typeof(AdHocSoundPlayer))
                 .GetComponent<AdHocSoundPlayer>(), ("levelUpSound", Make.Art<AudioClip>("LevelUp")),
-                ("eatingSound", Make.Art<AudioClip>("Eating")), ("drinkingSound", Make.Art<AudioClip>("Drinking")));
+                ("eatingSound", Make.Art<AudioClip>("Eating")), ("drinkingSound", Make.Art<AudioClip>("Drinking")),
+                ("fightIntroSound", Make.Art<AudioClip>("Fight Intro")), ("fightWonSound", Make.Art<AudioClip>("Fight Won")),
+                ("fightLostSound", Make.Art<AudioClip>("Fight Lost")), ("attackMonstrumQuestionSound", Make.Art<AudioClip>("Attack Monstrum")),
+                ("hurtSound1", Make.Art<AudioClip>("Hurt 1")), ("hurtSound2", Make.Art<AudioClip>("Hurt 2")), ("hurtSound3", Make.Art<AudioClip>("Hurt 3")));
             Make.Obj("BrightnessController", null, typeof(Volume), typeof(BrightnessController))
                 .GetComponent<Volume>().profile.Add<ColorAdjustments>();
 

@@ -47,11 +47,14 @@ namespace Host
             locations.tag = "LocationsWrapper";
             AddLocations(config, locations.transform);
             AddShop(config, locations.transform);
+            AddProduction(config, locations.transform);
+            AddMines(config, world.GetComponent<World>(), locations.transform);
             AddQuestNPCs(config);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));
             BuildEffects(config);
+            BuildNPCs(config, world.GetComponent<World>());
         }
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using Server;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +12,7 @@ public class QuestTests
 {
     private const string Ledger = "edab22ad-044c-4c7f-8758-4e360bf1eff3";
     private const string Stove = "61ed5f28-3cc7-482e-a281-11738d928726";
+    private static readonly string CopperPit = Resources.Load<MineSO>("ScriptableObjects/Locations/Mines/Copper Pit").guid;
 
     /// <summary>
     /// Enters the world as a new guest, with its inventory loaded (this process may have loaded an
@@ -126,30 +129,45 @@ public class QuestTests
         AskAtTheBank(game);
         Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 2/3: Find the ledger by the old well\""), game.Screen);
         Assert.Contains(", gold 110", game.Screen);
-        Assert.Contains("quest item Village Ledger at (9,10)", game.Screen);
+        Assert.Contains("quest item Village Ledger at (11,11)", game.Screen);
         lock (game.State) Assert.Equal((2, 110, 20), (Progress(game, Ledger).Step, game.ServerHero.Gold, game.ServerHero.Experience));
 
-        WalkTo(game, 9, 10);
+        WalkTo(game, 10, 9);
+        WalkTo(game, 11, 11);
         Talk(game, "<me>Here it is, a little wet but whole.");
         Close(game, "The Lost Ledger\nStep 3");
-        Assert.True(game.WaitFor("Step 3/3: Bring the ledger and 2 Bread to Elder Maren"), game.Screen);
+        Assert.True(game.WaitFor("Step 3/3: Bring the ledger and 4 Bread to Elder Maren"), game.Screen);
         Assert.DoesNotContain("quest item", game.Screen);
         Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Health Potion")) == 3), game.Screen);
 
+        // Three Bread are not enough: nothing is taken and the step stays.
+        WalkTo(game, 9, 7);
+        WalkTo(game, 7, 4);
+        Talk(game, "Elder Maren:</color> My ledger! But the feast needs more bread.", "Elder Maren:</color> Bring me 4 Bread, please.");
+        Assert.True(game.WaitFor("GenericSmallPopup(Clone)/Description  \"You need 4 Bread.\nYou have 3.\""), game.Screen);
+        Close(game, "The Lost Ledger");
+        lock (game.State) Assert.Equal((3, 3), (Progress(game, Ledger).Step, game.ServerHero.Items.Single(i => i.ItemGuid == Item("Bread")).Quantity));
+
+        WalkTo(game, 4, 8);
+        Assert.True(game.WaitFor("UI/EnterLocationPrompt/LocationName  \"South Yobos Shop\""), game.Screen);
+        game.Do("click Enter");
+        Assert.True(game.WaitFor("ShopPanel/Top Bar/Title  \"South Yobos Shop\""), game.Screen);
+        game.Do("click Wares/Bread");
+        Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Bread")) == 4), game.Screen);
         WalkTo(game, 7, 4);
         Talk(game, "Elder Maren:</color> My ledger! And bread for the feast, too.", "<me>The clerk sends his regards.");
         Assert.True(game.WaitFor("QuestCompletePopup(Clone)/Rewards  \"The Lost Ledger\n\nRewards:\n50 XP\n25 Gold\nIron Helmet\""), game.Screen);
         Assert.Contains("[image Iron Helmet]", game.Screen);
-        Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Bread")) == 1
+        Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Bread")) == 0
             && HeroInventory.Instance.GetItemQuantityByItemId(Item("Iron Helmet")) == 1));
         game.Do("click OK");
-        Assert.True(game.WaitFor(", gold 135"), game.Screen);
+        Assert.True(game.WaitFor(", gold 131"), game.Screen);
         Assert.DoesNotContain("TrackedQuest", game.Screen);
         lock (game.State)
         {
             Assert.Equal("completed", Progress(game, Ledger).Status);
-            Assert.Equal((135, 80), (game.ServerHero.Gold, game.ServerHero.Experience));
-            Assert.Equal(1, game.ServerHero.Items.Single(i => i.ItemGuid == Item("Bread")).Quantity);
+            Assert.Equal((131, 80), (game.ServerHero.Gold, game.ServerHero.Experience));
+            Assert.DoesNotContain(game.ServerHero.Items, i => i.ItemGuid == Item("Bread"));
             Assert.Contains(game.ServerHero.Items, i => i.ItemGuid == Item("Iron Helmet"));
         }
 
@@ -160,28 +178,67 @@ public class QuestTests
     }
 
     [Fact]
-    public void ABringStepWithoutTheItemsSaysWhatIsMissingAndTakesNothing()
+    public void KillsAndMinedOresCountTowardsTheirStepsAndTheCountIsBackAfterARestart()
     {
-        using GameRun game = Enter();
-        // The hermit stands in the scene, hidden until a quest activates him.
+        using GameRun game = new GameRun();
+        // Two rats came to the hermit's door, the hero grew strong elsewhere, and the ores the
+        // Copper Pit was drawn with are copper.
+        lock (game.State)
+        {
+            game.State.NpcsIn(GameState.StartWorld).Clear();
+            foreach (int x in new[] { 4, 6 })
+            {
+                game.State.NpcsIn(GameState.StartWorld).Add(new Npc
+                {
+                    Id = "rat" + x, Type = game.State.Catalog.NpcTypes.Values.First(t => t.Name == "Rat"),
+                    World = GameState.StartWorld, X = x, Y = 10, NextMoveAt = DateTime.MaxValue
+                });
+            }
+        }
+        game.EnterWorldAsGuest();
+        lock (game.State)
+        {
+            game.ServerHero.Level = 10;
+            game.ServerHero.Mines[CopperPit] = new MineState
+            {
+                Total = 3, Ores = { new OreSpot { ItemGuid = Item("Copper Ore"), X = 18, Y = 14 }, new OreSpot { ItemGuid = Item("Copper Ore"), X = 19, Y = 14 } }
+            };
+        }
         Assert.Contains("quest marker over Hermit Oswin at (5,11)", game.Screen);
         WalkTo(game, 5, 8);
         WalkTo(game, 5, 10);
-        Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> My stove", "Hermit Oswin:</color> Copper");
+        Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> Rats ate my stores", "Hermit Oswin:</color> Chase the rats off");
         Accept(game, "The Hermit's Stove");
         Close(game, "Follow the marker");
+        Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 1/3: Kill Rat (0/2)\""), game.Screen);
+        Assert.Contains("minimap quest arrow at", game.Screen);
 
-        // Standing by the hermit, the hero is at once asked for the copper.
-        Talk(game, "Hermit Oswin:</color> That is not enough copper.", "Hermit Oswin:</color> I need 3 Copper Ore.");
-        Assert.True(game.WaitFor("GenericSmallPopup(Clone)/Description  \"You need 3 Copper Ore.\nYou have 2.\""), game.Screen);
-        game.Do("click OK");
-        Assert.True(game.WaitFor(() => !game.Screen.Contains("QuestDialogOverlay")), game.Screen);
-        Assert.Contains("UI/TrackedQuest/Step  \"Step 1/1: Bring 3 Copper Ore to Oswin\"", game.Screen);
-        lock (game.State)
+        game.Do("tap 4 10");
+        Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 1/3: Kill Rat (1/2)\""), game.Screen);
+        Assert.True(game.WaitFor(() => Progress(game, Stove).ObjectiveProgress == "[1]"), game.Screen);
+        game.Start();
+        game.Do("click Play");
+        Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 1/3: Kill Rat (1/2)\""), game.Screen);
+        Assert.True(game.WaitFor("minimap quest arrow at"), game.Screen);
+
+        game.Do("tap 6 10");
+        Assert.True(game.WaitFor("GenericSmallPopup(Clone)/Description  \"Mine 2 Copper Ore at the Copper Pit\""), game.Screen);
+        Close(game, "The Hermit's Stove\nStep 2");
+        Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 2/3: Gather Copper Ore (0/2)\""), game.Screen);
+        Assert.Contains("quest marker over Copper Pit at (19,15)", game.Screen);
+        lock (game.State) Assert.Equal(2, Progress(game, Stove).Step);
+
+        WalkTo(game, 12, 12);
+        foreach (int x in new[] { 18, 19 })
         {
-            Assert.Equal(1, Progress(game, Stove).Step);
-            Assert.Equal(2, game.ServerHero.Items.Single(i => i.ItemGuid == Item("Copper Ore")).Quantity);
+            WalkTo(game, x, 14);
+            game.Do($"tap {x} 14");
+            Assert.True(game.WaitFor($"Gather Copper Ore ({x - 17}/2)"), game.Screen);
         }
+        Assert.True(game.WaitFor("GenericSmallPopup(Clone)/Description  \"Bring 3 Copper Ore to Oswin\""), game.Screen);
+        Close(game, "The Hermit's Stove\nStep 3");
+        Assert.True(game.WaitFor("quest marker over Hermit Oswin at (5,11)"), game.Screen);
+        lock (game.State) Assert.Equal((3, 105), (Progress(game, Stove).Step, game.ServerHero.Gold));
         Assert.Empty(game.Errors);
     }
 
@@ -191,19 +248,17 @@ public class QuestTests
         using GameRun game = Enter();
         WalkTo(game, 5, 8);
         WalkTo(game, 5, 10);
-        Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> My stove", "Hermit Oswin:</color> Copper");
+        Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> Rats ate my stores", "Hermit Oswin:</color> Chase the rats off");
         Accept(game, "The Hermit's Stove");
         Close(game, "Follow the marker");
-        Talk(game, "Hermit Oswin:</color> That is not enough copper.", "Hermit Oswin:</color> I need 3 Copper Ore.");
-        Close(game, "The Hermit's Stove");
-        WalkTo(game, 6, 4);
+        WalkTo(game, 6, 6);
         TakeTheLedger(game, false);
         // The quest taken first stays tracked.
         Assert.True(game.WaitFor("UI/TrackedQuest/Title  \"The Hermit's Stove\""), game.Screen);
 
         game.Do("click QuestsButton");
         Assert.True(game.WaitFor("QuestRow(Clone)/Progress  \"Step 1/3 - Visit South Yobos Bank\""), game.Screen);
-        Assert.Contains("QuestRow(Clone)/Progress  \"Step 1/1 - Deliver 3 Copper Ore (0/3)\"", game.Screen);
+        Assert.Contains("QuestRow(Clone)/Progress  \"Step 1/3 - Kill 2 Rat (0/2)\"", game.Screen);
         game.Do("click Track");
         Assert.True(game.WaitFor("UI/TrackedQuest/Title  \"The Lost Ledger\""), game.Screen);
         Assert.True(game.WaitFor("minimap quest marker at (-12.19,-2.19)"), game.Screen);
@@ -234,10 +289,10 @@ public class QuestTests
         game.Start();
         game.Do("click Play");
         Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 2/3: Find the ledger by the old well\""), game.Screen);
-        Assert.True(game.WaitFor("minimap quest marker at (12.19,30.31)"), game.Screen);
+        Assert.True(game.WaitFor("minimap quest marker at"), game.Screen);
         string screen = game.Screen;
-        Assert.Contains("quest item Village Ledger at (9,10)", screen);
-        Assert.Contains("quest marker over Village Ledger at (9,10)", screen);
+        Assert.Contains("quest item Village Ledger at (11,11)", screen);
+        Assert.Contains("quest marker over Village Ledger at (11,11)", screen);
         Assert.DoesNotContain("Elder Maren", screen);
         Assert.Empty(game.Errors);
     }

@@ -104,10 +104,5 @@ namespace Server
         {
             return ItemsByName[Path.GetFileName(path)].Guid;
         }
-
-        private static int Int(JsonElement element, string name)
-        {
-            return element.TryGetProperty(name, out var value) ? value.GetInt32() : 0;
-        }
     }
 }

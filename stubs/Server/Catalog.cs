@@ -95,6 +95,7 @@ namespace Server
                     catalog.Prices[guid] = catalog.Prices.TryGetValue(guid, out int other) ? Math.Min(other, price) : price;
                 }
             }
+            catalog.LoadNpcs(resourcesRoot);
             catalog.LoadQuests(resourcesRoot);
             return catalog;
         }

@@ -61,7 +61,7 @@ namespace Server
         /// </summary>
         public List<(string item, int quantity)> GiveReward(Hero hero, QuestRewardInfo reward)
         {
-            hero.Experience += reward.Experience;
+            hero.GainExperience(reward.Experience);
             hero.Gold += reward.Gold;
             if (reward.Item == null) return new List<(string, int)>();
             AddItem(hero, Catalog.ItemByGuid(reward.Item), reward.Quantity);
