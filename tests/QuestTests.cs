@@ -264,6 +264,8 @@ public class QuestTests
         Assert.True(game.WaitFor("minimap quest marker at (-12.19,-2.19)"), game.Screen);
         game.Do("click Completed");
         Assert.True(game.WaitFor(() => !game.Screen.Contains("QuestRow")), game.Screen);
+        game.Do("click In Progress");
+        Assert.True(game.WaitFor("QuestRow(Clone)/Title  \"The Hermit's Stove\""), game.Screen);
 
         game.Start();
         game.Do("click Play");
