@@ -77,6 +77,7 @@ namespace Host
             BuildMenus(ui, heroCtrl, actionMenu);
             AddLocationPanels(ui);
             BuildInventory(ui);
+            BuildMarketplace(ui);
         }
     }
 }

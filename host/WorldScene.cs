@@ -47,6 +47,7 @@ namespace Host
             locations.tag = "LocationsWrapper";
             AddLocations(config, locations.transform);
             AddShop(config, locations.transform);
+            AddMarketplace(config, locations.transform);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));

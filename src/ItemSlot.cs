@@ -312,9 +312,7 @@ public class ItemSlot : MonoBehaviour, IPointerClickHandler, IPointerDownHandler
       if (response.success)
       {
         DecrementQuantity(quantity);
-        // This static delegate is invoked without a null check, so a listener must be set before a
-        // listing succeeds.
-        OnPutItemOnMarket(response.hero_item_id, this.item.guid, response.quantity, (int)price);
+        OnPutItemOnMarket?.Invoke(response.hero_item_id, this.item.guid, response.quantity, (int)price);
         HeroStats.Instance.incrementNumericStat("baggage_taken", -1 * response.quantity);
       }
       else

@@ -90,6 +90,14 @@ public sealed class GameRun : IDisposable
         return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
     }
 
+    /// <summary>Asks the server stand-in directly, as another player's client would.</summary>
+    public JToken Get(string pathAndQuery, string token)
+    {
+        using HttpClient http = new HttpClient();
+        http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Bearer " + token);
+        return JToken.Parse(http.GetStringAsync(BaseUrl + pathAndQuery).Result);
+    }
+
     /// <summary>The server's record of the hero this game plays.</summary>
     public Server.Hero ServerHero => State.Accounts.Select(a => a.Hero).First(h => h.Name == PlayerPrefs.GetString("loggedInAs"));
 

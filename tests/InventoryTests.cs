@@ -14,7 +14,7 @@ public class InventoryTests
     /// load once a program start, and this process started the game for earlier tests too: where
     /// they hold an earlier hero's items, they load again, as a new start would.
     /// </summary>
-    private static GameRun Enter()
+    internal static GameRun Enter()
     {
         GameRun game = new GameRun();
         game.EnterWorldAsGuest();
@@ -44,7 +44,7 @@ public class InventoryTests
     }
 
     /// <summary>The inventory's slots as the screen shows them, e.g. "Bread 3, Pickaxe 1".</summary>
-    private static string Items(GameRun game)
+    internal static string Items(GameRun game)
     {
         return string.Join(", ", Regex.Matches(game.Screen, @"Items/ItemSlot\(Clone\)  \[image ([^\]]+)\]\n.*?Items/ItemSlot\(Clone\)/Quantity  ""(\d+)""", RegexOptions.Singleline)
             .Select(m => m.Groups[1].Value + " " + m.Groups[2].Value));

@@ -10,7 +10,7 @@ public class LocationTests
     /// <summary>
     /// Walks the hero to the tile and waits until it stands there and the server has its last step.
     /// </summary>
-    private static void WalkTo(GameRun game, int x, int y)
+    internal static void WalkTo(GameRun game, int x, int y)
     {
         game.Do($"tap {x} {y}");
         // The screen rounds; the walk ends when the hero stands exactly on the tile.

@@ -110,6 +110,7 @@ namespace Server
             MapCamping(app, state);
             MapLocations(app, state);
             MapBaggage(app, state);
+            MapMarketplace(app, state);
         }
 
         /// <summary>

@@ -9,17 +9,19 @@ namespace Server
     {
         /// <summary>
         /// Adds to the hero's stack of that item; items that wear out or are worn get a stack of
-        /// their own.
+        /// their own. Answers the stack.
         /// </summary>
-        public void AddItem(Hero hero, ItemInfo item, int quantity)
+        public HeroItem AddItem(Hero hero, ItemInfo item, int quantity)
         {
             var stack = item.Durability == null && item.TypeId == 0 ? hero.Items.FirstOrDefault(i => i.ItemGuid == item.Guid) : null;
             if (stack != null)
             {
                 stack.Quantity += quantity;
-                return;
+                return stack;
             }
-            hero.Items.Add(new HeroItem { Id = nextHeroItemId++, ItemGuid = item.Guid, Quantity = quantity, Durability = item.Durability });
+            stack = new HeroItem { Id = nextHeroItemId++, ItemGuid = item.Guid, Quantity = quantity, Durability = item.Durability };
+            hero.Items.Add(stack);
+            return stack;
         }
 
         /// <summary>
