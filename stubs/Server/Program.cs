@@ -24,19 +24,21 @@ namespace Server
     public static class ServerApp
     {
         /// <summary>
-        /// Listens on url, unless args (the command line) give --urls.
+        /// Listens on url, unless args (the command line) give --urls. A given state is served again
+        /// (a restart that kept its data); the state is the app's GameState service.
         /// </summary>
-        public static WebApplication Build(string url, string[] args = null)
+        public static WebApplication Build(string url, string[] args = null, GameState state = null)
         {
             var builder = WebApplication.CreateBuilder(args ?? new string[0]);
             builder.WebHost.UseUrls(args != null && builder.Configuration["urls"] != null ? builder.Configuration["urls"] : url);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
-            var state = new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
+            state ??= new GameState(Catalog.Load(Path.Combine(AppContext.BaseDirectory, "Resources")));
             // Tests reach the state through app.Services, where only time or another player could change it.
             builder.Services.AddSingleton(state);
             var app = builder.Build();
 
             var hub = new SocketHub(state);
+            app.Lifetime.ApplicationStopping.Register(hub.AbortAll);
             app.UseWebSockets();
             app.Map("/ws", hub.Handle);
             Endpoints.Map(app, state, hub);
