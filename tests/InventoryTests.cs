@@ -34,13 +34,16 @@ public class InventoryTests
         Assert.True(game.WaitFor(() => Loaded(game)));
     }
 
-    /// <summary>The client's inventory holds the server's stacks.</summary>
+    /// <summary>
+    /// The client's inventory holds the server's stacks in the server's order (an earlier hero's
+    /// stacks may have the same ids and quantities in another order).
+    /// </summary>
     private static bool Loaded(GameRun game)
     {
         var items = HeroInventory.Instance.getHeroItems();
         lock (game.State)
-            return items.Count == game.ServerHero.Items.Count
-                && game.ServerHero.Items.All(i => items.TryGetValue(i.Id, out HeroItem item) && item.item_id == i.ItemGuid && item.quantity == i.Quantity);
+            return items.Select(i => (i.Key, i.Value.item_id, i.Value.quantity))
+                .SequenceEqual(game.ServerHero.Items.Select(i => (i.Id, i.ItemGuid, i.Quantity)));
     }
 
     /// <summary>The inventory's slots as the screen shows them, e.g. "Bread 3, Pickaxe 1".</summary>
