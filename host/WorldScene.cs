@@ -48,10 +48,13 @@ namespace Host
             AddLocations(config, locations.transform);
             AddShop(config, locations.transform);
             AddMarketplace(config, locations.transform);
+            AddProduction(config, locations.transform);
+            AddMines(config, world.GetComponent<World>(), locations.transform);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));
             Make.Obj("WorldMapHandler", null, typeof(WorldMapHandler));
             BuildEffects(config);
+            BuildNPCs(config, world.GetComponent<World>());
         }
     }
 }
