@@ -79,6 +79,7 @@ namespace Host
             BuildWorldAround(ui, hero.transform);
             AddLocationPanels(ui);
             BuildInventory(ui);
+            BuildMarketplace(ui);
             BuildProduction(ui);
             BuildMining(ui, mines, popups);
         }

@@ -101,6 +101,7 @@ namespace Server
             MapCamping(app, state);
             MapLocations(app, state);
             MapBaggage(app, state);
+            MapMarketplace(app, state);
             MapProduction(app, state);
             MapMining(app, state);
             MapFights(app, state, hub);
