@@ -186,12 +186,12 @@ public class QuestTests
         lock (game.State)
         {
             game.State.NpcsIn(GameState.StartWorld).Clear();
-            foreach (int x in new[] { 4, 6 })
+            foreach (int x in new[] { 1, 3 })
             {
                 game.State.NpcsIn(GameState.StartWorld).Add(new Npc
                 {
                     Id = "rat" + x, Type = game.State.Catalog.NpcTypes.Values.First(t => t.Name == "Rat"),
-                    World = GameState.StartWorld, X = x, Y = 10, NextMoveAt = DateTime.MaxValue
+                    World = GameState.StartWorld, X = x, Y = 8, NextMoveAt = DateTime.MaxValue
                 });
             }
         }
@@ -204,16 +204,15 @@ public class QuestTests
                 Total = 3, Ores = { new OreSpot { ItemGuid = Item("Copper Ore"), X = 18, Y = 14 }, new OreSpot { ItemGuid = Item("Copper Ore"), X = 19, Y = 14 } }
             };
         }
-        Assert.Contains("quest marker over Hermit Oswin at (5,11)", game.Screen);
-        WalkTo(game, 5, 8);
-        WalkTo(game, 5, 10);
+        Assert.Contains("quest marker over Hermit Oswin at (2,9)", game.Screen);
+        WalkTo(game, 2, 8);
         Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> Rats ate my stores", "Hermit Oswin:</color> Chase the rats off");
         Accept(game, "The Hermit's Stove");
         Close(game, "Follow the marker");
         Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 1/3: Kill Rat (0/2)\""), game.Screen);
         Assert.Contains("minimap quest arrow at", game.Screen);
 
-        game.Do("tap 4 10");
+        game.Do("tap 1 8");
         Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 1/3: Kill Rat (1/2)\""), game.Screen);
         Assert.True(game.WaitFor(() => Progress(game, Stove).ObjectiveProgress == "[1]"), game.Screen);
         game.Start();
@@ -221,14 +220,15 @@ public class QuestTests
         Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 1/3: Kill Rat (1/2)\""), game.Screen);
         Assert.True(game.WaitFor("minimap quest arrow at"), game.Screen);
 
-        game.Do("tap 6 10");
+        game.Do("tap 3 8");
         Assert.True(game.WaitFor("GenericSmallPopup(Clone)/Description  \"Mine 2 Copper Ore at the Copper Pit\""), game.Screen);
         Close(game, "The Hermit's Stove\nStep 2");
         Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 2/3: Gather Copper Ore (0/2)\""), game.Screen);
         Assert.Contains("quest marker over Copper Pit at (19,15)", game.Screen);
         lock (game.State) Assert.Equal(2, Progress(game, Stove).Step);
 
-        WalkTo(game, 12, 12);
+        WalkTo(game, 9, 12);
+        WalkTo(game, 17, 13);
         foreach (int x in new[] { 18, 19 })
         {
             WalkTo(game, x, 14);
@@ -237,7 +237,7 @@ public class QuestTests
         }
         Assert.True(game.WaitFor("GenericSmallPopup(Clone)/Description  \"Bring 3 Copper Ore to Oswin\""), game.Screen);
         Close(game, "The Hermit's Stove\nStep 3");
-        Assert.True(game.WaitFor("quest marker over Hermit Oswin at (5,11)"), game.Screen);
+        Assert.True(game.WaitFor("quest marker over Hermit Oswin at (2,9)"), game.Screen);
         lock (game.State) Assert.Equal((3, 105), (Progress(game, Stove).Step, game.ServerHero.Gold));
         Assert.Empty(game.Errors);
     }
@@ -246,8 +246,7 @@ public class QuestTests
     public void ThePanelListsTheQuestsAndTheTrackedOneStaysTrackedAfterARestart()
     {
         using GameRun game = Enter();
-        WalkTo(game, 5, 8);
-        WalkTo(game, 5, 10);
+        WalkTo(game, 2, 8);
         Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> Rats ate my stores", "Hermit Oswin:</color> Chase the rats off");
         Accept(game, "The Hermit's Stove");
         Close(game, "Follow the marker");
