@@ -46,9 +46,6 @@ namespace Host
             GameObject locations = Make.Obj("LocationsWrapper");
             locations.tag = "LocationsWrapper";
             AddLocations(config, locations.transform);
-            AddShop(config, locations.transform);
-            AddMarketplace(config, locations.transform);
-            AddProduction(config, locations.transform);
             AddMines(config, world.GetComponent<World>(), locations.transform);
             Make.Set(locations.AddComponent<CreateLocationMarkers>(),
                 ("markerPrefab", marker), ("lightPrefab", Make.Prefab("LocationLight", typeof(Light2D))));

@@ -241,7 +241,7 @@ public class FightTests
 
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"You won!\""), game.Screen);
         Assert.True(game.WaitFor(() => arwenSees.IsCompleted), game.Screen);
-        Assert.Contains("\"winner\":\"attacker\"", arwenSees.Result);
+        Assert.Contains("\"winner\":\"attacker\"", await arwenSees);
         Assert.Equal(0, arwen.Health);
         Server.Hero hero = game.ServerHero;
         Assert.True(game.WaitFor($" at (4,4), idle, health {hero.Health}, stamina {hero.Stamina}"), game.Screen);
@@ -266,7 +266,7 @@ public class FightTests
         await Send(socket, "{\"action\":\"registerNewPath\",\"data\":{\"heroID\":0,\"path\":\"-1\",\"startX\":10,\"startY\":3}}");
         await Send(socket, "{\"action\":\"updateHeroPosition\",\"data\":{\"heroID\":0,\"x\":9,\"y\":3}}");
         Assert.True(game.WaitFor(() => arwenSees.IsCompleted), game.Screen);
-        Assert.Contains($"\"hero_id\":{arwen.Id}", arwenSees.Result);
+        Assert.Contains($"\"hero_id\":{arwen.Id}", await arwenSees);
         Assert.Equal(0, arwen.Health);
         Engine.RunFor(1);
         Assert.Contains(" at (4,4), idle, health 100", game.Screen);
