@@ -96,6 +96,7 @@ namespace Server
                 }
             }
             catalog.LoadNpcs(resourcesRoot);
+            catalog.LoadQuests(resourcesRoot);
             return catalog;
         }
     }

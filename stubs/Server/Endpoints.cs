@@ -82,22 +82,6 @@ namespace Server
             // --- baggage ---
             Get(app, state, "/baggage/info", (ctx, hero) => hero.Items.Select(i => GameState.Item(hero, i)).ToList());
 
-            // --- quests ---
-            Get(app, state, "/quest/getAvailableQuestIds", (ctx, hero) => new
-            {
-                success = true,
-                heroData = new { world = hero.World, level = hero.Level, profession_id = 0, strength = 0, intelligence = 0, dexterity = 0, quickness = 0 },
-                questIds = hero.Quests.Select(q => new
-                {
-                    id = q.Id, unity_quest_id = q.QuestId, title = q.Title, status = q.Status,
-                    current_step = q.Step, is_completed = q.Status == "completed", objective_progress = q.ObjectiveProgress
-                }).ToList(),
-                availableCount = hero.Quests.Count(q => q.Status == "available"),
-                inProgressCount = hero.Quests.Count(q => q.Status == "in_progress"),
-                completedCount = hero.Quests.Count(q => q.Status == "completed"),
-                totalCount = hero.Quests.Count
-            });
-
             MapCamping(app, state);
             MapLocations(app, state);
             MapBaggage(app, state);
@@ -105,6 +89,7 @@ namespace Server
             MapProduction(app, state);
             MapMining(app, state);
             MapFights(app, state, hub);
+            MapQuests(app, state);
         }
 
         /// <summary>
@@ -129,7 +114,8 @@ namespace Server
             {
                 var account = state.Authenticate(ctx.Request.Headers.Authorization.ToString());
                 if (account == null) return Results.Unauthorized();
-                return Json(answer(ctx, account.Hero));
+                object answered = answer(ctx, account.Hero);
+                return answered as IResult ?? Json(answered);
             }
         }
 

@@ -168,8 +168,9 @@ namespace StandIn
             }
         }
 
-        /// <summary>Destroys every scene object, unloads the scenes, drops queued work, PlayerPrefs and Resources
-        /// caches and sceneLoaded handlers, clears QuitRequested and restarts time; keeps the scene builders.</summary>
+        /// <summary>Destroys every scene object, unloads the scenes, drops queued work, the PlayerPrefs cache and
+        /// sceneLoaded handlers, clears QuitRequested and restarts time; keeps the scene builders and the loaded
+        /// assets, which the game's static singletons (WorldProps) go on referring to.</summary>
         public static void Reset()
         {
             // Prefabs are assets, not scene objects: they stay, as loaded assets may still refer to them.
@@ -193,7 +194,6 @@ namespace StandIn
             SceneManager.ClearSceneLoaded();
             Act.Reset();
             PlayerPrefs.Drop();
-            Resources.Clear();
             QuitRequested = false;
             Time.s_Time = 0f;
             Time.s_FrameCount = 0;

@@ -45,12 +45,6 @@ namespace UnityEngine
         /// <summary>The assets loaded so far that are of type T.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => s_Assets.Values.OfType<T>().ToArray();
 
-        internal static void Clear()
-        {
-            s_Assets.Clear();
-            s_Placeholders.Clear();
-        }
-
         private static Object LoadAsset(string path)
         {
             path = path.Trim('/');
