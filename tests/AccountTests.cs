@@ -90,11 +90,15 @@ public class AccountTests
         using GameRun game = new GameRun();
         game.Post("/auth/register?name=Elrond&raceId=2&email=elrond@rivendell.org&password=secret1");
 
+        bool refused = false;
+        void OnLogged(LogType type, string message) => refused |= message.StartsWith("Not Logged In");
+        Engine.Logged += OnLogged;
         game.Do("click Login", "type LoginPage/Email elrond@rivendell.org", "type LoginPage/Password wrong", "click LoginButton");
-        Assert.Contains("Logging in...", game.Screen);
 
-        Assert.True(game.WaitFor(() => !game.Screen.Contains("Logging in...")), game.Screen);
+        Assert.True(game.WaitFor(() => refused), game.Screen);
+        Engine.Logged -= OnLogged;
         Engine.RunFor(0.5);
+        Assert.DoesNotContain("Logging in...", game.Screen);
         Assert.Contains("LoginPage/LoginButton", game.Screen);
         Assert.DoesNotContain("-- world:", game.Screen);
         Assert.False(PlayerPrefs.HasKey("bearer_token"));

@@ -45,14 +45,34 @@ public sealed class GameRun : IDisposable
             lock (Errors) Errors.Add(message);
     }
 
+    /// <summary>
+    /// The hero's baggage and equipment load once a program (HeroInventory, HeroEquipment), and every
+    /// start here plays a new program in this one process: after the first load, each start loads
+    /// them again as its world comes in.
+    /// </summary>
+    private static bool s_heroItemsLoaded;
+
     /// <summary>Starts the program (again), as the player does; stored PlayerPrefs stay.</summary>
     public void Start()
     {
         Engine.Reset();
         Engine.DataPath = DataDir;
         Scenes.Register();
+        SceneManager.sceneLoaded += LoadHeroItems;
         SceneManager.LoadScene(Scenes.Welcome);
         Engine.Step();
+    }
+
+    private static void LoadHeroItems(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name != Scenes.Shared) return;
+        SceneManager.sceneLoaded -= LoadHeroItems;
+        if (s_heroItemsLoaded)
+        {
+            HeroInventory.Instance.ReLoadHeroInventory();
+            HeroEquipment.Instance.ReLoadHeroEquipment();
+        }
+        s_heroItemsLoaded = true;
     }
 
     /// <summary>Runs the player's commands, each followed by a frame.</summary>

@@ -10,28 +10,16 @@ public class InventoryTests
     private const string Carried = "Short Sword 1, Leather Armour 1, Bread 3, Health Potion 2, Pickaxe 1, Copper Ore 2";
 
     /// <summary>
-    /// Enters the world as a new guest and opens the inventory. The inventory and the equipment
-    /// load once a program start, and this process started the game for earlier tests too: where
-    /// they hold an earlier hero's items, they load again, as a new start would.
+    /// Enters the world as a new guest, once its inventory has loaded, and opens the inventory.
     /// </summary>
     internal static GameRun Enter()
     {
         GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        // A new hero wears nothing, so a second load adds nothing twice.
-        HeroEquipment.Instance.ReLoadHeroEquipment();
-        if (!game.WaitFor(() => Loaded(game), 2)) HeroInventory.Instance.ReLoadHeroInventory();
+        Assert.True(game.WaitFor(() => Loaded(game)));
         game.Do("key I");
         Assert.True(game.WaitFor(() => Items(game) == Carried), game.Screen);
         return game;
-    }
-
-    /// <summary>The inventory and equipment load again, as at a restart of the program.</summary>
-    private static void Reload(GameRun game)
-    {
-        HeroInventory.Instance.ReLoadHeroInventory();
-        HeroEquipment.Instance.ReLoadHeroEquipment();
-        Assert.True(game.WaitFor(() => Loaded(game)));
     }
 
     /// <summary>
@@ -190,7 +178,7 @@ public class InventoryTests
         game.Start();
         game.Do("click Play");
         Assert.True(game.WaitFor(" at (4,8)"), game.Screen);
-        Reload(game);
+        Assert.True(game.WaitFor(() => Loaded(game)));
         game.Do("key I");
         Assert.True(game.WaitFor("Equipment/RightHand  [image Short Sword]"), game.Screen);
         Assert.Contains("Equipment/Chest  [image Leather Armour]", game.Screen);

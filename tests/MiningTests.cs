@@ -31,14 +31,13 @@ public class MiningTests
     private static void Play(GameRun game, int x, int y)
     {
         game.Start();
-        game.Do("click Play");
-        Assert.True(game.WaitFor(HeroAt(x, y)), game.Screen);
-        Assert.True(game.WaitFor(() => WebSockets.Instance.IsConnected()));
-        // The inventory is loaded once per program, as F6 reloads it; this run plays another hero.
         bool loaded = false;
         HeroInventory.InventoryUpdate done = () => loaded = true;
         HeroInventory.OnInventoryUpdated += done;
-        HeroInventory.Instance.ReLoadHeroInventory();
+        game.Do("click Play");
+        Assert.True(game.WaitFor(HeroAt(x, y)), game.Screen);
+        Assert.True(game.WaitFor(() => WebSockets.Instance.IsConnected()));
+        // The inventory loads as the program starts.
         Assert.True(game.WaitFor(() => loaded));
         HeroInventory.OnInventoryUpdated -= done;
     }
@@ -68,6 +67,8 @@ public class MiningTests
         lock (game.State) ore = game.ServerHero.Mines[mine].Ores[0];
         int left = Left(game, mine), held = HeroInventory.Instance.GetItemQuantityByItemId(ore.ItemGuid);
         if ((Vector2)GameObject.FindWithTag("Player").transform.position != new Vector2(ore.X, ore.Y)) WalkTo(game, ore.X, ore.Y);
+        // The player taps once the client shows the ore it loaded.
+        Assert.True(game.WaitFor($"ore {WorldProps.Instance.getItemById(ore.ItemGuid).name} at ({ore.X},{ore.Y})"), game.Screen);
         game.Do($"tap {ore.X} {ore.Y}");
         Assert.True(game.WaitFor(() => Left(game, mine) == left - 1 && HeroInventory.Instance.GetItemQuantityByItemId(ore.ItemGuid) == held + 1), game.Screen);
     }

@@ -10,14 +10,12 @@ public class ProductionTests
     private const string Queue = "ProductionPanel/Queue/ProdQueueSlot(Clone)";
 
     /// <summary>
-    /// Enters the world as a new guest, with the inventory holding the hero's items (it loads once
-    /// a program start, and this process started the game for earlier tests too).
+    /// Enters the world as a new guest, once the inventory holds the hero's items.
     /// </summary>
     private static GameRun Enter()
     {
         GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        if (!game.WaitFor(() => Loaded(game), 2)) HeroInventory.Instance.ReLoadHeroInventory();
         Assert.True(game.WaitFor(() => Loaded(game)));
         return game;
     }

@@ -15,15 +15,13 @@ public class QuestTests
     private static readonly string CopperPit = Resources.Load<MineSO>("ScriptableObjects/Locations/Mines/Copper Pit").guid;
 
     /// <summary>
-    /// Enters the world as a new guest, with its inventory loaded (this process may have loaded an
-    /// earlier hero's, as InventoryTests explains).
+    /// Enters the world as a new guest, with its inventory loaded.
     /// </summary>
     private static GameRun Enter()
     {
         GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        if (!game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Bread")) == 3, 2))
-            HeroInventory.Instance.ReLoadHeroInventory();
+        Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Bread")) == 3));
         return game;
     }
 
@@ -232,6 +230,7 @@ public class QuestTests
         foreach (int x in new[] { 18, 19 })
         {
             WalkTo(game, x, 14);
+            Assert.True(game.WaitFor($"ore Copper Ore at ({x},14)"), game.Screen);
             game.Do($"tap {x} 14");
             Assert.True(game.WaitFor($"Gather Copper Ore ({x - 17}/2)"), game.Screen);
         }

@@ -87,7 +87,7 @@ public class WalkTests
         game.Do("tap 10 4");
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Too weak to move.\""), game.Screen);
         Assert.True(game.WaitFor(" at (6,4), idle, health 100, stamina 0"), game.Screen);
-        Assert.Equal((6, 4), (game.ServerHero.X, game.ServerHero.Y));
+        Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.X, game.ServerHero.Y) == (6, 4); }));
 
         game.Do("tap 6 2");
         Assert.True(game.WaitFor("TutorialPopup(Clone)/Title  \"Too tired\""), game.Screen);
