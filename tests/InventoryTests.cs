@@ -26,7 +26,7 @@ public class InventoryTests
     /// The client's inventory holds the server's stacks in the server's order (an earlier hero's
     /// stacks may have the same ids and quantities in another order).
     /// </summary>
-    private static bool Loaded(GameRun game)
+    internal static bool Loaded(GameRun game)
     {
         var items = HeroInventory.Instance.getHeroItems();
         lock (game.State)

@@ -5,7 +5,7 @@ using Xunit;
 /// <summary>The world's locations: the entry prompt, passages, the port and sea journey, the bank.</summary>
 public class LocationTests
 {
-    private static string HeroAt(int x, int y) => $"hero {HeroStats.Instance.GetName()} at ({x},{y})";
+    internal static string HeroAt(int x, int y) => $"hero {HeroStats.Instance.GetName()} at ({x},{y})";
 
     /// <summary>
     /// Walks the hero to the tile and waits until it stands there and the server has its last step.

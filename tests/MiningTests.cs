@@ -13,8 +13,6 @@ public class MiningTests
     private static readonly string Pickaxe = Resources.Load<ItemSO>("ScriptableObjects/Items/Pickaxe").guid;
     private static readonly string Mining = Resources.Load<OccupationSO>("ScriptableObjects/Occupations/Mining").guid;
 
-    private static string HeroAt(int x, int y) => $"hero {HeroStats.Instance.GetName()} at ({x},{y})";
-
     /// <summary>The hero's ores on the server in the mine, once the mine has been loaded.</summary>
     private static MineState Ores(GameRun game, string mine)
     {
@@ -35,7 +33,7 @@ public class MiningTests
         HeroInventory.InventoryUpdate done = () => loaded = true;
         HeroInventory.OnInventoryUpdated += done;
         game.Do("click Play");
-        Assert.True(game.WaitFor(HeroAt(x, y)), game.Screen);
+        Assert.True(game.WaitFor(LocationTests.HeroAt(x, y)), game.Screen);
         Assert.True(game.WaitFor(() => WebSockets.Instance.IsConnected()));
         // The inventory loads as the program starts.
         Assert.True(game.WaitFor(() => loaded));
@@ -50,13 +48,6 @@ public class MiningTests
         Play(game, x, y);
     }
 
-    private static void WalkTo(GameRun game, int x, int y)
-    {
-        game.Do($"tap {x} {y}");
-        Assert.True(game.WaitFor(() => (Vector2)GameObject.FindWithTag("Player").transform.position == new Vector2(x, y)), game.Screen);
-        Assert.True(game.WaitFor(() => { lock (game.State) return (game.ServerHero.X, game.ServerHero.Y) == (x, y); }));
-    }
-
     /// <summary>
     /// Walks onto the mine's next ore, taps the hero's tile and waits until the server counts it and
     /// the ore is in the inventory (the hero is free again).
@@ -66,7 +57,7 @@ public class MiningTests
         OreSpot ore;
         lock (game.State) ore = game.ServerHero.Mines[mine].Ores[0];
         int left = Left(game, mine), held = HeroInventory.Instance.GetItemQuantityByItemId(ore.ItemGuid);
-        if ((Vector2)GameObject.FindWithTag("Player").transform.position != new Vector2(ore.X, ore.Y)) WalkTo(game, ore.X, ore.Y);
+        if ((Vector2)GameObject.FindWithTag("Player").transform.position != new Vector2(ore.X, ore.Y)) LocationTests.WalkTo(game, ore.X, ore.Y);
         // The player taps once the client shows the ore it loaded.
         Assert.True(game.WaitFor($"ore {WorldProps.Instance.getItemById(ore.ItemGuid).name} at ({ore.X},{ore.Y})"), game.Screen);
         game.Do($"tap {ore.X} {ore.Y}");
@@ -78,8 +69,8 @@ public class MiningTests
     {
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        WalkTo(game, 10, 3);
-        WalkTo(game, 13, 2);
+        LocationTests.WalkTo(game, 10, 3);
+        LocationTests.WalkTo(game, 13, 2);
         Assert.True(game.WaitFor("PassageDetails/Title  \"Are you sure you want to enter the Yobos Mine?\""), game.Screen);
         game.Do("click WalkThruButton");
         Assert.True(game.WaitFor("-- world: Yobos Mine --"), game.Screen);
@@ -117,16 +108,16 @@ public class MiningTests
         PlayAt(game, 14, 8);
         string vein = Resources.Load<MineSO>("ScriptableObjects/Locations/Mines/Ruby Vein").guid;
 
-        WalkTo(game, 14, 10);
+        LocationTests.WalkTo(game, 14, 10);
         Assert.True(game.WaitFor("UI/MineStatus/Progress/Text  \"Mined 0 / 3\""), game.Screen);
         Assert.Contains("UI/MineStatus/Title  \"Ruby Vein\"", game.Screen);
         game.Do("click MineButton");
         Assert.True(game.WaitFor(() => Left(game, vein) == 2), game.Screen);
         Assert.True(game.WaitFor("UI/MineStatus/Progress/Text  \"Mined 1 / 3\""), game.Screen);
 
-        WalkTo(game, 15, 11);
+        LocationTests.WalkTo(game, 15, 11);
         Assert.DoesNotContain("SpotMinePanel", game.Screen);
-        WalkTo(game, 18, 14);
+        LocationTests.WalkTo(game, 18, 14);
         Assert.True(game.WaitFor("UI/MineStatus/Title  \"Copper Pit\""), game.Screen);
         Assert.True(game.WaitFor("ore "), game.Screen);
         Assert.Equal(3, Ores(game, CopperPit).Ores.Count(o => game.Screen.Contains($" at ({o.X},{o.Y})")));
@@ -151,7 +142,7 @@ public class MiningTests
 
         OreSpot ore;
         lock (game.State) ore = game.ServerHero.Mines[CopperPit].Ores[0];
-        WalkTo(game, ore.X, ore.Y);
+        LocationTests.WalkTo(game, ore.X, ore.Y);
         game.Do($"tap {ore.X} {ore.Y}");
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Can't mine.\nYou need a Pickaxe.\""), game.Screen);
         Engine.RunFor(0.5);
@@ -248,7 +239,7 @@ public class MiningTests
         OreSpot ore = Ores(game, CopperPit).Ores[0];
         string shown = $"ore {WorldProps.Instance.getItemById(ore.ItemGuid).name} at ({ore.X},{ore.Y})";
         Assert.True(game.WaitFor(shown), game.Screen);
-        if (ore.X != 19 || ore.Y != 15) WalkTo(game, ore.X, ore.Y);
+        if (ore.X != 19 || ore.Y != 15) LocationTests.WalkTo(game, ore.X, ore.Y);
         int baggage;
         lock (game.State) baggage = game.ServerHero.BaggageTaken;
 

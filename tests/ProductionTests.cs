@@ -16,17 +16,8 @@ public class ProductionTests
     {
         GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        Assert.True(game.WaitFor(() => Loaded(game)));
+        Assert.True(game.WaitFor(() => InventoryTests.Loaded(game)));
         return game;
-    }
-
-    /// <summary>The client's inventory holds the server's stacks.</summary>
-    private static bool Loaded(GameRun game)
-    {
-        var items = HeroInventory.Instance.getHeroItems();
-        lock (game.State)
-            return items.Count == game.ServerHero.Items.Count
-                && game.ServerHero.Items.All(i => items.TryGetValue(i.Id, out HeroItem item) && item.quantity == i.Quantity);
     }
 
     /// <summary>How many of the item the client's inventory holds, in all its stacks.</summary>

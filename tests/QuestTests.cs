@@ -21,7 +21,7 @@ public class QuestTests
     {
         GameRun game = new GameRun();
         game.EnterWorldAsGuest();
-        Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Bread")) == 3));
+        Assert.True(game.WaitFor(() => InventoryTests.Loaded(game)));
         return game;
     }
 
@@ -36,12 +36,6 @@ public class QuestTests
         Assert.True(game.WaitFor($"(Clone)/Title  \"{title}\""), game.Screen);
         game.Do("wait 0", "click OK");
         Assert.True(game.WaitFor(() => !game.Screen.Contains($"(Clone)/Title  \"{title}\"")), game.Screen);
-    }
-
-    private static void WalkTo(GameRun game, int x, int y)
-    {
-        game.Do($"tap {x} {y}");
-        Assert.True(game.WaitFor(() => (Vector2)GameObject.FindWithTag("Player").transform.position == new Vector2(x, y)), game.Screen);
     }
 
     /// <summary>Waits for each line of a dialog in turn and moves it on with a click on the overlay.</summary>
@@ -60,7 +54,7 @@ public class QuestTests
     /// </summary>
     private static void TakeTheLedger(GameRun game, bool firstQuest = true)
     {
-        WalkTo(game, 6, 3);
+        LocationTests.WalkTo(game, 6, 3);
         Talk(game, "Elder Maren:</color> Welcome to South Yobos", "<me>Good day.", "Elder Maren:</color> The village ledger is gone",
             "Elder Maren:</color> The bank clerk was the last to see it.");
         Accept(game, "The Lost Ledger");
@@ -77,7 +71,7 @@ public class QuestTests
     /// <summary>Walks to the bank the first step leads to and hears the clerk.</summary>
     private static void AskAtTheBank(GameRun game)
     {
-        WalkTo(game, 6, 6);
+        LocationTests.WalkTo(game, 6, 6);
         Talk(game, "Bank Clerk:</color> The ledger? A boy ran off", "<me>Then I will look by the well.");
         Close(game, "The Lost Ledger\nStep 2");
         Close(game, "Experience");
@@ -95,7 +89,7 @@ public class QuestTests
         Assert.Contains("quest marker over Elder Maren at (7,3)", game.Screen);
         Assert.DoesNotContain("TrackedQuest", game.Screen);
 
-        WalkTo(game, 6, 3);
+        LocationTests.WalkTo(game, 6, 3);
         Assert.True(game.WaitFor("Elder Maren:</color> Welcome to South Yobos"), game.Screen);
         game.Do("click InfoBubble");
         Talk(game, "<me>Good day.", "Elder Maren:</color> The village ledger is gone", "Elder Maren:</color> The bank clerk");
@@ -105,7 +99,7 @@ public class QuestTests
         Assert.Null(Progress(game, Ledger));
         Assert.DoesNotContain("TrackedQuest", game.Screen);
 
-        WalkTo(game, 6, 5);
+        LocationTests.WalkTo(game, 6, 5);
         TakeTheLedger(game);
         Assert.True(game.WaitFor(() => Progress(game, Ledger)?.Step == 1), game.Screen);
         string screen = game.Screen;
@@ -130,8 +124,8 @@ public class QuestTests
         Assert.Contains("quest item Village Ledger at (11,11)", game.Screen);
         lock (game.State) Assert.Equal((2, 110, 20), (Progress(game, Ledger).Step, game.ServerHero.Gold, game.ServerHero.Experience));
 
-        WalkTo(game, 10, 9);
-        WalkTo(game, 11, 11);
+        LocationTests.WalkTo(game, 10, 9);
+        LocationTests.WalkTo(game, 11, 11);
         Talk(game, "<me>Here it is, a little wet but whole.");
         Close(game, "The Lost Ledger\nStep 3");
         Assert.True(game.WaitFor("Step 3/3: Bring the ledger and 4 Bread to Elder Maren"), game.Screen);
@@ -139,20 +133,20 @@ public class QuestTests
         Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Health Potion")) == 3), game.Screen);
 
         // Three Bread are not enough: nothing is taken and the step stays.
-        WalkTo(game, 9, 7);
-        WalkTo(game, 7, 4);
+        LocationTests.WalkTo(game, 9, 7);
+        LocationTests.WalkTo(game, 7, 4);
         Talk(game, "Elder Maren:</color> My ledger! But the feast needs more bread.", "Elder Maren:</color> Bring me 4 Bread, please.");
         Assert.True(game.WaitFor("GenericSmallPopup(Clone)/Description  \"You need 4 Bread.\nYou have 3.\""), game.Screen);
         Close(game, "The Lost Ledger");
         lock (game.State) Assert.Equal((3, 3), (Progress(game, Ledger).Step, game.ServerHero.Items.Single(i => i.ItemGuid == Item("Bread")).Quantity));
 
-        WalkTo(game, 4, 8);
+        LocationTests.WalkTo(game, 4, 8);
         Assert.True(game.WaitFor("UI/EnterLocationPrompt/LocationName  \"South Yobos Shop\""), game.Screen);
         game.Do("click Enter");
         Assert.True(game.WaitFor("ShopPanel/Top Bar/Title  \"South Yobos Shop\""), game.Screen);
         game.Do("click Wares/Bread");
         Assert.True(game.WaitFor(() => HeroInventory.Instance.GetItemQuantityByItemId(Item("Bread")) == 4), game.Screen);
-        WalkTo(game, 7, 4);
+        LocationTests.WalkTo(game, 7, 4);
         Talk(game, "Elder Maren:</color> My ledger! And bread for the feast, too.", "<me>The clerk sends his regards.");
         Assert.True(game.WaitFor("QuestCompletePopup(Clone)/Rewards  \"The Lost Ledger\n\nRewards:\n50 XP\n25 Gold\nIron Helmet\""), game.Screen);
         Assert.Contains("[image Iron Helmet]", game.Screen);
@@ -203,7 +197,7 @@ public class QuestTests
             };
         }
         Assert.Contains("quest marker over Hermit Oswin at (2,9)", game.Screen);
-        WalkTo(game, 2, 8);
+        LocationTests.WalkTo(game, 2, 8);
         Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> Rats ate my stores", "Hermit Oswin:</color> Chase the rats off");
         Accept(game, "The Hermit's Stove");
         Close(game, "Follow the marker");
@@ -225,11 +219,11 @@ public class QuestTests
         Assert.Contains("quest marker over Copper Pit at (19,15)", game.Screen);
         lock (game.State) Assert.Equal(2, Progress(game, Stove).Step);
 
-        WalkTo(game, 9, 12);
-        WalkTo(game, 17, 13);
+        LocationTests.WalkTo(game, 9, 12);
+        LocationTests.WalkTo(game, 17, 13);
         foreach (int x in new[] { 18, 19 })
         {
-            WalkTo(game, x, 14);
+            LocationTests.WalkTo(game, x, 14);
             Assert.True(game.WaitFor($"ore Copper Ore at ({x},14)"), game.Screen);
             game.Do($"tap {x} 14");
             Assert.True(game.WaitFor($"Gather Copper Ore ({x - 17}/2)"), game.Screen);
@@ -245,11 +239,11 @@ public class QuestTests
     public void ThePanelListsTheQuestsAndTheTrackedOneStaysTrackedAfterARestart()
     {
         using GameRun game = Enter();
-        WalkTo(game, 2, 8);
+        LocationTests.WalkTo(game, 2, 8);
         Talk(game, "Hermit Oswin:</color> Hm?", "<me>I heard", "Hermit Oswin:</color> Rats ate my stores", "Hermit Oswin:</color> Chase the rats off");
         Accept(game, "The Hermit's Stove");
         Close(game, "Follow the marker");
-        WalkTo(game, 6, 6);
+        LocationTests.WalkTo(game, 6, 6);
         TakeTheLedger(game, false);
         // The quest taken first stays tracked.
         Assert.True(game.WaitFor("UI/TrackedQuest/Title  \"The Hermit's Stove\""), game.Screen);
