@@ -200,7 +200,8 @@ public class RegistrationForm : MonoBehaviour
                 { "email", email.text },
                 { "password", password.text }
             },
-            EnableDebug = true
+            // No debug log of the request: it would print the password among the params.
+            EnableDebug = false
         };
 
         RestClient.Post (currentRequest)

@@ -19,9 +19,14 @@ public class AccountTests
     public void RegisterWithEmailEntersTheWorldWithTheNewHero()
     {
         using GameRun game = new GameRun();
+        string logged = "";
+        void OnLogged(LogType type, string message) => logged += message + "\n";
+        Engine.Logged += OnLogged;
         FillRegistration(game, "Elrond", "elrond@rivendell.org", "secret1", "secret1");
 
         Assert.True(game.WaitFor("hero Elrond at (4,4)"), game.Screen);
+        Engine.Logged -= OnLogged;
+        Assert.DoesNotContain("secret1", logged);
         Assert.Equal("Bearer ", PlayerPrefs.GetString("bearer_token").Substring(0, 7));
         Assert.Equal(2, PlayerPrefs.GetInt("race_id"));
     }
@@ -78,10 +83,15 @@ public class AccountTests
     {
         using GameRun game = new GameRun();
         game.Post("/auth/register?name=Elrond&raceId=2&email=elrond@rivendell.org&password=secret1");
+        string logged = "";
+        void OnLogged(LogType type, string message) => logged += message + "\n";
+        Engine.Logged += OnLogged;
 
         game.Do("click Login", "type LoginPage/Email elrond@rivendell.org", "type LoginPage/Password secret1", "click LoginButton");
 
         Assert.True(game.WaitFor("hero Elrond at (4,4)"), game.Screen);
+        Engine.Logged -= OnLogged;
+        Assert.DoesNotContain("secret1", logged);
     }
 
     [Fact]
