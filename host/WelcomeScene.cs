@@ -60,11 +60,12 @@ namespace Host
             Transform loginPage = Make.Ui("LoginPage", canvas, typeof(LoginForm)).transform;
             TMP_InputField loginEmail = Make.Input("Email", loginPage);
             TMP_InputField loginPassword = Make.Input("Password", loginPage);
+            loginPassword.contentType = TMP_InputField.ContentType.Password;
             Button loginButton = Make.Button("LoginButton", loginPage, "Log in");
             Button backFromLogin = Make.Button("Back", loginPage, "Back");
             GameObject loginLoading = Make.Text("LoadingWrapper", loginPage, "Logging in...").gameObject;
             Make.Set(loginPage.GetComponent<LoginForm>(),
-                ("email", loginEmail.textComponent), ("password", loginPassword.textComponent),
+                ("email", loginEmail), ("password", loginPassword),
                 ("loginButton", loginButton), ("loadingWrapper", loginLoading));
 
             Transform registration = Make.Ui("RegistrationPage", canvas, typeof(RegistrationForm)).transform;
@@ -72,6 +73,7 @@ namespace Host
             TMP_InputField mail = Make.Input("Email", registration);
             TMP_InputField pass = Make.Input("Password", registration);
             TMP_InputField passConfirm = Make.Input("PasswordConfirmation", registration);
+            pass.contentType = passConfirm.contentType = TMP_InputField.ContentType.Password;
             Button registerButton = Make.Button("RegisterButton", registration, "Register");
             Button backFromRegister = Make.Button("Back", registration, "Back");
             Make.Set(registration.GetComponent<RegistrationForm>(),
@@ -83,9 +85,9 @@ namespace Host
                 ("passwordTooShortErrorMsg", Make.Text("PasswordTooShort", registration, "The password needs at least six characters").gameObject),
                 ("passwordsDoNotMatchErrorMsg", Make.Text("PasswordsDoNotMatch", registration, "The passwords do not match").gameObject),
                 ("titleComplete", Make.Text("TitleComplete", registration, "Create your hero").gameObject),
-                ("heroName", name.textComponent), ("nameInputField", name),
-                ("email", mail.textComponent), ("emailInputField", mail),
-                ("password", pass.textComponent), ("passwordInputField", pass),
+                ("heroName", name), ("nameInputField", name),
+                ("email", mail), ("emailInputField", mail),
+                ("password", pass), ("passwordInputField", pass),
                 ("passwordConfirmationInputField", passConfirm),
                 ("registerButton", registerButton),
                 ("swooshSound", Make.Obj("Swoosh", registration, typeof(AudioSource)).GetComponent<AudioSource>()),

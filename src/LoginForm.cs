@@ -13,10 +13,10 @@ using System;
 public class LoginForm : MonoBehaviour
 {
     [SerializeField]
-    private TextMeshProUGUI email;
+    private TMP_InputField email;
 
     [SerializeField]
-    private TextMeshProUGUI password;
+    private TMP_InputField password;
 
     [SerializeField]
     private Button loginButton;

@@ -45,19 +45,19 @@ public class RegistrationForm : MonoBehaviour
     private GameObject titleComplete;
 
     [SerializeField]
-    private TextMeshProUGUI heroName;
+    private TMP_InputField heroName;
 
     [SerializeField]
     private TMP_InputField nameInputField;
 
     [SerializeField]
-    private TextMeshProUGUI email;
+    private TMP_InputField email;
 
     [SerializeField]
     private TMP_InputField emailInputField;
 
     [SerializeField]
-    private TextMeshProUGUI password;
+    private TMP_InputField password;
 
     [SerializeField]
     private TMP_InputField passwordInputField;

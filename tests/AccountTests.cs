@@ -27,6 +27,8 @@ public class AccountTests
         Assert.True(game.WaitFor("hero Elrond at (4,4)"), game.Screen);
         Engine.Logged -= OnLogged;
         Assert.DoesNotContain("secret1", logged);
+        // The account holds the typed email and password, not what the fields show.
+        Assert.Equal("success", (string)game.Post("/auth/login?email=elrond@rivendell.org&password=secret1")["status"]);
         Assert.Equal("Bearer ", PlayerPrefs.GetString("bearer_token").Substring(0, 7));
         Assert.Equal(2, PlayerPrefs.GetInt("race_id"));
     }

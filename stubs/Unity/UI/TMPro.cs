@@ -96,8 +96,12 @@ namespace TMPro
         {
         }
 
+        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+
         [SerializeField] private string m_Text = "";
         [SerializeField] private TMP_Text m_TextComponent;
+        [SerializeField] private ContentType m_ContentType = ContentType.Standard;
+        [SerializeField] private char m_AsteriskChar = '*';
         private bool m_AllowInput;
         private readonly OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         private readonly SubmitEvent m_OnEndEdit = new SubmitEvent();
@@ -118,10 +122,22 @@ namespace TMPro
             }
         }
 
+        /// <summary>Password shows one asterisk for each character typed.</summary>
+        public ContentType contentType
+        {
+            get => m_ContentType;
+            set
+            {
+                m_ContentType = value;
+                ShowText();
+            }
+        }
+
+        /// <summary>As TMP does, the text shown ends in a zero-width space (U+200B) for the caret.</summary>
         private void ShowText()
         {
             if (m_TextComponent != null)
-                m_TextComponent.text = m_Text;
+                m_TextComponent.text = (m_ContentType == ContentType.Password ? new string(m_AsteriskChar, m_Text.Length) : m_Text) + "\u200B";
         }
 
         /// <summary>Raises onValueChanged only when the text changes.</summary>
