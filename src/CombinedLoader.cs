@@ -25,6 +25,12 @@ public class CombinedLoader : MonoBehaviour
             progressBar.value = 0.25f;
     }
 
+    /// <summary>Hides the loading screen again when the fetch before the scene loads failed.</summary>
+    public void HideLoader()
+    {
+        loadingScreen.SetActive(false);
+    }
+
     // JS-Call
     public void LoadScenes()
     {

@@ -37,8 +37,7 @@ public class LoginForm : MonoBehaviour
 
     void Login()
     {
-        // The loading overlay is hidden again only on a response; the Catch branch leaves it
-        // showing.
+        // The loading overlay is hidden again on a response and on a failed request.
         loadingWrapper.SetActive(true);
 
         Debug.Log("email: " + email.text);
@@ -83,6 +82,7 @@ public class LoginForm : MonoBehaviour
             .Catch(err => 
                 {
                     Debug.Log(err.Message);
+                    loadingWrapper.SetActive(false);
                 }
             );
     }

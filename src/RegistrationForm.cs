@@ -252,6 +252,7 @@ public class RegistrationForm : MonoBehaviour
             .Catch(err => 
                 {
                     Debug.Log(err.Message);
+                    loadingWrapper.SetActive(false);
                 }
             );
     }

@@ -122,7 +122,7 @@ public class WelcomeScreen : MonoBehaviour
     private void OpenLoginForm() {
         welcomePage.gameObject.SetActive(false);
         loginPage.gameObject.SetActive(true);
-        // Clears an overlay that may remain from an earlier attempt whose request failed.
+        // Clears an overlay that may remain from an earlier attempt still awaiting its answer.
         loginPage.gameObject.GetComponent<LoginForm>().DisableLoadingWrapper();
     }
 
@@ -195,6 +195,11 @@ public class WelcomeScreen : MonoBehaviour
                 _heroStats.SetFullData(response.heroData);
                 gameObject.GetComponent<CombinedLoader>().LoadScenes();
             }
+        ).Catch(err => 
+            {
+                Debug.LogError("❌ Error: " + err.Message);
+                gameObject.GetComponent<CombinedLoader>().HideLoader();
+            }
         );
     }
     
@@ -240,6 +245,11 @@ public class WelcomeScreen : MonoBehaviour
                     // the typed hero name.
                     PlayerPrefs.SetString("loggedInAs", response.data.name);
                     Play();
+                } else {
+                    gameObject.GetComponent<CombinedLoader>().HideLoader();
+                    if (submitFromRaceChoiceButton != null) {
+                        submitFromRaceChoiceButton.interactable = true;
+                    }
                 }
             }
         ).Catch(err => 
@@ -252,7 +262,8 @@ public class WelcomeScreen : MonoBehaviour
                     Debug.LogError("📄 Response: " + requestEx.Response);
                 }
 
-                // Re-enabled only on error, so a retry is possible.
+                gameObject.GetComponent<CombinedLoader>().HideLoader();
+                // Re-enabled on a refusal or an error, so a retry is possible.
                 if (submitFromRaceChoiceButton != null) {
                     submitFromRaceChoiceButton.interactable = true;
                 }

@@ -117,6 +117,24 @@ public class AccountTests
     }
 
     [Fact]
+    public void RequestsThatFailHideTheFormsOverlaysAndTheLoader()
+    {
+        using GameRun game = new GameRun();
+        game.StopServer();
+
+        game.Do("click Login", "type LoginPage/Email elrond@rivendell.org", "type LoginPage/Password secret1", "click LoginButton");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("Logging in..."), 5), game.Screen);
+
+        game.Do("click LoginPage/Back");
+        FillRegistration(game, "Elrond", "elrond@rivendell.org", "secret1", "secret1");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("Registering..."), 5), game.Screen);
+
+        game.Do("click RegistrationPage/Back", "click RaceChoicePage/Back", "click PlayAsGuest", "click Human", "click Submit");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("LoadingScreen"), 5), game.Screen);
+        Assert.Contains("RaceChoicePage/Submit  [button] \"Choose\"", game.Screen);
+    }
+
+    [Fact]
     public void TheStoredLoginPlaysAfterARestart()
     {
         using GameRun game = new GameRun();
@@ -127,6 +145,11 @@ public class AccountTests
         Assert.Contains("\"Logged in as " + name + "\"", game.Screen);
         Assert.DoesNotContain("PlayAsGuest", game.Screen);
 
+        // Without the server, the loader goes again and Play stays.
+        game.StopServer();
+        game.Do("click Play");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("LoadingScreen"), 5), game.Screen);
+        game.RestartServer();
         game.Do("click Play");
         Assert.True(game.WaitFor("hero " + name + " at (4,4)"), game.Screen);
     }
