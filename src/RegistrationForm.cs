@@ -160,11 +160,16 @@ public class RegistrationForm : MonoBehaviour
             passwordTooShortErrorMsg.SetActive(true);
             passwordValid = false;
         }
+
+        // A password changed after its confirmation is compared with it again.
+        if (passwordConfirmationInputField.text != "") {
+            ValidateConfirmPassword(passwordConfirmationInputField.text);
+        }
     }
 
     /// <summary>
-    /// Compares with the password field's current text; changing the password later does not re-run
-    /// this check.
+    /// Compares with the password field's current text; ValidatePassword runs it again when the
+    /// password changes later.
     /// </summary>
     private void ValidateConfirmPassword(string input) {
         string passwordText = passwordInputField.text;
