@@ -13,10 +13,10 @@ using System;
 public class LoginForm : MonoBehaviour
 {
     [SerializeField]
-    private TextMeshProUGUI email;
+    private TMP_InputField email;
 
     [SerializeField]
-    private TextMeshProUGUI password;
+    private TMP_InputField password;
 
     [SerializeField]
     private Button loginButton;
@@ -37,8 +37,7 @@ public class LoginForm : MonoBehaviour
 
     void Login()
     {
-        // The loading overlay is hidden again only on a response; the Catch branch leaves it
-        // showing.
+        // The loading overlay is hidden again on a response and on a failed request.
         loadingWrapper.SetActive(true);
 
         Debug.Log("email: " + email.text);
@@ -50,7 +49,8 @@ public class LoginForm : MonoBehaviour
                 { "email", email.text },
                 { "password", password.text }
             },
-            EnableDebug = true
+            // No debug log of the request: it would print the password among the params.
+            EnableDebug = false
         };
 
         RestClient.Post (currentRequest)
@@ -82,6 +82,7 @@ public class LoginForm : MonoBehaviour
             .Catch(err => 
                 {
                     Debug.Log(err.Message);
+                    loadingWrapper.SetActive(false);
                 }
             );
     }

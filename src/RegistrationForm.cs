@@ -45,19 +45,19 @@ public class RegistrationForm : MonoBehaviour
     private GameObject titleComplete;
 
     [SerializeField]
-    private TextMeshProUGUI heroName;
+    private TMP_InputField heroName;
 
     [SerializeField]
     private TMP_InputField nameInputField;
 
     [SerializeField]
-    private TextMeshProUGUI email;
+    private TMP_InputField email;
 
     [SerializeField]
     private TMP_InputField emailInputField;
 
     [SerializeField]
-    private TextMeshProUGUI password;
+    private TMP_InputField password;
 
     [SerializeField]
     private TMP_InputField passwordInputField;
@@ -160,11 +160,16 @@ public class RegistrationForm : MonoBehaviour
             passwordTooShortErrorMsg.SetActive(true);
             passwordValid = false;
         }
+
+        // A password changed after its confirmation is compared with it again.
+        if (passwordConfirmationInputField.text != "") {
+            ValidateConfirmPassword(passwordConfirmationInputField.text);
+        }
     }
 
     /// <summary>
-    /// Compares with the password field's current text; changing the password later does not re-run
-    /// this check.
+    /// Compares with the password field's current text; ValidatePassword runs it again when the
+    /// password changes later.
     /// </summary>
     private void ValidateConfirmPassword(string input) {
         string passwordText = passwordInputField.text;
@@ -200,7 +205,8 @@ public class RegistrationForm : MonoBehaviour
                 { "email", email.text },
                 { "password", password.text }
             },
-            EnableDebug = true
+            // No debug log of the request: it would print the password among the params.
+            EnableDebug = false
         };
 
         RestClient.Post (currentRequest)
@@ -251,6 +257,7 @@ public class RegistrationForm : MonoBehaviour
             .Catch(err => 
                 {
                     Debug.Log(err.Message);
+                    loadingWrapper.SetActive(false);
                 }
             );
     }

@@ -19,9 +19,16 @@ public class AccountTests
     public void RegisterWithEmailEntersTheWorldWithTheNewHero()
     {
         using GameRun game = new GameRun();
+        string logged = "";
+        void OnLogged(LogType type, string message) => logged += message + "\n";
+        Engine.Logged += OnLogged;
         FillRegistration(game, "Elrond", "elrond@rivendell.org", "secret1", "secret1");
 
         Assert.True(game.WaitFor("hero Elrond at (4,4)"), game.Screen);
+        Engine.Logged -= OnLogged;
+        Assert.DoesNotContain("secret1", logged);
+        // The account holds the typed email and password, not what the fields show.
+        Assert.Equal("success", (string)game.Post("/auth/login?email=elrond@rivendell.org&password=secret1")["status"]);
         Assert.Equal("Bearer ", PlayerPrefs.GetString("bearer_token").Substring(0, 7));
         Assert.Equal(2, PlayerPrefs.GetInt("race_id"));
     }
@@ -78,10 +85,15 @@ public class AccountTests
     {
         using GameRun game = new GameRun();
         game.Post("/auth/register?name=Elrond&raceId=2&email=elrond@rivendell.org&password=secret1");
+        string logged = "";
+        void OnLogged(LogType type, string message) => logged += message + "\n";
+        Engine.Logged += OnLogged;
 
         game.Do("click Login", "type LoginPage/Email elrond@rivendell.org", "type LoginPage/Password secret1", "click LoginButton");
 
         Assert.True(game.WaitFor("hero Elrond at (4,4)"), game.Screen);
+        Engine.Logged -= OnLogged;
+        Assert.DoesNotContain("secret1", logged);
     }
 
     [Fact]
@@ -105,6 +117,24 @@ public class AccountTests
     }
 
     [Fact]
+    public void RequestsThatFailHideTheFormsOverlaysAndTheLoader()
+    {
+        using GameRun game = new GameRun();
+        game.StopServer();
+
+        game.Do("click Login", "type LoginPage/Email elrond@rivendell.org", "type LoginPage/Password secret1", "click LoginButton");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("Logging in..."), 5), game.Screen);
+
+        game.Do("click LoginPage/Back");
+        FillRegistration(game, "Elrond", "elrond@rivendell.org", "secret1", "secret1");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("Registering..."), 5), game.Screen);
+
+        game.Do("click RegistrationPage/Back", "click RaceChoicePage/Back", "click PlayAsGuest", "click Human", "click Submit");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("LoadingScreen"), 5), game.Screen);
+        Assert.Contains("RaceChoicePage/Submit  [button] \"Choose\"", game.Screen);
+    }
+
+    [Fact]
     public void TheStoredLoginPlaysAfterARestart()
     {
         using GameRun game = new GameRun();
@@ -115,6 +145,11 @@ public class AccountTests
         Assert.Contains("\"Logged in as " + name + "\"", game.Screen);
         Assert.DoesNotContain("PlayAsGuest", game.Screen);
 
+        // Without the server, the loader goes again and Play stays.
+        game.StopServer();
+        game.Do("click Play");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("LoadingScreen"), 5), game.Screen);
+        game.RestartServer();
         game.Do("click Play");
         Assert.True(game.WaitFor("hero " + name + " at (4,4)"), game.Screen);
     }
