@@ -26,6 +26,10 @@ public class AdHocSoundPlayer : MonoBehaviour
     [SerializeField] private AudioClip monstrumFightLostSound;
     [SerializeField] private AudioClip questItemCollectedSound;
     private float _selectedSoundLength;
+    // The music volume from before the first of the sounds that keep the music down, and how many
+    // of them are playing.
+    private int _musicVolBeforeTuneDown;
+    private int _soundsWithMusicTunedDown;
     private List<int> remainingHurtSounds = new List<int> { 0, 1, 2 };
 
     /// <summary>
@@ -113,12 +117,17 @@ public class AdHocSoundPlayer : MonoBehaviour
 
     private void PlaySelectedSoundWithMusicTunedDown()
     {
-        int initialMusicVol = UISettings.Instance.GetMusicVolume();
+        // A sound that starts while another still keeps the music down uses the volume saved
+        // before the first one, not the lowered one.
+        if (_soundsWithMusicTunedDown++ == 0)
+            _musicVolBeforeTuneDown = UISettings.Instance.GetMusicVolume();
+        int initialMusicVol = _musicVolBeforeTuneDown;
         // Music drops to a third, rounded: 10 becomes 3, 8 becomes 3, 1 becomes 0.
         int musicVolResult = System.Convert.ToInt32(System.Math.Round((decimal)initialMusicVol / 3));
         Debug.Log("Setting music vol from " + initialMusicVol + " to " + musicVolResult);
         UISettings.Instance.SetMusicVolume(musicVolResult);
-        // The saved volume is restored only after the clip's full length has passed.
+        // The saved volume is restored only after the clip's full length has passed, and only by
+        // the last of the sounds that keep the music down.
         StartCoroutine(PlaySelectedSoundWithMusicReset(initialMusicVol));
     }
 
@@ -126,6 +135,8 @@ public class AdHocSoundPlayer : MonoBehaviour
     {
         // Waiting on the nested coroutine makes the restore happen after the clip length.
         yield return StartCoroutine(PlaySelectedSoundOnce());
+        if (--_soundsWithMusicTunedDown > 0)
+            yield break;
         UISettings.Instance.SetMusicVolume(initialMusicVol);
         Debug.Log("Setting music vol back to " + initialMusicVol);
     }

@@ -19,7 +19,8 @@ public class WorldMap
 
     private WorldMap() { }
     /// <summary>
-    /// One instance serves every scene. Each initWorldMap call replaces the grid.
+    /// One instance serves every scene. Each initWorldMap call replaces the grid and drops the road
+    /// costs.
     /// </summary>
     static readonly WorldMap instance = new WorldMap();
     public static WorldMap Instance => instance;
@@ -39,6 +40,8 @@ public class WorldMap
 
         gridArray = new int[width, height];
         setGridToAllZeroes();
+        // Road costs belong to the grid they were read with, so an earlier world's roads go too.
+        roadCosts.Clear();
     }
 
     public void setPositionAsWalkable(int x, int y)

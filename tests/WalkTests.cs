@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Host;
 using StandIn;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 using Xunit;
 
 /// <summary>Walking with the server, the other heroes walking, the world map, designer mode.</summary>
@@ -106,6 +107,10 @@ public class WalkTests
         Assert.False(map.isPositionWalkable(0, 4));
         Assert.False(map.isPositionWalkable(WorldScene.Trees[0].x, WorldScene.Trees[0].y));
         Assert.True(map.GetTerrainCost(4, WorldScene.RoadY) < map.GetTerrainCost(4, 4));
+        // The map is read again, as for the next world, where that tile is no road.
+        GameObject.Find("Road").GetComponent<Tilemap>().SetTile(new Vector3Int(4, WorldScene.RoadY, 0), null);
+        UnityEngine.Object.FindObjectOfType<WorldMapHandler>().Initialize();
+        Assert.Equal(map.GetTerrainCost(4, 4), map.GetTerrainCost(4, WorldScene.RoadY));
         Assert.Contains("\"key\":\"HiddenCollision\"", File.ReadAllText(Path.Combine(game.DataDir, "maeteria.json")));
     }
 

@@ -108,6 +108,14 @@ public class WorldAroundTests
         game.Do("click PrevSong");
         Assert.Equal(first, music.clip.name);
 
+        // A sound that tunes the music down starts while another still does.
+        AdHocSoundPlayer.Instance.PlayFightIntro();
+        Engine.RunFor(0.5);
+        AdHocSoundPlayer.Instance.PlayFightWon();
+        Assert.Contains("playing at volume 0.2", game.Screen);
+        Engine.RunFor(1.5);
+        Assert.Contains("playing at volume 0.6", game.Screen);
+
         game.Do("slide MusicVolume 3");
         Assert.Contains("playing at volume 0.3", game.Screen);
         game.Do("click MuteAllSound");
