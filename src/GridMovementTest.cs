@@ -46,7 +46,7 @@ public class GridMovementTest : MonoBehaviour
             pathFinder = new PathFinder(Mathf.FloorToInt(bottomLeftOfScreen.x), Mathf.FloorToInt(bottomLeftOfScreen.y), Mathf.FloorToInt(topRightOfScreen.x), Mathf.FloorToInt(topRightOfScreen.y));
             Vector3 mousePos = GetMouseWorldPosition();
             GetXY(mousePos, out int x, out int y);
-            var path = pathFinder.FindPath((int)player.transform.position.x, (int)player.transform.position.y, x, y);
+            var path = pathFinder.FindPath(Mathf.FloorToInt(player.transform.position.x), Mathf.FloorToInt(player.transform.position.y), x, y);
 
             
             Debug.Log("path");

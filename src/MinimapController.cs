@@ -117,7 +117,7 @@ public class MinimapController : MonoBehaviour {
 
 	/// <summary>
 	/// Does nothing if the generator has no texture yet; in that case no markers are created, and
-	/// Update still reads heroMarker every frame.
+	/// Update leaves the missing hero marker alone.
 	/// </summary>
 	private void LoadMinimap() {
 		if (minimapGenerator != null) {
@@ -196,10 +196,10 @@ public class MinimapController : MonoBehaviour {
 		viewportSizeX = minimapSize / minimapCaptureSize.x;
 		viewportSizeY = minimapSize / minimapCaptureSize.y;
 
-		// Clamping keeps the window inside the texture near the left or bottom edge, so the player
-		// is no longer centred there; the right and top edges are not clamped against the width.
-		uvRect.x = Mathf.Clamp01(playerNormalizedPositionX - (viewportSizeX / 2));
-		uvRect.y = Mathf.Clamp01(playerNormalizedPositionY - (viewportSizeY / 2));
+		// Clamping keeps the window inside the texture near any edge, so the player is no longer
+		// centred there.
+		uvRect.x = Mathf.Clamp(playerNormalizedPositionX - (viewportSizeX / 2), 0f, 1f - viewportSizeX);
+		uvRect.y = Mathf.Clamp(playerNormalizedPositionY - (viewportSizeY / 2), 0f, 1f - viewportSizeY);
 		uvRect.width = viewportSizeX;
 		uvRect.height = viewportSizeY;
 
@@ -301,6 +301,10 @@ public class MinimapController : MonoBehaviour {
 	}
 
 	private void updateMinimapHeroMarker() {
+		if (heroMarker == null) {
+			return; // No minimap texture was loaded, so no markers were created
+		}
+
 		Vector3 playerPosition = player.position;
 		
 		float heroNormalizedPositionX = (playerPosition.x - minimapCameraPosition.x + (minimapCaptureSize.x / 2)) / minimapCaptureSize.x;
@@ -437,8 +441,7 @@ public class MinimapController : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Called when the world changes. The mining flag is only read here, not re-queried, so a value
-	/// set in Start persists.
+	/// Called when the world changes. Each flag is asked again for the new world.
 	/// </summary>
 	public void Initialize() {
 		// Re-initialize all minimap components when world changes
@@ -470,6 +473,7 @@ public class MinimapController : MonoBehaviour {
 		ShowMinimapUI();
 
 		// Check if hero is in mining location - if so, disable minimap
+		_heroIsInMiningLocation = WorldProps.Instance.heroIsInMiningLocation();
 		if (_heroIsInMiningLocation) {
 			Debug.Log("[MinimapController.Initialize] Hero in mining location - minimap disabled");
 			HideMinimapUI();

@@ -17,8 +17,10 @@ public class MinimapTooltipManager : MonoBehaviour {
             return;
         }
 
-        // A second enter before an exit overwrites the reference and leaves the earlier clone
-        // undestroyed.
+        // A second enter before an exit replaces the earlier clone.
+        if (activeTooltipClone != null) {
+            Destroy(activeTooltipClone);
+        }
         activeTooltipClone = Instantiate(tooltip, overlayContainer);
         activeTooltipClone.name = tooltip.name + " (Clone)";
         activeTooltipClone.SetActive(true);
