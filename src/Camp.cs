@@ -36,8 +36,7 @@ public class Camp : MonoBehaviour
     public void StartCamping()
     {
         Debug.Log("StartCamping");
-        // The panel is shown before the server replies and is not hidden again if the request
-        // fails.
+        // The panel is shown before the server replies and hidden again if the request fails.
         UIHelper.Show(_canvasGroup);
 
         // start camping with the API
@@ -57,6 +56,7 @@ public class Camp : MonoBehaviour
         {
             // error codepath
             Debug.Log(err.Message);
+            UIHelper.Hide(_canvasGroup);
         });
     }
 
@@ -64,7 +64,7 @@ public class Camp : MonoBehaviour
     {
         Debug.Log("StopCamping");
 
-        // The panel is hidden immediately, whatever the server answers.
+        // The panel is hidden immediately, and shown again only if the request fails.
         UIHelper.Hide(_canvasGroup);
 
         // stop camping with the API
@@ -98,6 +98,7 @@ public class Camp : MonoBehaviour
         {
             // error codepath
             Debug.Log(err.Message);
+            UIHelper.Show(_canvasGroup);
         });
     }
 

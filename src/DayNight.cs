@@ -134,6 +134,11 @@ public class DayNight : MonoBehaviour
         MinimapGenerator.OnMinimapGenerated -= Initialize;
     }
 
+    private void OnDestroy()
+    {
+        yearTranslation.StringChanged -= OnStringChanged;
+    }
+
     private void Start()
     {
         // Fallback: if minimap-based initialization doesn't trigger within 1 second, initialize anyway
@@ -535,7 +540,8 @@ public class DayNight : MonoBehaviour
             }
             else
             {
-                // Restore natural day/night behavior after debug override.
+                // Restore natural day/night behavior after debug override, from the server's time.
+                parseServerStartTime(WorldProps.Instance.GetServerStartTimestamp());
                 setGlobalLightIntensity();
                 switchLightsBasedOnTime();
                 setFogsIntensity();
@@ -575,8 +581,7 @@ public class DayNight : MonoBehaviour
     }
 
     /// <summary>
-    /// Unlike parseServerStartTime, this rolls days from 60 to 0 and months past 7 to 1, so the
-    /// live date can drift from the parsed range.
+    /// Like parseServerStartTime, days run from 1 to 60 and months from 1 to 7.
     /// </summary>
     private void calcTime()
     {
@@ -604,9 +609,9 @@ public class DayNight : MonoBehaviour
             days += 1;
         }
 
-        if (days >= 60)
+        if (days > 60)
         {
-            days = 0;
+            days = 1;
             month += 1;
         }
 

@@ -373,8 +373,9 @@ public class Hero : Character
 
     void initiateInputActions()
     {
-        // Create action map
-        InputActionMap actionMap = new InputActionAsset().AddActionMap("DefaultMap");
+        // Create action map, kept so that OnDestroy can disable it and free its asset
+        _inputActionAsset = new InputActionAsset();
+        InputActionMap actionMap = _actionMap = _inputActionAsset.AddActionMap("DefaultMap");
 
         // Add actions
         _leftClickAction = actionMap.AddAction("LeftClick", binding: "<Mouse>/leftButton");
@@ -1316,9 +1317,8 @@ public class Hero : Character
         _leftClickAction?.Dispose();
         _rightClickAction?.Dispose();
         _touchAction?.Dispose();
-        // _actionMap is never assigned. initiateInputActions keeps its map in a local variable, so
-        // this call does nothing, and the map enabled there stays enabled.
         _actionMap?.Disable();
+        if (_inputActionAsset != null) Destroy(_inputActionAsset);
     }
 
     protected override void walkingSoundStart()

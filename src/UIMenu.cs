@@ -156,6 +156,12 @@ public class UIMenu : MonoBehaviour
         keyPressAction.Disable();
     }
 
+    void OnDestroy()
+    {
+        // The action is made in Awake, so it is released with the menu
+        keyPressAction.Dispose();
+    }
+
     /// <summary>
     /// One shared action serves every shortcut; the pressed control's name picks the handler from
     /// keyActions.

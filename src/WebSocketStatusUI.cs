@@ -21,6 +21,7 @@ public class WebSocketStatusUI : MonoBehaviour
     public float hideDelay = 1.0f;
 
     private Coroutine _animationCoroutine;
+    private Coroutine _hideCoroutine;
 
     void OnEnable()
     {
@@ -51,7 +52,11 @@ public class WebSocketStatusUI : MonoBehaviour
 
         if (!isConnected)
         {
-            // Show reconnecting panel
+            // Show reconnecting panel; a hide still pending from the last connect must not hide it
+            if (_hideCoroutine != null)
+            {
+                StopCoroutine(_hideCoroutine);
+            }
             reconnectingPanel.SetActive(true);
 
             if (statusText != null)
@@ -90,7 +95,7 @@ public class WebSocketStatusUI : MonoBehaviour
                 statusText.text = "Connected!";
 
             // Hide after delay
-            StartCoroutine(HideReconnectingPanel());
+            _hideCoroutine = StartCoroutine(HideReconnectingPanel());
         }
     }
 

@@ -375,10 +375,14 @@ public class WorldMusic : MonoBehaviour
             // Play a new ambient sound on an available AudioSource
             foreach (var ambientSource in ambientSources)
             {
-                if (!ambientSource.isPlaying)
+                if (!ambientSource.isPlaying && graveyardSounds.Length > 0)
                 {
-                    // Pick a random ambient sound clip
+                    // Pick a random ambient sound clip; an unassigned entry plays nothing
                     AudioClip ambientClip = graveyardSounds[Random.Range(0, graveyardSounds.Length)];
+                    if (ambientClip == null)
+                    {
+                        continue;
+                    }
                     ambientSource.clip = ambientClip;
                     // After FadeOut this is the restored pre-fade level, not silence.
                     ambientSource.volume = _audioSource.volume; // Match with the current volume
