@@ -93,14 +93,12 @@ public class BankCtrl : MonoBehaviour
            .gameObject
            .GetComponent<TextMeshProUGUI>().text = foundLocation.locationSO.name;
 
-        // Only the success path is handled; if the request fails, the loading overlay stays
-        // visible.
         RestClient.Get(Globals.apiBasePath + "/bank/info").Then(res =>
         {
             Debug.Log("there");
             Debug.Log(res.Text);
             processAPIResponse(res.Text);
-        });
+        }).Catch(requestFailed);
     }
 
     private void processAPIResponse(string response)
@@ -122,6 +120,16 @@ public class BankCtrl : MonoBehaviour
         }
 
         // Hidden on both success and error, so a server-side error still frees the panel.
+        _loadingWrapper.SetActive(false);
+    }
+
+    /// <summary>
+    /// A request that fails at network or HTTP level ends like a server-side error.
+    /// </summary>
+    private void requestFailed(Exception err)
+    {
+        Debug.Log("This didn't work. Error: " + err.Message);
+        UIManager.Instance.ShowWarningBubble("This didn't work.\nError: " + err.Message);
         _loadingWrapper.SetActive(false);
     }
 
@@ -197,7 +205,7 @@ public class BankCtrl : MonoBehaviour
             // handler refreshes the UI.
             processAPIResponse(res.Text);
             _loadingWrapper.SetActive(false);
-        });
+        }).Catch(requestFailed);
     }
 
     private void withdrawMoney(int percent)
@@ -219,6 +227,6 @@ public class BankCtrl : MonoBehaviour
             Debug.Log("now there");
             processAPIResponse(res.Text);
             _loadingWrapper.SetActive(false);
-        });
+        }).Catch(requestFailed);
     }
 }

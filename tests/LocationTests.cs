@@ -135,6 +135,14 @@ public class LocationTests
         Assert.Contains("UI/BankPanel/OpsWrapper/Pocket Amount  \"55\"", game.Screen);
         Assert.Equal(55, HeroStats.Instance.GetData().gold);
         lock (game.State) Assert.Equal((55, 45), (game.ServerHero.Gold, game.ServerHero.Bank));
+
+        // Without the server, a failed request says so and frees the panel.
+        game.StopServer();
+        game.Do("click Deposit10 Button");
+        Assert.True(game.WaitFor("InfoBubble/Text  \"This didn't work.\nError: "), game.Screen);
+        Assert.DoesNotContain("LoadingWrapper", game.Screen);
+        game.Do("click BankPanel/Top Bar/CloseButton", "click Enter");
+        Assert.True(game.WaitFor(() => game.Screen.Contains("BankPanel/Top Bar/Title") && !game.Screen.Contains("LoadingWrapper")), game.Screen);
     }
 
     [Fact]
