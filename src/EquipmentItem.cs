@@ -39,6 +39,11 @@ public class EquipmentItem : MonoBehaviour, IPointerClickHandler, IPointerDownHa
 
   public virtual void OnPointerClick(PointerEventData eventData)
   {
+    if (_itemSO == null)
+    {
+      return;
+    }
+
     Debug.Log("this is " + _itemSO.name);
   }
 
@@ -144,9 +149,14 @@ public class EquipmentItem : MonoBehaviour, IPointerClickHandler, IPointerDownHa
       else
       {
         Debug.Log("Not UnDressed. Error: " + response.error_message);
+        blockRaycasts(true);
       }
       RestClient.ClearDefaultParams();
     })
-    .Catch(err => Debug.Log(err.Message));
+    .Catch(err =>
+    {
+      Debug.Log(err.Message);
+      blockRaycasts(true);
+    });
   }
 }

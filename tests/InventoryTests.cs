@@ -196,6 +196,12 @@ public class InventoryTests
         game.Do("drag Equipment/Chest Equipment/Head");
         Engine.RunFor(0.3);
         Assert.Contains("Equipment/Chest  [image Leather Armour]", game.Screen);
+        // A request that fails leaves it on, and it still comes off once the server is back.
+        game.StopServer();
+        game.Do("drag Equipment/Chest Items");
+        Engine.RunFor(0.5);
+        Assert.Contains("Equipment/Chest  [image Leather Armour]", game.Screen);
+        game.RestartServer();
         game.Do("drag Equipment/Chest Items");
         Assert.True(game.WaitFor(() => Items(game) == "Short Sword 1, Bread 3, Health Potion 2, Pickaxe 1, Copper Ore 2, Leather Armour 1"), game.Screen);
         Assert.DoesNotContain("Equipment/Chest  [image", game.Screen);
