@@ -47,6 +47,7 @@ public class HeroInventory {
             Debug.Log("load INVENTORY: ");
             Debug.Log(res.Text);
             var itemsJson = JsonConvert.DeserializeObject<List<HeroItem>>(res.Text);
+            inventory.Clear();
             foreach (var item in itemsJson)
             {
                 // Add throws on a repeated hero_item_id, which ends the load before the event
@@ -61,8 +62,8 @@ public class HeroInventory {
     public void ReLoadHeroInventory()
     {
         Debug.Log("RELOADING INVENTORY: ");
-        // Starts from an empty dictionary because the load only adds and would throw on ids
-        // already present.
+        // Starts from an empty dictionary; each reply empties it again before adding, so the
+        // replies to two reloads in quick succession do not add the same ids twice.
         inventory = new Dictionary<int, HeroItem>();
         LoadHeroInventory();
     }
@@ -263,12 +264,13 @@ public class HeroInventory {
                 Debug.Log("Not Used. Error: " + useItemResponse.error_message);
                 UIManager.Instance.ShowWarningBubble(useItemResponse.error_message);
             }
-            // Clears default params set for the whole client; it runs only on a reply, not on an
-            // error.
+            // Clears default params set for the whole client, on a reply as on an error.
             RestClient.ClearDefaultParams();
         }).Catch(err =>
         {
             Debug.Log(err.Message);
+            UIManager.Instance.ShowWarningBubble(err.Message);
+            RestClient.ClearDefaultParams();
         });
     }
 

@@ -66,6 +66,11 @@ public class InventoryTests
             game.Do("click Filters/" + filter);
             Assert.True(game.WaitFor(() => Items(game) == shown), filter + ": " + Items(game));
         }
+        // Reloaded twice at once, as for two rewards of items not carried yet, it shows each item once.
+        HeroInventory.Instance.ReLoadHeroInventory();
+        HeroInventory.Instance.ReLoadHeroInventory();
+        Engine.RunFor(0.5);
+        Assert.True(game.WaitFor(() => Items(game) == Carried), game.Screen);
         game.Do("click InventoryButton");
         Assert.DoesNotContain("InventoryPanel", game.Screen);
         Assert.Empty(game.Errors);
