@@ -216,6 +216,7 @@ namespace Inventory
                 _invPopup.SetItemSlot(itemSlot);
             }
             _invPopup.transform.position = getWorldPoint();
+            _putOnMarketPopup.transform.position = getWorldPoint();
         }
 
         Vector3 getWorldPoint()
