@@ -51,7 +51,8 @@ public class ProdQueue : MonoBehaviour
             Instantiate(_prodQueueEmptySlotPrefab, transform);
         }
 
-        // Each call starts another loop; the loops are never stopped here.
+        // The loop of an earlier call is stopped first, so one loop runs at a time.
+        StopAllCoroutines();
         StartCoroutine(UpdateQueueCoroutine());
     }
     IEnumerator UpdateQueueCoroutine()
@@ -108,6 +109,7 @@ public class ProdQueue : MonoBehaviour
     }
     public void ClearQueue()
     {
+        _productionQueueSlots.Clear();
         foreach (Transform child in transform)
         {
             Destroy(child.gameObject);
