@@ -38,13 +38,14 @@ public class MarketplaceInventory
                 // The response is a bare array, so it is handed to JsonHelper wrapped under an
                 // Items key.
                 HeroItem[] baggageItems = JsonHelper.FromJson<HeroItem>("{\"Items\":" + res.Text + "}");
+                // Each reply empties the dictionary first, so two loads do not add the same ids
+                // twice.
+                inventory.Clear();
                 foreach (HeroItem baggageItem in baggageItems)
                 {
-                    // Dictionary.Add throws on a duplicate key. Loading twice without clearing
-                    // first fails on the first repeated id.
                     inventory.Add(baggageItem.hero_item_id, baggageItem);
                 }
-                OnMarketplaceInventoryUpdated.Invoke();
+                OnMarketplaceInventoryUpdated?.Invoke();
                 
             });
 
