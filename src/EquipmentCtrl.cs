@@ -254,6 +254,7 @@ public class EquipmentCtrl : MonoBehaviour
         HeroInventory.Instance.ReLoadHeroInventory();
         // Equipment is cleared locally rather than reloaded from the server.
         HeroEquipment.Instance.ClearAllEquipment();
+        HeroStats.Instance.RefreshFromAPI();
       }
       else
       {

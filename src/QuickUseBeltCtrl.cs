@@ -90,8 +90,8 @@ public class QuickUseBeltCtrl : MonoBehaviour
             ItemSO item = worldProps.getItemById(heroItem.Value.item_id);
             if (item == null)
             {
-                // An unknown item_id stops population entirely; later items are not shown.
-                return;
+                // An unknown item_id is skipped; later items are still shown.
+                continue;
             }
             // Requires an exact type match, so subclasses of ConsumableSO are skipped.
             if (item.GetType() == typeof(ConsumableSO))
