@@ -77,8 +77,12 @@ public class QuickUseBeltCtrl : MonoBehaviour
             {
                 break;
             }
-            // Destroy the first child in the slot
-            Destroy(child.GetChild(0).gameObject);
+            // Destroy every child in the slot: Destroy waits for the end of the frame, so a fill
+            // earlier in this frame has put its own beside the old one.
+            foreach (Transform quickUseSlot in child)
+            {
+                Destroy(quickUseSlot.gameObject);
+            }
         }
     }
 

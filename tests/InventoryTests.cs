@@ -66,11 +66,13 @@ public class InventoryTests
             game.Do("click Filters/" + filter);
             Assert.True(game.WaitFor(() => Items(game) == shown), filter + ": " + Items(game));
         }
-        // Reloaded twice at once, as for two rewards of items not carried yet, it shows each item once.
+        // Reloaded twice at once, as for two rewards of items not carried yet, it and the belt show
+        // each item once.
         HeroInventory.Instance.ReLoadHeroInventory();
         HeroInventory.Instance.ReLoadHeroInventory();
         Engine.RunFor(0.5);
         Assert.True(game.WaitFor(() => Items(game) == Carried), game.Screen);
+        Assert.Single(Regex.Matches(game.Screen, @"QuickUseBelt/Slot1/QuickUseSlot\(Clone\)  "));
         game.Do("click InventoryButton");
         Assert.DoesNotContain("InventoryPanel", game.Screen);
         Assert.Empty(game.Errors);
