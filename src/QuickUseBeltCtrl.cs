@@ -77,8 +77,12 @@ public class QuickUseBeltCtrl : MonoBehaviour
             {
                 break;
             }
-            // Destroy the first child in the slot
-            Destroy(child.GetChild(0).gameObject);
+            // Destroy every child in the slot: Destroy waits for the end of the frame, so a fill
+            // earlier in this frame has put its own beside the old one.
+            foreach (Transform quickUseSlot in child)
+            {
+                Destroy(quickUseSlot.gameObject);
+            }
         }
     }
 
@@ -90,8 +94,8 @@ public class QuickUseBeltCtrl : MonoBehaviour
             ItemSO item = worldProps.getItemById(heroItem.Value.item_id);
             if (item == null)
             {
-                // An unknown item_id stops population entirely; later items are not shown.
-                return;
+                // An unknown item_id is skipped; later items are still shown.
+                continue;
             }
             // Requires an exact type match, so subclasses of ConsumableSO are skipped.
             if (item.GetType() == typeof(ConsumableSO))

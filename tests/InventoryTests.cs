@@ -66,6 +66,13 @@ public class InventoryTests
             game.Do("click Filters/" + filter);
             Assert.True(game.WaitFor(() => Items(game) == shown), filter + ": " + Items(game));
         }
+        // Reloaded twice at once, as for two rewards of items not carried yet, it and the belt show
+        // each item once.
+        HeroInventory.Instance.ReLoadHeroInventory();
+        HeroInventory.Instance.ReLoadHeroInventory();
+        Engine.RunFor(0.5);
+        Assert.True(game.WaitFor(() => Items(game) == Carried), game.Screen);
+        Assert.Single(Regex.Matches(game.Screen, @"QuickUseBelt/Slot1/QuickUseSlot\(Clone\)  "));
         game.Do("click InventoryButton");
         Assert.DoesNotContain("InventoryPanel", game.Screen);
         Assert.Empty(game.Errors);
@@ -196,6 +203,12 @@ public class InventoryTests
         game.Do("drag Equipment/Chest Equipment/Head");
         Engine.RunFor(0.3);
         Assert.Contains("Equipment/Chest  [image Leather Armour]", game.Screen);
+        // A request that fails leaves it on, and it still comes off once the server is back.
+        game.StopServer();
+        game.Do("drag Equipment/Chest Items");
+        Engine.RunFor(0.5);
+        Assert.Contains("Equipment/Chest  [image Leather Armour]", game.Screen);
+        game.RestartServer();
         game.Do("drag Equipment/Chest Items");
         Assert.True(game.WaitFor(() => Items(game) == "Short Sword 1, Bread 3, Health Potion 2, Pickaxe 1, Copper Ore 2, Leather Armour 1"), game.Screen);
         Assert.DoesNotContain("Equipment/Chest  [image", game.Screen);
