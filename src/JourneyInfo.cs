@@ -151,7 +151,7 @@ public class JourneyInfo : MonoBehaviour
                                           "<br>Arrived, please wait...";
             }
 
-            // Only start arrival process once
+            // Only one arrival request at a time; a failed one clears the flag
             if (_gameStarted) return;
 
             _gameStarted = true;
@@ -209,6 +209,10 @@ public class JourneyInfo : MonoBehaviour
                     sceneLoader.LoadSceneWithReinit();
                 }
             }
+        }).Catch(err =>
+        {
+            // The next tick of the countdown asks again.
+            _gameStarted = false;
         });
 
         yield return null;

@@ -59,7 +59,7 @@ public class PassageCtrl : MonoBehaviour
         if (HeroStats.Instance != null)
         {
             int heroLevel = HeroStats.Instance.GetData().level;
-            int requiredLevel = foundLocation.PassageLocationSO.GetLevelRequirement();
+            int requiredLevel = foundLocation.PassageLocationSO?.GetLevelRequirement() ?? 0;
             
             if (heroLevel < requiredLevel)
             {
@@ -105,9 +105,9 @@ public class PassageCtrl : MonoBehaviour
         }
 
         // Set description if the component was found
-        if (descriptionText != null && !string.IsNullOrEmpty(passageDescription))
+        if (descriptionText != null)
         {
-            // An empty description leaves whatever text the component already holds.
+            // An empty description clears the previous passage's text.
             descriptionText.text = passageDescription;
         }
 
@@ -249,7 +249,7 @@ public class PassageCtrl : MonoBehaviour
 
         // Level requirement check
         int heroLevel = HeroStats.Instance.GetData().level;
-        int requiredLevel = foundLocation.PassageLocationSO.GetLevelRequirement();
+        int requiredLevel = foundLocation.PassageLocationSO?.GetLevelRequirement() ?? 0;
         if (heroLevel < requiredLevel)
         {
             UIManager.Instance.ShowWarningBubble($"Reach Level {requiredLevel} to use this passage.");
@@ -343,11 +343,11 @@ public class PassageCtrl : MonoBehaviour
             }
         });
 
-        // Request errors and exceptions thrown in the Then handler end up here and are only
-        // logged. No bubble is shown for them.
+        // Request errors and exceptions thrown in the Then handler end up here.
         use.Catch(err =>
         {
             Debug.Log(err.Message);
+            UIManager.Instance.ShowWarningBubble("Couldn't use passage.\nError: " + err.Message);
         });
 
     }

@@ -116,12 +116,14 @@ public class PortConnection : MonoBehaviour
                 Debug.Log("Can't use port. Error: " + resData.errorMessage);
             }
 
-            // This runs after both success and failure responses, but not when the request itself
-            // fails and Catch runs.
+            // This runs after both success and failure responses; Catch does the same when the
+            // request itself fails.
             RestClient.ClearDefaultParams();
         }).Catch(err =>
         {
             Debug.Log(err.Message);
+            UIManager.Instance.ShowWarningBubble("Can't use port. Error: " + err.Message);
+            RestClient.ClearDefaultParams();
         });
 
     }

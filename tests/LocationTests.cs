@@ -98,6 +98,36 @@ public class LocationTests
     }
 
     [Fact]
+    public void APassageWhoseAssetIsAPlainLocationOpensItsPanelAndLetsTheHeroThrough()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        LocationSO plain = ScriptableObject.CreateInstance<LocationSO>();
+        plain.name = "Hidden Path";
+        GameObject.Find("Hidden Path").GetComponent<Passage>().locationSO = plain;
+
+        WalkTo(game, 9, 5);
+        Assert.True(game.WaitFor("PassagePanel/Top Bar/Title  \"Hidden Path\""), game.Screen);
+        game.Do("click WalkThruButton");
+        Assert.True(game.WaitFor(HeroAt(26, 25)), game.Screen);
+        Assert.Empty(game.Errors);
+    }
+
+    [Fact]
+    public void WithTheServerDownAPassageSaysItCouldNotBeUsed()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        WalkTo(game, 9, 5);
+        Assert.True(game.WaitFor("PassageDetails/Title  \"Follow the hidden path?\""), game.Screen);
+
+        game.StopServer();
+        game.Do("click WalkThruButton");
+        Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Couldn't use passage.\nError: "), game.Screen);
+        Assert.Contains(HeroAt(9, 5), game.Screen);
+    }
+
+    [Fact]
     public void TheAdminTeleportsToALocationOfTheWorldAndToTheExitOfAnotherWorld()
     {
         using GameRun game = new GameRun();
@@ -164,6 +194,25 @@ public class LocationTests
         Assert.True(game.WaitFor(HeroAt(8, 2)), game.Screen);
         Assert.Contains("UI/WorldName/Text  \"Naggaroe's Landing\"", game.Screen);
         lock (game.State) Assert.Equal("", game.ServerHero.OccupiedWith);
+    }
+
+    [Fact]
+    public void AnArrivalThatFindsTheServerDownIsAskedAgainOnceItIsBack()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        WalkTo(game, 10, 2);
+        Enter(game, "South Yobos Port");
+        Assert.True(game.WaitFor("PortConnection(Clone)/Sail"), game.Screen);
+        game.Do("click Sail");
+        Assert.True(game.WaitFor("UI/JourneyPanel/Message  \"Destination: Naggaroe's Landing Port<br>Arriving in:"), game.Screen);
+
+        game.StopServer();
+        Assert.True(game.WaitFor("Arrived, please wait..."), game.Screen);
+        Engine.RunFor(1);
+        game.RestartServer();
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("JourneyPanel") && game.Screen.Contains("-- world: Naggaroe's Landing --")), game.Screen);
+        Assert.True(game.WaitFor(HeroAt(8, 2)), game.Screen);
     }
 
     [Fact]
