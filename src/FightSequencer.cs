@@ -260,14 +260,14 @@ public class FightSequencer : MonoBehaviour
         // NPCs, the attacker's bar is never shown or updated.
         if (defenderNPC != null)
         {
-            int initialHealth = response.initialStats?.defender?.health ?? response.finalStats.defender.health;
+            int initialHealth = response.initialStats?.defender?.health ?? response.finalStats.defender.healthMax;
             int initialHealthMax = response.initialStats?.defender?.healthMax ?? response.finalStats.defender.healthMax;
             Debug.Log($"[FightSequencer] Showing health bar for NPC defender - Health: {initialHealth}/{initialHealthMax}");
             defenderNPC.ShowHealthBar(initialHealth, initialHealthMax);
         }
         else if (attackerNPC != null)
         {
-            int initialHealth = response.initialStats?.attacker?.health ?? response.finalStats.attacker.health;
+            int initialHealth = response.initialStats?.attacker?.health ?? response.finalStats.attacker.healthMax;
             int initialHealthMax = response.initialStats?.attacker?.healthMax ?? response.finalStats.attacker.healthMax;
             Debug.Log($"[FightSequencer] Showing health bar for NPC attacker - Health: {initialHealth}/{initialHealthMax}");
             attackerNPC.ShowHealthBar(initialHealth, initialHealthMax);
@@ -365,7 +365,8 @@ public class FightSequencer : MonoBehaviour
                 }
                 
                 // Update UI for hero after API response
-                Hero isHero = attacker.GetComponent<Hero>() ?? defender.GetComponent<Hero>();
+                // Unity's null check, not ??, since a missing component may be a fake-null object.
+                Hero isHero = attacker.GetComponent<Hero>() != null ? attacker.GetComponent<Hero>() : defender.GetComponent<Hero>();
                 if (isHero != null && round.newStats != null)
                 {
                     string heroName = attacker.GetComponent<Hero>() != null ? attackerName : defenderName;
@@ -689,7 +690,7 @@ public class FightSequencer : MonoBehaviour
         FightResponse response,
         Action onComplete)
     {
-        // This fallback does not use server damage. Both blows show a fixed 10, and only the
+        // This fallback does not use server damage. Each blow shows a fixed 10, and only the
         // winner string decides who falls.
         string winner = response.fightOutcome.winner;
 
@@ -705,15 +706,18 @@ public class FightSequencer : MonoBehaviour
         
         yield return new WaitForSeconds(0.2f);
 
-        // Counter-attack
-        yield return StartCoroutine(PlayRoundAttack(
-            defenderChar,
-            attackerChar,
-            attacker,
-            new FightRound { outcome = "hit", damage = 10 },
-            winner == "defender",
-            winner == "defender" ? onComplete : null
-        ));
+        // Counter-attack, unless the defender already fell to the first blow
+        if (winner != "attacker" && winner != "you")
+        {
+            yield return StartCoroutine(PlayRoundAttack(
+                defenderChar,
+                attackerChar,
+                attacker,
+                new FightRound { outcome = "hit", damage = 10 },
+                winner == "defender",
+                winner == "defender" ? onComplete : null
+            ));
+        }
 
         // Winner returns to idle (loser stays in hurt animation)
         if (winner == "attacker" || winner == "you")
@@ -723,6 +727,11 @@ public class FightSequencer : MonoBehaviour
         else if (winner == "defender")
         {
             defenderChar.Idle();
+        }
+        else
+        {
+            // No loser fell, so no death sequence reported the end
+            onComplete?.Invoke();
         }
     }
 

@@ -72,25 +72,31 @@ public class HeroesCtrl : MonoBehaviour
     }
 
     /// <summary>
-    /// These checks run on the socket thread before queuing, so a hero created by a queued call
-    /// that has not run yet will not be seen as existing here.
+    /// The registry is read on the main thread, in the queued call, so a hero created by an
+    /// earlier queued call or by the REST load is seen as existing.
     /// </summary>
     private void heroEnteringWorldHandler(WebSocketHeroWorldData data)
     {
+        // if its a different world, skipping
+        if (HeroStats.Instance.GetCurrentWorldId() != data.world_id)
+        {
+            return;
+        }
+
         // if its myself, skipping
         if (HeroStats.Instance.GetID() == data.hero_id)
         {
             return;
         }
 
-        // If it already exists, skipping
-        if (otherHeroes.HeroIdExists(data.hero_id))
-        {
-            return;
-        }
-
         MainThreadQueue.ExecuteOnMainThread(() =>
         {
+            // If it already exists, skipping
+            if (otherHeroes.HeroIdExists(data.hero_id))
+            {
+                return;
+            }
+
             createOtherHero(data.hero);
         });
     }
@@ -319,8 +325,8 @@ public class HeroesCtrl : MonoBehaviour
         {
             Debug.Log("I am the attacker!");
             attackerCharacter = _myHero;
-            // GetHeroById can return null if the opponent is not loaded here, and the calls
-            // further down then throw.
+            // GetHeroById returns null if the opponent is not loaded here; the fight is then not
+            // shown, but my stats still follow it.
             defenderCharacter = otherHeroes.GetHeroById(defenderId);
 
             Debug.Log("Starting PVPfightStatsUpdate for attacker: " + _attacker.name + ", stamina: " + _attacker.stamina + ", health: " + _attacker.health + ", experience: " + _experienceGained.attacker);
@@ -344,6 +350,11 @@ public class HeroesCtrl : MonoBehaviour
             Debug.LogError("I am not involved in this fight!");
             attackerCharacter = otherHeroes.GetHeroById(attackerId);
             defenderCharacter = otherHeroes.GetHeroById(defenderId);
+        }
+
+        if (attackerCharacter == null || defenderCharacter == null)
+        {
+            return;
         }
 
         // POSITION BOTH HEROES
@@ -413,6 +424,9 @@ public class HeroesCtrl : MonoBehaviour
 
         bool attackerMoveComplete = false;
         bool defenderMoveComplete = false;
+        // Kept here, since a later fight's getHeroesIntoPosition overwrites the shared fields.
+        Vector3 attackerReturnPosition = attackerInitialPosition;
+        Vector3 defenderReturnPosition = defenderInitialPosition;
 
         // Start movement coroutines for both characters
         StartCoroutine(MoveCharacterToPosition(attacker, attackerTargetPosition, () => attackerMoveComplete = true));
@@ -478,8 +492,8 @@ public class HeroesCtrl : MonoBehaviour
         attackerMoveComplete = false;
         defenderMoveComplete = false;
         // Start movement coroutines for both characters
-        StartCoroutine(MoveCharacterToPosition(attacker, attackerInitialPosition, () => attackerMoveComplete = true));
-        StartCoroutine(MoveCharacterToPosition(defender, defenderInitialPosition, () => defenderMoveComplete = true));
+        StartCoroutine(MoveCharacterToPosition(attacker, attackerReturnPosition, () => attackerMoveComplete = true));
+        StartCoroutine(MoveCharacterToPosition(defender, defenderReturnPosition, () => defenderMoveComplete = true));
         // Wait until both characters have completed their movement
         yield return new WaitUntil(() => attackerMoveComplete && defenderMoveComplete);
 

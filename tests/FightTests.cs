@@ -5,6 +5,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Threading.Tasks;
 using Host;
+using Newtonsoft.Json.Linq;
 using Server;
 using StandIn;
 using UnityEngine;
@@ -250,6 +251,22 @@ public class FightTests
     }
 
     [Fact]
+    public void AnAttackByAHeroThisGameHasNotLoadedStillBringsTheHerosResult()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        // Arwen's client is between sockets, so this game never saw her enter.
+        string token = (string)game.Post("/auth/register?name=Arwen&raceId=2&email=arwen@rivendell.org&password=secret1")["data"]["token"];
+        lock (game.State) game.ServerHero.Level = 10;
+
+        Assert.True((bool)game.Post("/hero-actions/start-fight-with-hero?hero_id=" + game.ServerHero.Id, token)["success"]);
+
+        Server.Hero hero = game.ServerHero;
+        Assert.True(game.WaitFor($" at (4,4), idle, health {hero.Health}, stamina {hero.Stamina}"), game.Screen);
+        Assert.Empty(game.Errors);
+    }
+
+    [Fact]
     public async Task AnNpcAttacksAHeroWhoStopsBesideItAndOnlyThatHeroFights()
     {
         using GameRun game = new GameRun();
@@ -287,6 +304,7 @@ public class FightTests
         ClearNpcs(game);
         Place(game, "Rat", 3, 4);
         Npc second = Place(game, "Rat", 5, 4);
+        Place(game, "Rat", 1, 4);
         game.Do("set NPCCtrl.saveDebugFightJson true");
         game.EnterWorldAsGuest();
         Assert.True(game.WaitFor("npc Rat at (5,4)"), game.Screen);
@@ -305,6 +323,18 @@ public class FightTests
         Assert.Equal(before, (game.ServerHero.Health, game.ServerHero.Stamina));
         lock (game.State) Assert.Contains(second, game.State.NpcsIn(GameState.StartWorld));
         Assert.Single(Directory.GetFiles(game.DataDir, "last_npc_fight_*.json"));
+
+        // A fight without rounds that ended in a draw plays the two blows and frees the hero.
+        JObject draw = JObject.Parse(File.ReadAllText(Path.Combine(game.DataDir, file)));
+        draw.Remove("fightRounds");
+        draw["fightOutcome"]["winner"] = "draw";
+        File.WriteAllText(Path.Combine(game.DataDir, "draw.json"), draw.ToString());
+        LocationTests.WalkTo(game, 2, 4);
+        game.Do("set NPCCtrl.localFightJsonFilename draw.json", "tap 1 4");
+        Assert.True(game.WaitFor("UI/DamageText"), game.Screen);
+        Assert.True(game.WaitFor(() => !UnityEngine.Object.FindObjectOfType<Hero>().IsBusy()), game.Screen);
+        game.Do("tap 2 5");
+        Assert.True(game.WaitFor(" at (2,5), idle"), game.Screen);
     }
 
     /// <summary>The game time began that many game minutes (real seconds) ago.</summary>
