@@ -134,13 +134,13 @@ public class CasualNPCBehaviour : MonoBehaviour
         if (!_npcCtrl.TryClaimPosition(transform, currentTile))
         {
             // We're in conflict mode, find an adjacent tile
-            Vector2Int adjacentTile = FindAdjacentUnoccupiedTile();
+            Vector2Int? adjacentTile = FindAdjacentUnoccupiedTile();
 
-            // Vector2Int.zero means "no tile found", so a real free tile at (0,0) is never used.
-            if (adjacentTile != Vector2Int.zero)
+            // Null means "no tile found", so a free tile at (0,0) is used too.
+            if (adjacentTile != null)
             {
                 // Found a place to go, try to move there
-                if (_NPC.MoveToAdjacentTile(adjacentTile.x, adjacentTile.y))
+                if (_NPC.MoveToAdjacentTile(adjacentTile.Value.x, adjacentTile.Value.y))
                 {
                     _activityTimer = UnityEngine.Random.Range(2, 6);
                     return true; // We've initiated movement, not idle
@@ -174,11 +174,11 @@ public class CasualNPCBehaviour : MonoBehaviour
     }
 
     // Find an adjacent tile that's not occupied by another NPC
-    private Vector2Int FindAdjacentUnoccupiedTile()
+    private Vector2Int? FindAdjacentUnoccupiedTile()
     {
         if (_npcCtrl == null)
         {
-            return Vector2Int.zero;
+            return null;
         }
 
         Vector3 position = transform.position;
@@ -225,6 +225,6 @@ public class CasualNPCBehaviour : MonoBehaviour
         }
 
         // No valid adjacent tile found
-        return Vector2Int.zero;
+        return null;
     }
 }

@@ -3,14 +3,13 @@ using UnityEngine;
 public class DarkoTroll : NPC
 {
     [SerializeField]
-    private Color characterColorTint;
+    private Color characterColorTint = new Color(66 / 255f, 66 / 255f, 66 / 255f);
 
     void Start()
     {
         base.Start();
 
-        // The Color constructor takes values from 0 to 1, so 66 is far past the top of the range.
-        spriteRenderer.color = new Color(66, 66, 66);
+        spriteRenderer.color = characterColorTint;
     }
 
     // Update is called once per frame

@@ -147,8 +147,9 @@ public class HeroStats
         _data.experience += expGained;
         Debug.Log("Adding exp: " + expGained);
 
-        // Level up logic:
-        if (_data.experience >= _data.xp_for_next_level)
+        // Level up logic: only the gain that crosses the threshold levels up, as the level and the
+        // threshold stay stale until the server refresh returns.
+        if (_data.experience >= _data.xp_for_next_level && _data.experience - expGained < _data.xp_for_next_level)
         {
             heroLevelUp();
         }

@@ -392,6 +392,10 @@ public class NPCCtrl : MonoBehaviour {
             Debug.LogError("[NPCCtrl] FightSequencer.Instance is null, cannot play fight animation");
             // Fallback: clear busy state
             hero.SetBusy("");
+
+            // Clear NPC fight lock
+            _currentlyFoughtNPC?.GetComponent<NPCdynamic>()?.SetBeingFought(false);
+            _currentlyFoughtNPC = null;
         }
     }
 
@@ -1154,7 +1158,11 @@ public class NPCCtrl : MonoBehaviour {
     {
         if (oldPosition != newPosition)
         {
-            ReleasePosition(oldPosition);
+            // Another NPC's claim on the old tile stays.
+            if (!IsPositionOccupied(npcTransform, oldPosition))
+            {
+                ReleasePosition(oldPosition);
+            }
             // The old tile is released even if this claim fails, so a refused move leaves the NPC
             // holding no tile at all.
             TryClaimPosition(npcTransform, newPosition);

@@ -743,8 +743,9 @@ public class NPCdynamic : Character
         }
         else
         {
-            // Fallback to old system
-            StartCoroutine(ShowChaseAlertCoroutine());
+            // Fallback to old system, replacing any alert still shown
+            HideStatusAnimation();
+            _chaseAlertCoroutine = StartCoroutine(ShowChaseAlertCoroutine());
         }
     }
 

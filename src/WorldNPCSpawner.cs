@@ -109,11 +109,11 @@ public class WorldNPCSpawner
 
             for (int i = 0; i < spawnData.spawnCount; i++)
             {
-                Vector2Int randomPosition = GetRandomAccessiblePosition(usedPositions);
-                // Vector2Int.zero doubles as the "no free tile" result, so a real walkable tile at
-                // (0,0) is never used for spawning.
-                if (randomPosition != Vector2Int.zero)
+                Vector2Int? freePosition = GetRandomAccessiblePosition(usedPositions);
+                // Null is the "no free tile" result, so a walkable tile at (0,0) is used too.
+                if (freePosition != null)
                 {
+                    Vector2Int randomPosition = freePosition.Value;
                     usedPositions.Add(randomPosition);
 
                     string[] facings = { "left", "right" };
@@ -145,11 +145,11 @@ public class WorldNPCSpawner
     /// Returns an unused tile: up to 100 random picks, then a linear scan, so a free tile is always
     /// found if one exists.
     /// </summary>
-    private Vector2Int GetRandomAccessiblePosition(HashSet<Vector2Int> usedPositions)
+    private Vector2Int? GetRandomAccessiblePosition(HashSet<Vector2Int> usedPositions)
     {
         if (_accessiblePositions.Count == 0)
         {
-            return Vector2Int.zero;
+            return null;
         }
 
         int attempts = 100;
@@ -176,6 +176,6 @@ public class WorldNPCSpawner
             }
         }
 
-        return Vector2Int.zero;
+        return null;
     }
 }
