@@ -186,6 +186,12 @@ public class MineCtrl : MonoBehaviour {
             Debug.Log("<color=cyan>=== END RAW API RESPONSE ===</color>");
 
         	initializeMineWithAPIResponse(res.Text);
+        })
+        .Catch(err => {
+            // A failed load or an unreadable response leaves _mineDataLoaded false; the player is
+            // told here instead of only being asked to wait on each attempt.
+            Debug.LogError("<color=red>[MineCtrl] Loading mine API error: " + (err?.Message ?? "Unknown error") + "</color>");
+            uiManager.ShowWarningBubble("Mining failed.\nPlease try again.");
         });
     }
 
@@ -392,9 +398,8 @@ public class MineCtrl : MonoBehaviour {
             ? _currentlyMinedOre.transform.position
             : (_lastMinedWorldPos ?? (_heroTransform != null ? _heroTransform.position : Vector3.zero));
 
-        // GetTool() is not null-checked here, so this path assumes the mine defines a tool with a
-        // sound.
-        AdHocSoundPlayer.Instance.PlaySound(_mineInfo.GetTool().GetSound(), 3, 0.5f);
+        // A mine that needs no tool plays no tool sound.
+        AdHocSoundPlayer.Instance.PlaySound(_mineInfo.GetTool()?.GetSound(), 3, 0.5f);
 
         string facingDirection = "right";
         GameObject heroGameObject = GameObject.FindGameObjectWithTag("Player");

@@ -48,6 +48,7 @@ public class UIMineStatus : MonoBehaviour
 
 
     private MineStatus _mineStatus;
+    private HeroDataMining _heroData;
     private MineSO _mineInfo;
     private String _occupationName;
 
@@ -94,7 +95,7 @@ public class UIMineStatus : MonoBehaviour
     void initialize()
     {
         _mineTitle.text = _mineInfo.GetName();
-        _toolImage.sprite = _mineInfo.GetTool().image;
+        _toolImage.sprite = _mineInfo.GetTool()?.image;
         _occupationName = _mineInfo.GetOccupation().name;
         _learnButtonText.text = "Learn: " + _occupationName;
         _notEnoughWPText.text = "Not enough WP to learn " + _occupationName;
@@ -170,8 +171,14 @@ public class UIMineStatus : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Leaving the mine ends its countdown and forgets the mine, so a later status update hides the
+    /// panel; entering a mine loads its status again, which restarts the countdown.
+    /// </summary>
     private void mineStatusHide()
     {
+        StopAllCoroutines();
+        _mineInfo = null;
         UIHelper.Hide(_mineStatusWrapper.GetComponent<CanvasGroup>());
     }
 
@@ -184,6 +191,7 @@ public class UIMineStatus : MonoBehaviour
         }
 
         _mineStatus = mineStatus;
+        _heroData = heroData;
 
         int occupationLevel = 0;
 
@@ -295,8 +303,7 @@ public class UIMineStatus : MonoBehaviour
 
     /// <summary>
     /// Refreshes the countdown every second. Once the timestamp passes, the status is re-applied
-    /// with null hero data, which switches to the free regenerate button and leaves the tool and
-    /// experience labels unchanged.
+    /// with the last hero data, which switches to the free regenerate button.
     /// </summary>
     private IEnumerator timerUpdateLoop()
     {
@@ -309,7 +316,7 @@ public class UIMineStatus : MonoBehaviour
 
             if (dateTimeFromUnix < now)
             {
-                mineStatusUpdate(_mineStatus, null);
+                mineStatusUpdate(_mineStatus, _heroData);
                 yield break;
             }
 

@@ -204,6 +204,56 @@ public class MiningTests
     }
 
     [Fact]
+    public void TheCountdownEndsOnlyInTheMineAndKeepsTheLearnedOccupationShown()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        // The hero knows Mining and stands beside the Copper Pit it emptied.
+        lock (game.State)
+        {
+            (game.ServerHero.X, game.ServerHero.Y) = (17, 15);
+            game.ServerHero.Occupations[Mining] = 1;
+            game.ServerHero.Mines[CopperPit] = new MineState { Total = 3 };
+        }
+        Play(game, 17, 15);
+        void NewOresIn(int seconds)
+        {
+            lock (game.State) game.ServerHero.Mines[CopperPit].Timestamp = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + seconds;
+        }
+
+        NewOresIn(5);
+        LocationTests.WalkTo(game, 18, 15);
+        Assert.True(game.WaitFor("UI/MineStatus/AllCollected/NewAvailableIn  \"New available in: "), game.Screen);
+        LocationTests.WalkTo(game, 17, 15);
+        Assert.False(game.WaitFor("UI/MineStatus", 7), game.Screen);
+
+        NewOresIn(5);
+        LocationTests.WalkTo(game, 18, 15);
+        Assert.True(game.WaitFor("UI/MineStatus/AllCollected/NewAvailableIn  \"New available in: "), game.Screen);
+        Assert.True(game.WaitFor("UI/MineStatus/AllCollected/NewAvailableIn  \"Click here to re-generate resources...\""), game.Screen);
+        Assert.Contains("UI/MineStatus/Occupation/Text  \"Mining (level 1), exp: 1 / 100\"", game.Screen);
+        Assert.DoesNotContain("MineStatus/Learn", game.Screen);
+        Assert.DoesNotContain("MineStatus/NotEnoughWP", game.Screen);
+    }
+
+    [Fact]
+    public void AMineThatCannotBeLoadedSaysMiningFailed()
+    {
+        using GameRun game = new GameRun();
+        game.EnterWorldAsGuest();
+        LocationTests.WalkTo(game, 10, 3);
+        LocationTests.WalkTo(game, 13, 2);
+        Assert.True(game.WaitFor("PassageDetails/Title  \"Are you sure you want to enter the Yobos Mine?\""), game.Screen);
+        int southYobos = HeroStats.Instance.GetCurrentWorldId();
+        game.Do("click WalkThruButton");
+        // The server goes down as the hero walks through, before the mine is loaded.
+        Assert.True(game.WaitFor(() => HeroStats.Instance.GetCurrentWorldId() != southYobos));
+        game.StopServer();
+        Assert.True(game.WaitFor("-- world: Yobos Mine --"), game.Screen);
+        Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Mining failed.\nPlease try again.\""), game.Screen);
+    }
+
+    [Fact]
     public void LearningTheOccupationTakesThreeWisdomPointsAndMiningThenCountsItsExperience()
     {
         using GameRun game = new GameRun();
