@@ -418,7 +418,8 @@ public class QuestTracker : MonoBehaviour
             }
             Debug.Log("Quest item collected! Moving to next step.");
             // Set before the popup and API round trip so repeated trigger entries on the same item
-            // are ignored until MoveQuestToNextStepInternal or CompleteQuestInternal clears it.
+            // are ignored until MoveQuestToNextStepInternal or CompleteQuestInternal clears it, or a
+            // failed save puts the item back.
             movingQuestToNextStep = true;
             WorkingActiveQuest.CurrentStepTriggerObject.SetActive(false);
             if (AdHocSoundPlayer.Instance != null)
@@ -470,6 +471,7 @@ public class QuestTracker : MonoBehaviour
             StopCoroutine(_questDialogCoroutine);
             _questDialogCoroutine = null;
             UIManager.Instance.HideDialogBubble();
+            FinishStoppedQuestItemPickup();
             
             // Notify that dialog is ending
             OnQuestDialogStateChanged?.Invoke(false);
@@ -517,7 +519,42 @@ public class QuestTracker : MonoBehaviour
     }
 
     /// <summary>
-    /// Displays quest dialog lines sequentially, waiting for player click on each line.
+    /// A quest item is taken when the hero steps on it, so a pickup whose dialog was stopped still
+    /// moves its quest on, as a pickup without dialog does.
+    /// </summary>
+    private void FinishStoppedQuestItemPickup()
+    {
+        foreach (var quest in activeQuests)
+        {
+            QuestStepPrep prep = quest.GetCurrentStep().preparation;
+            if (prep != null && prep.type == QuestStepPrepType.SpawnItem && quest.CurrentStepTriggerObject != null && !quest.CurrentStepTriggerObject.activeSelf)
+            {
+                MoveQuestToNextStep(quest.questSO);
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Shows again a quest item whose step change failed, so it can be picked up again, and lets
+    /// the quest triggers fire again.
+    /// </summary>
+    private void PutBackQuestItemNotPickedUp()
+    {
+        movingQuestToNextStep = false;
+        foreach (var quest in activeQuests)
+        {
+            QuestStepPrep prep = quest.GetCurrentStep().preparation;
+            if (prep != null && prep.type == QuestStepPrepType.SpawnItem && quest.CurrentStepTriggerObject != null)
+            {
+                quest.CurrentStepTriggerObject.SetActive(true);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Displays quest dialog lines sequentially, waiting for player click on each line. Callers yield
+    /// it directly, so it runs inside their coroutine and stops when the dialog is stopped.
     /// </summary>
     /// <param name="successText">Full dialog text with lines separated by newlines.</param>
     /// <param name="npcName">The NPC name for non-<me> lines.</param>
@@ -595,10 +632,12 @@ public class QuestTracker : MonoBehaviour
         // Display dialog lines sequentially
         if (!string.IsNullOrWhiteSpace(successText))
         {
-            yield return StartCoroutine(ShowDialogLinesCoroutine(successText, GetNpcNameFromStep(step)));
+            yield return ShowDialogLinesCoroutine(successText, GetNpcNameFromStep(step));
         }
         
-        // Dialog completed — now show the next-step popup
+        // Dialog completed — now show the next-step popup. The dialog is over, so closing the
+        // overlay or walking away from here leaves the step to the popup.
+        _questDialogCoroutine = null;
         int nextIndex = stepIndex + 1;
         // A null next step means this was the last step, so the quest completes with no popup.
         QuestStep nextStep = (nextIndex < questSO.steps.Length) ? questSO.steps[nextIndex] : null;
@@ -659,7 +698,7 @@ public class QuestTracker : MonoBehaviour
         // Display dialog lines sequentially
         if (!string.IsNullOrWhiteSpace(dialogText))
         {
-            yield return StartCoroutine(ShowDialogLinesCoroutine(dialogText, GetNpcNameFromStep(step)));
+            yield return ShowDialogLinesCoroutine(dialogText, GetNpcNameFromStep(step));
         }
 
         if (!hasRequiredItems)
@@ -791,6 +830,7 @@ public class QuestTracker : MonoBehaviour
         {
             StopCoroutine(_questDialogCoroutine);
             _questDialogCoroutine = null;
+            FinishStoppedQuestItemPickup();
         }
         
         UIManager.Instance.HideDialogBubble();
@@ -893,7 +933,7 @@ public class QuestTracker : MonoBehaviour
             if (!string.IsNullOrWhiteSpace(successText))
             {
                 // Display dialog lines sequentially
-                yield return StartCoroutine(ShowDialogLinesCoroutine(successText, GetNpcNameFromStep(step0)));
+                yield return ShowDialogLinesCoroutine(successText, GetNpcNameFromStep(step0));
             }
         }
 
@@ -1216,8 +1256,9 @@ public class QuestTracker : MonoBehaviour
         }
         else
         {
-            // Restore previous current quest
+            // Restore previous current quest and its minimap target, cleared by the teardown above
             currentQuest = originalCurrentQuest;
+            UpdateMinimapTargetForQuest(originalCurrentQuest);
         }
     }
 
@@ -2246,6 +2287,8 @@ public class QuestTracker : MonoBehaviour
         {
             Debug.LogError($"Error saving quest progress to API: {error.Message}");
             Debug.LogError($"Stack trace: {error.StackTrace}");
+            UIManager.Instance.ShowWarningBubble("Couldn't save quest progress.\nPlease try again.");
+            PutBackQuestItemNotPickedUp();
         });
     }
 

@@ -170,6 +170,46 @@ public class QuestTests
     }
 
     [Fact]
+    public void AClosedDialogShowsNoMoreOfItsLines()
+    {
+        using GameRun game = Enter();
+        LocationTests.WalkTo(game, 6, 3);
+        Assert.True(game.WaitFor("Elder Maren:</color> Welcome to South Yobos"), game.Screen);
+        game.Do("click QuestDialogOverlay/Close");
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("QuestDialogOverlay")), game.Screen);
+
+        // A later bubble clicked away is not followed by the closed dialog's next line.
+        game.Do("key F5");
+        Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Debug: Day mode enabled (F5)\""), game.Screen);
+        game.Do("click InfoBubble");
+        Assert.False(game.WaitFor("Good day.", 1), game.Screen);
+    }
+
+    [Fact]
+    public void ALedgerPickedUpWhileTheServerIsDownIsPickedUpAgainAndAClosedDialogStillTakesIt()
+    {
+        using GameRun game = Enter();
+        TakeTheLedger(game);
+        AskAtTheBank(game);
+        LocationTests.WalkTo(game, 10, 9);
+        LocationTests.WalkTo(game, 11, 11);
+        Talk(game, "<me>Here it is, a little wet but whole.");
+        Assert.True(game.WaitFor("(Clone)/Title  \"The Lost Ledger\nStep 3\""), game.Screen);
+        Assert.True(game.WaitFor(() => !game.Screen.Contains("Here it is")), game.Screen);
+
+        game.StopServer();
+        game.Do("wait 0", "click OK");
+        Assert.True(game.WaitFor("Here it is, a little wet but whole."), game.Screen);
+        game.RestartServer();
+        lock (game.State) Assert.Equal(2, Progress(game, Ledger).Step);
+
+        game.Do("click QuestDialogOverlay/Close");
+        Assert.True(game.WaitFor("UI/TrackedQuest/Step  \"Step 3/3: Bring the ledger and 4 Bread to Elder Maren\""), game.Screen);
+        Assert.DoesNotContain("quest item", game.Screen);
+        lock (game.State) Assert.Equal(3, Progress(game, Ledger).Step);
+    }
+
+    [Fact]
     public void KillsAndMinedOresCountTowardsTheirStepsAndTheCountIsBackAfterARestart()
     {
         using GameRun game = new GameRun();
