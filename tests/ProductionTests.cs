@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using StandIn;
@@ -138,6 +139,8 @@ public class ProductionTests
         game.Start();
         game.Do("click Play");
         Assert.True(game.WaitFor(" at (9,10)"), game.Screen);
+        // A slow restart must not use up the product's time before the panel shows it.
+        lock (game.State) game.ServerHero.ProductionQueue.Single().ReadyAt = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 6;
         EnterWorkshop(game);
         Assert.True(game.WaitFor(Queue + "/Info/Name  \"Pickaxe\""), game.Screen);
         int left;
