@@ -205,13 +205,14 @@ public class FightTests
 
         game.Do("tap 24 24");
         Assert.True(game.WaitFor("Title  \"Attack Monstrum\""), game.Screen);
+        long asked = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         game.Do("click Yes");
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Victory! +60 XP\""), game.Screen);
         Assert.True(game.WaitFor(() => !game.Screen.Contains("monstrum Troll")), game.Screen);
         Monstrum troll;
         lock (game.State) troll = game.State.MonstraIn(GameState.StartWorld).Single();
         Assert.Equal(game.ServerHero.Name, troll.LastKilledBy);
-        Assert.InRange(troll.BirthTime - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 5 * 60 - 5, 10 * 60);
+        Assert.InRange(troll.BirthTime, asked + 5 * 60, DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 10 * 60);
         string token = PlayerPrefs.GetString("bearer_token").Replace("Bearer ", "");
         Assert.Equal("There is no one to fight.", (string)game.Post("/hero-actions/start-fight-with-monstrum?npc_id=" + troll.Type.Guid, token)["message"]);
 
