@@ -34,6 +34,10 @@ namespace Host
 
             Transform canvas = Make.Ui("WelcomeScreen", null, typeof(Canvas)).transform;
 
+            // Tells the player of a failed request on whichever page shows.
+            InfoBubble bubble = Make.Panel("InfoBubble", canvas).gameObject.AddComponent<InfoBubble>();
+            Make.Text("Text", bubble.transform);
+
             Transform welcome = Make.Ui("WelcomePage", canvas).transform;
             Button login = Make.Button("Login", welcome, "Log in");
             Button register = Make.Button("Register", welcome, "Register");
@@ -66,7 +70,7 @@ namespace Host
             GameObject loginLoading = Make.Text("LoadingWrapper", loginPage, "Logging in...").gameObject;
             Make.Set(loginPage.GetComponent<LoginForm>(),
                 ("email", loginEmail), ("password", loginPassword),
-                ("loginButton", loginButton), ("loadingWrapper", loginLoading));
+                ("loginButton", loginButton), ("loadingWrapper", loginLoading), ("infoBubble", bubble));
 
             Transform registration = Make.Ui("RegistrationPage", canvas, typeof(RegistrationForm)).transform;
             TMP_InputField name = Make.Input("Name", registration);
@@ -92,7 +96,7 @@ namespace Host
                 ("registerButton", registerButton),
                 ("swooshSound", Make.Obj("Swoosh", registration, typeof(AudioSource)).GetComponent<AudioSource>()),
                 ("explosionSound", Make.Obj("Explosion", registration, typeof(AudioSource)).GetComponent<AudioSource>()),
-                ("loadingWrapper", Make.Text("LoadingWrapper", registration, "Registering...").gameObject));
+                ("loadingWrapper", Make.Text("LoadingWrapper", registration, "Registering...").gameObject), ("infoBubble", bubble));
 
             GameObject loading = Make.Ui("LoadingScreen", canvas);
             Slider progress = Make.Slider("ProgressBar", loading.transform);
@@ -111,7 +115,7 @@ namespace Host
                 ("loginButton", loginButton), ("registerButton", registerButton),
                 ("playButton", play), ("playAsGuestButton", guest), ("logoutButton", logout),
                 ("playBorsukButton", borsuk), ("playSachemButton", sachem), ("exitButton", exit),
-                ("loggedInAsText", loggedInAs));
+                ("loggedInAsText", loggedInAs), ("infoBubble", bubble));
         }
     }
 }

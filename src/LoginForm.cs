@@ -24,6 +24,9 @@ public class LoginForm : MonoBehaviour
     [SerializeField]
     private GameObject loadingWrapper;
 
+    [SerializeField]
+    private InfoBubble infoBubble;
+
     private RequestHelper currentRequest;
 
     void Start()
@@ -37,7 +40,8 @@ public class LoginForm : MonoBehaviour
 
     void Login()
     {
-        // The loading overlay is hidden again on a response and on a failed request.
+        // The loading overlay is hidden again on a response and on a failed request, which the
+        // info bubble also tells the player.
         loadingWrapper.SetActive(true);
 
         Debug.Log("email: " + email.text);
@@ -83,6 +87,7 @@ public class LoginForm : MonoBehaviour
                 {
                     Debug.Log(err.Message);
                     loadingWrapper.SetActive(false);
+                    infoBubble.ShowWarning("Logging in failed.\nPlease try again.");
                 }
             );
     }

@@ -189,7 +189,7 @@ public class MineCtrl : MonoBehaviour {
         })
         .Catch(err => {
             // A failed load or an unreadable response leaves _mineDataLoaded false; the player is
-            // told here instead of only being asked to wait on each attempt.
+            // told here, and the next attempt to mine loads the mine again.
             Debug.LogError("<color=red>[MineCtrl] Loading mine API error: " + (err?.Message ?? "Unknown error") + "</color>");
             uiManager.ShowWarningBubble("Mining failed.\nPlease try again.");
         });
@@ -283,6 +283,9 @@ public class MineCtrl : MonoBehaviour {
         {
             Debug.LogWarning("<color=yellow>[MineCtrl] Mining blocked - waiting for mine data (ores) to load from API</color>");
             uiManager.ShowWarningBubble("Loading mine data...\nPlease wait.");
+            // Asked again, so that a load that failed does not block mining until the mine is
+            // entered again.
+            loadMineFromAPI();
             return false;
         }
 

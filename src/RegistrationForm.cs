@@ -82,6 +82,9 @@ public class RegistrationForm : MonoBehaviour
     [SerializeField]
     private GameObject loadingWrapper;
 
+    [SerializeField]
+    private InfoBubble infoBubble;
+
     private bool nameValid;
     private bool emailValid;
     private bool passwordValid;
@@ -258,6 +261,7 @@ public class RegistrationForm : MonoBehaviour
                 {
                     Debug.Log(err.Message);
                     loadingWrapper.SetActive(false);
+                    infoBubble.ShowWarning("Registration failed.\nPlease try again.");
                 }
             );
     }

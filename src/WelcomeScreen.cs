@@ -70,6 +70,9 @@ public class WelcomeScreen : MonoBehaviour
     [SerializeField]
     private TextMeshProUGUI loggedInAsText;
 
+    [SerializeField]
+    private InfoBubble infoBubble;
+
     private WorldProps _worldProps;
     private HeroStats _heroStats;
     private bool _isLoggedIn = false;
@@ -199,6 +202,7 @@ public class WelcomeScreen : MonoBehaviour
             {
                 Debug.LogError("❌ Error: " + err.Message);
                 gameObject.GetComponent<CombinedLoader>().HideLoader();
+                infoBubble.ShowWarning("Loading the hero failed.\nPlease try again.");
             }
         );
     }
@@ -263,6 +267,7 @@ public class WelcomeScreen : MonoBehaviour
                 }
 
                 gameObject.GetComponent<CombinedLoader>().HideLoader();
+                infoBubble.ShowWarning("Registration failed.\nPlease try again.");
                 // Re-enabled on a refusal or an error, so a retry is possible.
                 if (submitFromRaceChoiceButton != null) {
                     submitFromRaceChoiceButton.interactable = true;

@@ -117,17 +117,19 @@ public class AccountTests
     }
 
     [Fact]
-    public void RequestsThatFailHideTheFormsOverlaysAndTheLoader()
+    public void RequestsThatFailSayItAndHideTheFormsOverlaysAndTheLoader()
     {
         using GameRun game = new GameRun();
         game.StopServer();
 
         game.Do("click Login", "type LoginPage/Email elrond@rivendell.org", "type LoginPage/Password secret1", "click LoginButton");
         Assert.True(game.WaitFor(() => !game.Screen.Contains("Logging in..."), 5), game.Screen);
+        Assert.True(game.WaitFor("WelcomeScreen/InfoBubble/Text  \"Logging in failed.\nPlease try again.\"", 5), game.Screen);
 
         game.Do("click LoginPage/Back");
         FillRegistration(game, "Elrond", "elrond@rivendell.org", "secret1", "secret1");
         Assert.True(game.WaitFor(() => !game.Screen.Contains("Registering..."), 5), game.Screen);
+        Assert.True(game.WaitFor("WelcomeScreen/InfoBubble/Text  \"Registration failed.\nPlease try again.\"", 5), game.Screen);
 
         game.Do("click RegistrationPage/Back", "click RaceChoicePage/Back", "click PlayAsGuest", "click Human", "click Submit");
         Assert.True(game.WaitFor(() => !game.Screen.Contains("LoadingScreen"), 5), game.Screen);
@@ -149,6 +151,7 @@ public class AccountTests
         game.StopServer();
         game.Do("click Play");
         Assert.True(game.WaitFor(() => !game.Screen.Contains("LoadingScreen"), 5), game.Screen);
+        Assert.True(game.WaitFor("WelcomeScreen/InfoBubble/Text  \"Loading the hero failed.\nPlease try again.\"", 5), game.Screen);
         game.RestartServer();
         game.Do("click Play");
         Assert.True(game.WaitFor("hero " + name + " at (4,4)"), game.Screen);

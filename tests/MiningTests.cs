@@ -237,7 +237,7 @@ public class MiningTests
     }
 
     [Fact]
-    public void AMineThatCannotBeLoadedSaysMiningFailed()
+    public void AMineThatCannotBeLoadedSaysMiningFailedAndTheNextTapLoadsItAgain()
     {
         using GameRun game = new GameRun();
         game.EnterWorldAsGuest();
@@ -251,6 +251,14 @@ public class MiningTests
         game.StopServer();
         Assert.True(game.WaitFor("-- world: Yobos Mine --"), game.Screen);
         Assert.True(game.WaitFor("UI/InfoBubble/Text  \"Mining failed.\nPlease try again.\""), game.Screen);
+
+        // Once the server is back, a tap on the hero's tile loads the mine, and its ores can be mined.
+        game.RestartServer();
+        Assert.True(game.WaitFor(() => WebSockets.Instance.IsConnected()));
+        game.Do("tap 4 3");
+        string mine = GameObject.FindWithTag("World").GetComponent<World>().GetMineInfo().guid;
+        Ores(game, mine);
+        MineNext(game, mine);
     }
 
     [Fact]
