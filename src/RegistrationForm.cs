@@ -221,7 +221,6 @@ public class RegistrationForm : MonoBehaviour
                     // On failure, data.name and data.email carry field errors; non-null means the
                     // server rejected that field.
                     var response = JsonConvert.DeserializeObject<EmailRegistrationResponse>(res.Text);
-                    var responseData = response.data;
                     if (response.success) {
                         Debug.Log("Registered Successfully!");
                         nameTakenErrorMsg.SetActive(false);

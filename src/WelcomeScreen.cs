@@ -241,7 +241,6 @@ public class WelcomeScreen : MonoBehaviour
                 Debug.Log(res.Text);
 
                 var response = JsonConvert.DeserializeObject<EmailRegistrationResponse>(res.Text);
-                var data = response.data;
 
                 if (response.success) {
                     PlayerPrefs.SetString("bearer_token", "Bearer " + response.data.token);
