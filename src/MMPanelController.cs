@@ -23,9 +23,9 @@ public class MMPanelController : MonoBehaviour
     {
 
         // The close button is found by a fixed child path; renaming it throws here.
-        var menuButton = transform.Find("Top Bar/CloseButton").gameObject.GetComponent<UnityEngine.UI.Button>();
+        var closeButton = transform.Find("Top Bar/CloseButton").gameObject.GetComponent<UnityEngine.UI.Button>();
 
-        menuButton.onClick.AddListener(menuButtonClicked);
+        closeButton.onClick.AddListener(menuButtonClicked);
 
         // An update is requested first, but the text is set right away from the data already
         // cached; the event handler then replaces it when fresh data arrives.

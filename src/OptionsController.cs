@@ -96,7 +96,7 @@ public class OptionsController : MonoBehaviour
         toggleMuteAllAction.Dispose();
     }
 
-    private void ToggleMuteAll(InputAction.CallbackContext obj)
+    private void ToggleMuteAll(InputAction.CallbackContext context)
     {
         // Don't toggle if shoutbox input field is focused (user is typing)
         if (shoutboxInputField != null && shoutboxInputField.isFocused)
@@ -123,9 +123,9 @@ public class OptionsController : MonoBehaviour
         prevSongButton.onClick.AddListener(OnPrevSongButtonClicked);
         nextSongButton.onClick.AddListener(OnNextSongButtonClicked);
 
-        var menuButton = transform.Find("Top Bar/CloseButton").gameObject.GetComponent<UnityEngine.UI.Button>();
+        var closeButton = transform.Find("Top Bar/CloseButton").gameObject.GetComponent<UnityEngine.UI.Button>();
         
-        menuButton.onClick.AddListener(menuButtonClicked);
+        closeButton.onClick.AddListener(menuButtonClicked);
 
         // Looked up by tag first, then by name; either may be missing, and the song buttons then
         // do nothing.
@@ -211,7 +211,7 @@ public class OptionsController : MonoBehaviour
         // Applied directly because the listener is not attached yet and setting isOn above does
         // not reach UISettings.
         UISettings.Instance.MuteAllSounds(muteAllSound == 1);
-        muteAllSoundCheckbox.onValueChanged.AddListener((isValueChanged) => muteAllSoundCheckboxChange());
+        muteAllSoundCheckbox.onValueChanged.AddListener((isOn) => muteAllSoundCheckboxChange());
     }
 
     private void muteAllSoundCheckboxChange()
@@ -253,7 +253,7 @@ public class OptionsController : MonoBehaviour
     private void NotifyZoomControllers(float newZoom)
     {
         // This only checks that a CameraZoomController exists; nothing is passed to it.
-        bool cameraZoomController = FindObjectOfType<CameraZoomController>() != null;
+        bool hasCameraZoomController = FindObjectOfType<CameraZoomController>() != null;
     }
 
     private void manageBrightnessSlider()
