@@ -278,7 +278,7 @@ public class UIMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// The menu, options, minimap and shortcuts panels exclude each other: opening one hides the
+    /// The menu, options, medallions and shortcuts panels exclude each other: opening one hides the
     /// other three, while closing one leaves the rest as they are.
     /// </summary>
     private void ToggleMenuPanel()
