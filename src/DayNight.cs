@@ -380,7 +380,7 @@ public class DayNight : MonoBehaviour
         _fireLightsWrapper = GameObject.FindWithTag("FireLightsWrapper");
         _locationLightsWrapper = GameObject.FindWithTag("LocationLightsWrapper");
 
-        GameObject[] _fogsGO = GameObject.FindGameObjectsWithTag("Fog");
+        GameObject[] fogObjects = GameObject.FindGameObjectsWithTag("Fog");
 
         // Add to instance lists instead of local variables
         if (_fireLightsWrapper)
@@ -399,7 +399,7 @@ public class DayNight : MonoBehaviour
             }
         }
 
-        foreach (GameObject fog in _fogsGO)
+        foreach (GameObject fog in fogObjects)
         {
             _fogs.Add(fog.GetComponent<FogAnimate>());
         }

@@ -17,20 +17,20 @@ public class DisableGraphLights : MonoBehaviour
         MonoBehaviour[] components = current.GetComponents<MonoBehaviour>();
         // This searches descendants too, so a parent can restyle or disable a light that sits
         // under a child.
-        Light2D li = current.GetComponentInChildren<Light2D>();
+        Light2D light = current.GetComponentInChildren<Light2D>();
 
-        if (li != null)
+        if (light != null)
         {
             if (components.Length == 0 || current.GetComponent<NPCTarget>() != null ||
                 current.GetComponent<LocationPlaceholder>() != null)
             {
-                li.enabled = false;
+                light.enabled = false;
             }
             else
             {
-                li.color = new Color32(0, 241, 202, 255);
-                li.intensity = 0.9f;
-                li.pointLightOuterRadius = 0.56f;
+                light.color = new Color32(0, 241, 202, 255);
+                light.intensity = 0.9f;
+                light.pointLightOuterRadius = 0.56f;
             }
         }
 

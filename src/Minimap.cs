@@ -32,7 +32,7 @@ public class Minimap : MonoBehaviour {
     /// <summary>
     /// The mine parameter exists only to match the event's signature and is unused.
     /// </summary>
-    void minimapHide(MineSO locationSO) {
+    void minimapHide(MineSO mine) {
         UIHelper.Hide(gameObject.GetComponent<CanvasGroup>());
     }
 }

@@ -117,7 +117,7 @@ public class WorldMusic : MonoBehaviour
         }
     }
 
-    void nextSong(InputAction.CallbackContext obj)
+    void nextSong(InputAction.CallbackContext context)
     {
         PlayNextSong();
     }
@@ -137,7 +137,7 @@ public class WorldMusic : MonoBehaviour
         playCurrentSong();
     }
 
-    void prevSong(InputAction.CallbackContext obj)
+    void prevSong(InputAction.CallbackContext context)
     {
         PlayPrevSong();
     }

@@ -183,12 +183,12 @@ public class XPFlyFxSpawner : MonoBehaviour
             {
                 // Maps t from 0.7..1 onto 0..1, e.g. t 0.85 gives fadeT 0.5 and alpha 0.5.
                 float fadeT = (t - 0.7f) / 0.3f;
-                TextMeshProUGUI tmp = rt.GetComponent<TextMeshProUGUI>();
-                if (tmp != null)
+                TextMeshProUGUI xpText = rt.GetComponent<TextMeshProUGUI>();
+                if (xpText != null)
                 {
-                    Color c = tmp.color;
+                    Color c = xpText.color;
                     c.a = Mathf.Lerp(1f, 0f, fadeT);
-                    tmp.color = c;
+                    xpText.color = c;
                 }
             }
 
