@@ -70,15 +70,13 @@ public class AdHocSoundPlayer : MonoBehaviour
     private void SoundVolumeUpdated(int volume)
     {
         // Settings hold volume as an integer, so 7 becomes 0.7.
-        float vol = (float)volume / 10;
-        _audioSource.volume = vol;
+        _audioSource.volume = (float)volume / 10;
     }
 
     void Start()
     {
         // Reads saved volume once at start, since the event only reports later changes.
-        float volume = (float)UISettings.Instance.GetSoundVolume() / 10;
-        _audioSource.volume = volume;
+        _audioSource.volume = (float)UISettings.Instance.GetSoundVolume() / 10;
     }
 
     IEnumerator PlaySelectedSoundOnce()

@@ -67,8 +67,6 @@ public class MinimapController : MonoBehaviour {
 			return;
 		}
 		Instance = this;
-		
-		Camera minimapCamera = GetComponent<Camera>();
 	}
 
 	/// <summary>

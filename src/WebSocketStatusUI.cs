@@ -108,8 +108,7 @@ public class WebSocketStatusUI : MonoBehaviour
         {
             if (statusText != null)
             {
-                string text = "Reconnecting" + dots[index];
-                statusText.text = text;
+                statusText.text = "Reconnecting" + dots[index];
             }
             else
             {

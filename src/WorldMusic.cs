@@ -107,8 +107,7 @@ public class WorldMusic : MonoBehaviour
         if (songs == null || songs.Length == 0)
             return;
 
-        float vol = UISettings.Instance.GetMusicVolume() / 10.0f;
-        _audioSource.volume = vol;
+        _audioSource.volume = UISettings.Instance.GetMusicVolume() / 10.0f;
 
         bool played = playRandomSong();
         if (!played)
@@ -391,8 +390,7 @@ public class WorldMusic : MonoBehaviour
                     Debug.Log($"Playing ambient sound: {ambientClip.name}");
                     
                     // Wait for ambient sound duration, plus a random delay
-                    float ambientSoundLength = ambientClip.length;
-                    yield return new WaitForSeconds(ambientSoundLength + Random.Range(2f, 4f)); // Random delay before next sound
+                    yield return new WaitForSeconds(ambientClip.length + Random.Range(2f, 4f)); // Random delay before next sound
 
                     // Stop playing ambient sounds if no longer in the graveyard
                     if (!graveyardActive)

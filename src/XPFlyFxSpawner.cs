@@ -143,8 +143,7 @@ public class XPFlyFxSpawner : MonoBehaviour
                 ? uiCanvas.worldCamera
                 : null; // null camera for Overlay mode
             Vector3 world = heroStatsPanel.position;               // works for world-space panels
-            Vector2 screen = RectTransformUtility.WorldToScreenPoint(cam, world);
-            return screen;
+            return RectTransformUtility.WorldToScreenPoint(cam, world);
         }
         // Fallback: top-left-ish point inverted to Unity’s bottom-left origin
         return new Vector2(fallbackOffsetFromTopLeft.x, Screen.height - fallbackOffsetFromTopLeft.y);
