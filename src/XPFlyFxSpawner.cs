@@ -143,8 +143,7 @@ public class XPFlyFxSpawner : MonoBehaviour
                 ? uiCanvas.worldCamera
                 : null; // null camera for Overlay mode
             Vector3 world = heroStatsPanel.position;               // works for world-space panels
-            Vector2 screen = RectTransformUtility.WorldToScreenPoint(cam, world);
-            return screen;
+            return RectTransformUtility.WorldToScreenPoint(cam, world);
         }
         // Fallback: top-left-ish point inverted to Unity’s bottom-left origin
         return new Vector2(fallbackOffsetFromTopLeft.x, Screen.height - fallbackOffsetFromTopLeft.y);
@@ -183,12 +182,12 @@ public class XPFlyFxSpawner : MonoBehaviour
             {
                 // Maps t from 0.7..1 onto 0..1, e.g. t 0.85 gives fadeT 0.5 and alpha 0.5.
                 float fadeT = (t - 0.7f) / 0.3f;
-                TextMeshProUGUI tmp = rt.GetComponent<TextMeshProUGUI>();
-                if (tmp != null)
+                TextMeshProUGUI xpText = rt.GetComponent<TextMeshProUGUI>();
+                if (xpText != null)
                 {
-                    Color c = tmp.color;
+                    Color c = xpText.color;
                     c.a = Mathf.Lerp(1f, 0f, fadeT);
-                    tmp.color = c;
+                    xpText.color = c;
                 }
             }
 
