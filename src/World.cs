@@ -113,7 +113,7 @@ public class World : MonoBehaviour {
 
         // if this is true, then the player will go straight to a saved map
         // other wise the HeroInventory will init first read on how the player is spawned
-        var x = HeroInventory.Instance;
+        _ = HeroInventory.Instance;
 
         int sceneCount = SceneManager.sceneCount;
         

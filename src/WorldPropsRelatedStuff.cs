@@ -246,8 +246,8 @@ public class WorldProps
         // Fallback to old system
         if (System.Enum.IsDefined(typeof(WorldName), heroesWorldId)) {
             WorldName worldName = (WorldName)heroesWorldId;
-            if (WorldMiningLocations.MiningLocations.TryGetValue(worldName, out bool isUnderground)) {
-                return isUnderground;
+            if (WorldMiningLocations.MiningLocations.TryGetValue(worldName, out bool isMiningLocation)) {
+                return isMiningLocation;
             }
         }
         // Ids with no config and no table entry count as non-mining.
@@ -443,18 +443,18 @@ public class WorldProps
     /// Finds a location GameObject in the current scene using O(1) hashmap lookup.
     /// </summary>
     [CanBeNull]
-    public static GameObject GetLocationBySO(LocationSO prepTarget) {
+    public static GameObject GetLocationBySO(LocationSO locationSO) {
         // Build cache on first access, and again once the scene it indexed is gone
         if (Instance._cachedLocations == null || Instance._cachedLocationsWrapper == null) {
             Instance.BuildLocationCache();
         }
 
-        // prepTarget must be non-null; its guid is read directly.
-        if (Instance._cachedLocations != null && Instance._cachedLocations.TryGetValue(prepTarget.guid, out GameObject locationObj)) {
+        // locationSO must be non-null; its guid is read directly.
+        if (Instance._cachedLocations != null && Instance._cachedLocations.TryGetValue(locationSO.guid, out GameObject locationObj)) {
             return locationObj;
         }
 
-        Debug.LogWarning($"Location '{prepTarget.name}' not found in the scene.");
+        Debug.LogWarning($"Location '{locationSO.name}' not found in the scene.");
         return null;
     }
 
