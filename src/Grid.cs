@@ -26,24 +26,24 @@ public class Grid
         this.gridArray = new PathNode[width, height];
 
         // Populate grid
-        int g = 0;
-        int w = 0;
+        int intersectionTiles = 0;
+        int otherWalkableTiles = 0;
         for (int i = 0; i < gridArray.GetLength(0); i++)
         {
             for (int j = 0; j < gridArray.GetLength(1); j++)
             {
                 int worldPositionX = gridArrayIndexToWorldPositionX(i);
-                int worldPositinoY = gridArrayIndexToWorldPositionY(j);
+                int worldPositionY = gridArrayIndexToWorldPositionY(j);
                 // Walkability and terrain cost come from WorldMap for each tile.
-                bool walkable = worldMap.isPositionWalkable(worldPositionX, worldPositinoY, false);
-                int terrainCost = worldMap.GetTerrainCost(worldPositionX, worldPositinoY); // Get terrain cost
+                bool walkable = worldMap.isPositionWalkable(worldPositionX, worldPositionY, false);
+                int terrainCost = worldMap.GetTerrainCost(worldPositionX, worldPositionY); // Get terrain cost
                 gridArray[i, j] = new PathNode(this, i, j, walkable, terrainCost); // Pass terrain cost
                 if (walkable)
                 {
                     if (terrainCost == 1)
-                        g++;
+                        intersectionTiles++;
                     else
-                        w++;
+                        otherWalkableTiles++;
                 }
             }
         }

@@ -86,8 +86,7 @@ public class GridMovementTest : MonoBehaviour
 
     public static Vector3 GetMouseWorldPositionWithZ(Vector3 screenPosition, Camera worldCamera)
     {
-        Vector3 worldPosition = worldCamera.ScreenToWorldPoint(screenPosition);
-        return worldPosition;
+        return worldCamera.ScreenToWorldPoint(screenPosition);
     }
 
     private void drawDebugGrid()

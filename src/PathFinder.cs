@@ -57,11 +57,11 @@ public class PathFinder
 
         // Nodes live in the grid between calls, so costs and parent links are reset before each
         // search.
-        for (int x = 0; x < grid.GetHeight(); x++)
+        for (int y = 0; y < grid.GetHeight(); y++)
         {
-            for (int y = 0; y < grid.GetWidth(); y++)
+            for (int x = 0; x < grid.GetWidth(); x++)
             {
-                PathNode pathNode = grid.GetGridObject(y, x);
+                PathNode pathNode = grid.GetGridObject(x, y);
                 pathNode.gCost = int.MaxValue;
                 pathNode.cameFromNode = null;
                 pathNode.CalculateFCost();
@@ -116,11 +116,11 @@ public class PathFinder
 
                 walkableNeighbours++;
 
-                int tentativeGCost = CalculateDistanceCost(currentNode, neighbourNode);
+                int stepDistanceCost = CalculateDistanceCost(currentNode, neighbourNode);
                 // The step's distance cost is scaled by the tile's movement cost relative to 10,
                 // with integer division. A diagonal into a tile costing 15 adds 14*15/10 = 21; a
                 // straight step into a default tile adds 10.
-                int newGCost = currentNode.gCost + (tentativeGCost * neighbourNode.movementCost) / MOVE_ADJACENT_COST;
+                int newGCost = currentNode.gCost + (stepDistanceCost * neighbourNode.movementCost) / MOVE_ADJACENT_COST;
                 
                 if (newGCost < neighbourNode.gCost)
                 {
@@ -284,12 +284,12 @@ public class PathFinder
     public static List<Vector2> getPathStepsFromWebSocket(string path)
     {
         string[] pathSteps = path.Split(';');
-        var path_steps = new List<Vector2>();
+        var steps = new List<Vector2>();
         foreach (string pathStep in pathSteps)
         {
-            int tmpPath = int.Parse(pathStep);
+            int stepCode = int.Parse(pathStep);
             int x, y;
-            switch (tmpPath)
+            switch (stepCode)
             {
                 case -200:
                     x = 0;
@@ -331,10 +331,10 @@ public class PathFinder
                     break;
 
             }
-            path_steps.Add(new Vector2(x, y));
+            steps.Add(new Vector2(x, y));
         }
 
-        return path_steps;
+        return steps;
     }
 
     private void LogGridAreaDebug(int centerX, int centerY, string label, int radius = 2)

@@ -88,9 +88,7 @@ public class WebSocketsMapMovement : MonoBehaviour
         string json = JsonConvert.SerializeObject(packet);
         
         // Returns whatever Send reports.
-        bool sent = webSockets.Send(json);
-        
-        return sent;
+        return webSockets.Send(json);
     }
 
     public bool updateHeroWorld(int worldId, int x, int y)

@@ -96,18 +96,18 @@ public class WorldMapHandler : MonoBehaviour
 
         int intersections = 0;
         int corners = 0;
-        foreach (var r in roadPositions)
+        foreach (var roadPosition in roadPositions)
         {
             // A tile on a straight two-wide road has 5 road neighbours and costs 5. Where two such
             // roads cross, the crossing tiles have 7 or 8 and cost 1.
-            if (CountRoadNeighbors(r, roadPositions) >= 7)
+            if (CountRoadNeighbors(roadPosition, roadPositions) >= 7)
             {
-                worldMap.addRoadPosition(r.x, r.y, 1);
+                worldMap.addRoadPosition(roadPosition.x, roadPosition.y, 1);
                 intersections++;
             }
             else
             {
-                worldMap.addRoadPosition(r.x, r.y, 5);
+                worldMap.addRoadPosition(roadPosition.x, roadPosition.y, 5);
                 corners++;
             }
         }
@@ -158,8 +158,8 @@ public class WorldMapHandler : MonoBehaviour
                 if (dx == 0 && dy == 0)
                     continue;
 
-                Vector2Int np = new Vector2Int(pos.x + dx, pos.y + dy);
-                if (roadPositions.Contains(np))
+                Vector2Int neighbor = new Vector2Int(pos.x + dx, pos.y + dy);
+                if (roadPositions.Contains(neighbor))
                     count++;
             }
         }
@@ -178,8 +178,8 @@ public class WorldMapHandler : MonoBehaviour
     /// </summary>
     void initWorldMap()
     {
-        bool isFirst = false, isFirstInX = false, isFirstInY = false;
-        bool isFirstInNegativeY = false;
+        bool hasMinX = false, hasMaxX = false, hasMinY = false;
+        bool hasMaxY = false;
         int minX = 0, minY = 0, maxX = 0, maxY = 0;
 
         foreach (var entry in tilemaps)
@@ -193,27 +193,27 @@ public class WorldMapHandler : MonoBehaviour
         // Only include tilemaps without a collider, excluding the HiddenCollision display tilemap
         if (tcollider == null && !isCollisionDisplay)
         {
-            if (!isFirst || bounds.xMin < minX)
+            if (!hasMinX || bounds.xMin < minX)
             {
-                isFirst = true;
+                hasMinX = true;
                 minX = bounds.xMin;
             }
 
-            if (!isFirstInX || bounds.xMax > maxX)
+            if (!hasMaxX || bounds.xMax > maxX)
             {
-                isFirstInX = true;
+                hasMaxX = true;
                 maxX = bounds.xMax;
             }
 
-            if (!isFirstInY || bounds.yMin < minY)
+            if (!hasMinY || bounds.yMin < minY)
             {
-                isFirstInY = true;
+                hasMinY = true;
                 minY = bounds.yMin;
             }
 
-            if (!isFirstInNegativeY || bounds.yMax > maxY)
+            if (!hasMaxY || bounds.yMax > maxY)
             {
-                isFirstInNegativeY = true;
+                hasMaxY = true;
                 maxY = bounds.yMax;
             }
         }
