@@ -135,12 +135,12 @@ public class HeroesCtrl : MonoBehaviour
             .Then(res =>
             {
                 EssentialDataResponse essentialData = JsonConvert.DeserializeObject<EssentialDataResponse>(res.Text);
-                List<HeroEssentials> _activeHeroes = essentialData.activeHeroes;
-                Debug.Log($"activeHeroes COUNT: {_activeHeroes.Count}, OTHERHeroes res.Text: {res.Text}");
+                List<HeroEssentials> activeHeroes = essentialData.activeHeroes;
+                Debug.Log($"activeHeroes COUNT: {activeHeroes.Count}, OTHERHeroes res.Text: {res.Text}");
                 // The registry is filled with the essentials first, then one HeroDynamic is made
                 // per entry; createOtherHero also registers each one through AddHero.
-                OtherHeroes.Instance.PopulateHeroesEssentials(_activeHeroes);
-                foreach (var heroEssential in _activeHeroes)
+                OtherHeroes.Instance.PopulateHeroesEssentials(activeHeroes);
+                foreach (var heroEssential in activeHeroes)
                 {
                     createOtherHero(heroEssential);
                 }
@@ -149,9 +149,9 @@ public class HeroesCtrl : MonoBehaviour
 
     private void createOtherHero(HeroEssentials heroEssentials)
     {
-        HeroDynamic _heroDynamic = Instantiate(_heroDynamicPrefab, transform);
-        _heroDynamic.Init(heroEssentials);
-        otherHeroes.AddHero(_heroDynamic);
+        HeroDynamic heroDynamic = Instantiate(_heroDynamicPrefab, transform);
+        heroDynamic.Init(heroEssentials);
+        otherHeroes.AddHero(heroDynamic);
     }
 
     /// <summary>
@@ -162,32 +162,32 @@ public class HeroesCtrl : MonoBehaviour
     {
         Debug.Log("addOtherHeroPath");
 
-        HeroDynamic _heroDynamic = otherHeroes.GetHeroById(data.heroID);
+        HeroDynamic heroDynamic = otherHeroes.GetHeroById(data.heroID);
 
-        if (_heroDynamic == null)
+        if (heroDynamic == null)
         {
             Debug.LogError("Hero ID " + data.heroID + "not found!");
             return;
         }
 
-        Debug.Log("FOUND HERO: " + _heroDynamic.name);
+        Debug.Log("FOUND HERO: " + heroDynamic.name);
 
         // Get the starting position from the server
         Vector2 serverStartPosition = new Vector2(data.startX, data.startY);
 
         // Only update position if it differs from the server's (indicating a potential desync)
-        if (_heroDynamic.transform.position != new Vector3(serverStartPosition.x, serverStartPosition.y, 0))
+        if (heroDynamic.transform.position != new Vector3(serverStartPosition.x, serverStartPosition.y, 0))
         {
-            Debug.Log($"Updating hero position from {_heroDynamic.transform.position} to {serverStartPosition} before applying path");
+            Debug.Log($"Updating hero position from {heroDynamic.transform.position} to {serverStartPosition} before applying path");
             // Snaps to the server's start point before walking, so a hero that fell behind does
             // not walk the new path from a stale spot.
-            _heroDynamic.transform.position = serverStartPosition;
+            heroDynamic.transform.position = serverStartPosition;
         }
 
         // Setting the pathSteps
         List<Vector2> pathSteps = PathFinder.getPathStepsFromWebSocket(data.path);
         Debug.Log("SETTING pathSteps: " + data.path);
-        _heroDynamic.SetPathSteps(pathSteps);
+        heroDynamic.SetPathSteps(pathSteps);
     }
 
     private void removeHeroFromWorld(WebSocketHeroWorldData data)
@@ -208,9 +208,9 @@ public class HeroesCtrl : MonoBehaviour
             return;
         }
 
-        HeroDynamic _heroDynamic = otherHeroes.GetHeroById(data.hero_id);
+        HeroDynamic heroDynamic = otherHeroes.GetHeroById(data.hero_id);
 
-        if (_heroDynamic == null)
+        if (heroDynamic == null)
         {
             Debug.LogError("Did not find hero ID " + data.hero_id);
             return;
@@ -218,10 +218,10 @@ public class HeroesCtrl : MonoBehaviour
 
         Debug.Log("Found hero, removing...");
 
-        otherHeroes.RemoveHero(_heroDynamic);
-        Destroy(_heroDynamic.gameObject);
+        otherHeroes.RemoveHero(heroDynamic);
+        Destroy(heroDynamic.gameObject);
 
-        Debug.Log("Destroyed: " + _heroDynamic.name);
+        Debug.Log("Destroyed: " + heroDynamic.name);
         return;
     }
 
@@ -307,17 +307,17 @@ public class HeroesCtrl : MonoBehaviour
 
         AdHocSoundPlayer.Instance.PlayFightIntro();
 
-        Fighter _attacker = response.finalStats.attacker;
-        Fighter _defender = response.finalStats.defender;
-        ExperienceGained _experienceGained = response.fightOutcome.experienceGained;
+        Fighter attacker = response.finalStats.attacker;
+        Fighter defender = response.finalStats.defender;
+        ExperienceGained experienceGained = response.fightOutcome.experienceGained;
 
 
         // Fighter IDs arrive as strings; int.Parse throws on a non-numeric ID and the fight is
         // then not shown.
-        int attackerId = int.Parse(_attacker.id);
-        int defenderId = int.Parse(_defender.id);
+        int attackerId = int.Parse(attacker.id);
+        int defenderId = int.Parse(defender.id);
 
-        Debug.Log("STARTED PVP Fight between: " + _attacker.name + "(ID: " + _attacker.id + ") vs " + _defender.name + "(ID: " + _defender.id + ")");
+        Debug.Log("STARTED PVP Fight between: " + attacker.name + "(ID: " + attacker.id + ") vs " + defender.name + "(ID: " + defender.id + ")");
 
         Character attackerCharacter, defenderCharacter;
         // if this hero is the attacker
@@ -329,10 +329,10 @@ public class HeroesCtrl : MonoBehaviour
             // shown, but my stats still follow it.
             defenderCharacter = otherHeroes.GetHeroById(defenderId);
 
-            Debug.Log("Starting PVPfightStatsUpdate for attacker: " + _attacker.name + ", stamina: " + _attacker.stamina + ", health: " + _attacker.health + ", experience: " + _experienceGained.attacker);
+            Debug.Log("Starting PVPfightStatsUpdate for attacker: " + attacker.name + ", stamina: " + attacker.stamina + ", health: " + attacker.health + ", experience: " + experienceGained.attacker);
             // Stats are applied after the same 3 second delay as the fight animation, so bars
             // change when the result shows and not before.
-            StartCoroutine(PVPfightStatsUpdate(_attacker.health, _attacker.stamina, _experienceGained.attacker));
+            StartCoroutine(PVPfightStatsUpdate(attacker.health, attacker.stamina, experienceGained.attacker));
         }
         else if (defenderId == _myHero.GetId()) // If this hero is the defender
         {
@@ -340,8 +340,8 @@ public class HeroesCtrl : MonoBehaviour
             attackerCharacter = otherHeroes.GetHeroById(attackerId);
             defenderCharacter = _myHero;
 
-            Debug.Log("Starting PVPfightStatsUpdate for defender: " + _defender.name + ", stamina: " + _defender.stamina + ", health: " + _defender.health + ", experience: " + _experienceGained.defender);
-            StartCoroutine(PVPfightStatsUpdate(_defender.health, _defender.stamina, _experienceGained.defender));
+            Debug.Log("Starting PVPfightStatsUpdate for defender: " + defender.name + ", stamina: " + defender.stamina + ", health: " + defender.health + ", experience: " + experienceGained.defender);
+            StartCoroutine(PVPfightStatsUpdate(defender.health, defender.stamina, experienceGained.defender));
         }
         else
         {
@@ -386,25 +386,25 @@ public class HeroesCtrl : MonoBehaviour
         attackerInitialPosition = attackerCharacter.transform.position;
         defenderInitialPosition = defenderCharacter.transform.position;
 
-        Vector3 attackerP = attackerCharacter.transform.position;
-        Vector3 defenderP = defenderCharacter.transform.position;
+        Vector3 attackerPosition = attackerCharacter.transform.position;
+        Vector3 defenderPosition = defenderCharacter.transform.position;
 
 
-        var middleOfTown = (attackerP + defenderP) / 2;
+        var midpoint = (attackerPosition + defenderPosition) / 2;
 
-        if (attackerP.x < defenderP.x)
+        if (attackerPosition.x < defenderPosition.x)
         {
             // attacker on the left
-            attackerTargetPosition = middleOfTown + Vector3.left * 0.5f;
-            defenderTargetPosition = middleOfTown + Vector3.right * 0.5f;
+            attackerTargetPosition = midpoint + Vector3.left * 0.5f;
+            defenderTargetPosition = midpoint + Vector3.right * 0.5f;
             attackerCharacter.SetFacing("right");
             defenderCharacter.SetFacing("left");
         }
         else
         {
             // Defender on the left
-            attackerTargetPosition = middleOfTown + Vector3.right * 0.5f;
-            defenderTargetPosition = middleOfTown + Vector3.left * 0.5f;
+            attackerTargetPosition = midpoint + Vector3.right * 0.5f;
+            defenderTargetPosition = midpoint + Vector3.left * 0.5f;
             attackerCharacter.SetFacing("left");
             defenderCharacter.SetFacing("right");
         }
