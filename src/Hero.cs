@@ -196,8 +196,7 @@ public class Hero : Character
     void SoundVolumeUpdated(int volume)
     {
         // The settings slider range is divided by 10. For example, 7 becomes 0.7.
-        float tempVolume = (float)volume / 10;
-        _heroAudioPlayer.volume = tempVolume;
+        _heroAudioPlayer.volume = (float)volume / 10;
     }
 
     void oreMined()
@@ -418,7 +417,7 @@ public class Hero : Character
         characterVisual = Instantiate(heroCharacter.GetVisual(), gameObject.transform);
 
         
-        transform.position = new Vector2((float)heroData.x, (float)heroData.y);
+        transform.position = new Vector2(heroData.x, heroData.y);
         
         worldCamera = Camera.main;
         
@@ -474,7 +473,7 @@ public class Hero : Character
         Debug.Log($"[Hero.Initialize] Updating hero position to ({heroData.x}, {heroData.y})");
         
         // Update the hero's position with the actual data from backend
-        transform.position = new Vector2((float)heroData.x, (float)heroData.y);
+        transform.position = new Vector2(heroData.x, heroData.y);
         
         // Check for locations at the new position
         checkForLocationFound(autoOpenPassage: false);
@@ -633,8 +632,8 @@ public class Hero : Character
 
         if (hit.collider != null)
         {
-            HeroDynamic dynamicNPC = hit.transform.gameObject.GetComponent<HeroDynamic>();
-            if (dynamicNPC == null)
+            HeroDynamic otherHero = hit.transform.gameObject.GetComponent<HeroDynamic>();
+            if (otherHero == null)
             {
                 Debug.Log("no HeroDynamic, ignoring...");
                 return;
@@ -643,7 +642,7 @@ public class Hero : Character
             {
                 // Only objects carrying HeroDynamic open the action menu. Every other collider is
                 // ignored.
-                _actionMenu.Init(dynamicNPC.GetId(), dynamicNPC.GetText());
+                _actionMenu.Init(otherHero.GetId(), otherHero.GetText());
                 UIHelper.Show(_actionMenuCanvasGroup);
             }
         }
@@ -909,14 +908,13 @@ public class Hero : Character
     private static Vector3 GetMouseWorldPosition(Vector2 position)
     {
         Vector3 mouseWorldPosition = GetMouseWorldPositionWithZ(position);
-        mouseWorldPosition.z = (0);
+        mouseWorldPosition.z = 0;
         return mouseWorldPosition;
     }
 
     private static Vector3 GetMouseWorldPositionWithZ(Vector3 screenPosition)
     {
-        Vector3 worldPosition = Camera.main.ScreenToWorldPoint(screenPosition);
-        return worldPosition;
+        return Camera.main.ScreenToWorldPoint(screenPosition);
     }
 
     protected override bool checkForLocationFound()

@@ -151,7 +151,7 @@ public class HeroEquipment
 
     public WeaponSO GetWeaponUsed()
     {
-        return (WeaponSO)_weaponUsed;
+        return _weaponUsed;
     }
 
 

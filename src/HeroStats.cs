@@ -193,9 +193,8 @@ public class HeroStats
         RestClient.DefaultRequestHeaders["Authorization"] = PlayerPrefs.GetString("bearer_token");
         RestClient.Get(Globals.apiBasePath + "/hero/getFullData").Then(res => {
             Debug.Log("HeroStats.RefreshFromAPI: " + res.Text);
-            var heroFullDataResponse = JsonConvert.DeserializeObject<HeroFullDataResponse>(res.Text).heroData;
             // Update HeroStats
-            _data = heroFullDataResponse;
+            _data = JsonConvert.DeserializeObject<HeroFullDataResponse>(res.Text).heroData;
             Debug.Log("printFullStats:" + printFullStats());
             OnHeroDataUpdated?.Invoke();
         });
