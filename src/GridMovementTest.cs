@@ -60,7 +60,7 @@ public class GridMovementTest : MonoBehaviour
                     Debug.Log(path[i].x + ", " + path[i].y + " -> " + path[i + 1].x + ", " + path[i + 1].y);
                     // The half-unit offset draws the line through tile centres. Each line stays
                     // visible for 60 seconds.
-                    Debug.DrawLine(new Vector3(path[i].x, path[i].y) * (float)1 + Vector3.one * .5f, new Vector3(path[i + 1].x, path[i + 1].y) * (float)1 + Vector3.one * .5f, Color.white, 60f);
+                    Debug.DrawLine(new Vector3(path[i].x, path[i].y) * 1f + Vector3.one * .5f, new Vector3(path[i + 1].x, path[i + 1].y) * 1f + Vector3.one * .5f, Color.white, 60f);
                 }
             }
 

@@ -95,7 +95,7 @@ public class WorldMapHandler : MonoBehaviour
         }
 
         int intersections = 0;
-        int corners = 0;
+        int otherRoadTiles = 0;
         foreach (var roadPosition in roadPositions)
         {
             // A tile on a straight two-wide road has 5 road neighbours and costs 5. Where two such
@@ -108,7 +108,7 @@ public class WorldMapHandler : MonoBehaviour
             else
             {
                 worldMap.addRoadPosition(roadPosition.x, roadPosition.y, 5);
-                corners++;
+                otherRoadTiles++;
             }
         }
 
