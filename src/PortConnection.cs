@@ -186,10 +186,10 @@ public class PortConnection : MonoBehaviour
         UIManager.Instance.ShowInfoBubble($"Traveling to {destinationPort.name}...");
         
         // Find CombinedLoader and call LoadScenes
-        GameObject gameObject = GameObject.Find("Game");
-        if (gameObject != null)
+        GameObject game = GameObject.Find("Game");
+        if (game != null)
         {
-            var loader = gameObject.GetComponent<CombinedLoader>();
+            var loader = game.GetComponent<CombinedLoader>();
             if (loader != null)
             {
                 loader.InitiateLoader();
