@@ -13,7 +13,7 @@ using TMPro;
 public class JourneyInfo : MonoBehaviour
 {
     private IEnumerator coroutine;
-    private bool _gameStarted = false;
+    private bool _arrivalStarted = false;
     private CanvasGroup _canvasGroup;
 
     [SerializeField] private TextMeshProUGUI journeyMessageText;
@@ -72,8 +72,8 @@ public class JourneyInfo : MonoBehaviour
         UIHelper.Show(_canvasGroup);
         HideMinimapAndCampButton();
 
-        // Reset game started flag and update the text immediately
-        _gameStarted = false;
+        // Reset arrival started flag and update the text immediately
+        _arrivalStarted = false;
 
         Debug.Log($"[JourneyInfo] Starting countdown coroutine");
         TextUpdate();
@@ -152,9 +152,9 @@ public class JourneyInfo : MonoBehaviour
             }
 
             // Only one arrival request at a time; a failed one clears the flag
-            if (_gameStarted) return;
+            if (_arrivalStarted) return;
 
-            _gameStarted = true;
+            _arrivalStarted = true;
 
             // Call .Then() to get HeroEssentials with FRESH position from server
             // CRITICAL: Wait for server response before loading scene!
@@ -212,7 +212,7 @@ public class JourneyInfo : MonoBehaviour
         }).Catch(err =>
         {
             // The next tick of the countdown asks again.
-            _gameStarted = false;
+            _arrivalStarted = false;
         });
 
         yield return null;
