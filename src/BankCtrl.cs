@@ -34,14 +34,14 @@ public class BankCtrl : MonoBehaviour
             .GetComponent<Button>();
         closeButton.onClick.AddListener(HideBankPanel);
 
-        bindButtonsOnlickEvents();
+        bindButtonsOnClickEvents();
 
         // The panel hides itself after wiring in Start, so it must begin active in the scene for
         // Awake and Start to run.
         gameObject.SetActive(false);
     }
 
-    private void bindButtonsOnlickEvents()
+    private void bindButtonsOnClickEvents()
     {
         Button depositTenButton = _opsWrapper
            .Find("Deposit10 Button")
@@ -103,20 +103,20 @@ public class BankCtrl : MonoBehaviour
 
     private void processAPIResponse(string response)
     {
-        BankInfoResponse _bankInfoResponse = JsonConvert.DeserializeObject<BankInfoResponse>(response);
+        BankInfoResponse bankInfoResponse = JsonConvert.DeserializeObject<BankInfoResponse>(response);
         // Pocket gold is also pushed to HeroStats so the rest of the UI agrees with the server's
         // numbers.
-        if (_bankInfoResponse.success)
+        if (bankInfoResponse.success)
         {
-            _myPocketGold = _bankInfoResponse.gold;
-            _myBankSavings = _bankInfoResponse.bank;
-            HeroStats.Instance.updateNumericStat("gold", _bankInfoResponse.gold);
+            _myPocketGold = bankInfoResponse.gold;
+            _myBankSavings = bankInfoResponse.bank;
+            HeroStats.Instance.updateNumericStat("gold", bankInfoResponse.gold);
 
             setAmountsInUI();
         } else
         {
-            Debug.Log("This didn't work. Error: " + _bankInfoResponse.errorMessage);
-            UIManager.Instance.ShowWarningBubble("This didn't work.\nError: " + _bankInfoResponse.errorMessage);
+            Debug.Log("This didn't work. Error: " + bankInfoResponse.errorMessage);
+            UIManager.Instance.ShowWarningBubble("This didn't work.\nError: " + bankInfoResponse.errorMessage);
         }
 
         // Hidden on both success and error, so a server-side error still frees the panel.
