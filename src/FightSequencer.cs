@@ -366,8 +366,8 @@ public class FightSequencer : MonoBehaviour
                 
                 // Update UI for hero after API response
                 // Unity's null check, not ??, since a missing component may be a fake-null object.
-                Hero isHero = attacker.GetComponent<Hero>() != null ? attacker.GetComponent<Hero>() : defender.GetComponent<Hero>();
-                if (isHero != null && round.newStats != null)
+                Hero hero = attacker.GetComponent<Hero>() != null ? attacker.GetComponent<Hero>() : defender.GetComponent<Hero>();
+                if (hero != null && round.newStats != null)
                 {
                     string heroName = attacker.GetComponent<Hero>() != null ? attackerName : defenderName;
                     

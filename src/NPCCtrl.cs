@@ -333,9 +333,9 @@ public class NPCCtrl : MonoBehaviour {
 
                 // This says whether the hero won, whichever side the hero was on. A draw or any
                 // other winner string counts as a loss here and ends in "Dying".
-                bool attackerWon = (winner == "attacker" && heroIsAttacker) || (winner == "defender" && !heroIsAttacker);
+                bool heroWon = (winner == "attacker" && heroIsAttacker) || (winner == "defender" && !heroIsAttacker);
 
-                if (attackerWon)
+                if (heroWon)
                 {
                     Debug.Log("[NPCCtrl] Hero won NPC-initiated fight!");
 
@@ -787,12 +787,12 @@ public class NPCCtrl : MonoBehaviour {
             }
             entityUUID = monstrumDynamic.GetUUID();
         } else {
-            NPCdynamic nPCdynamic = _currentlyFoughtNPC.GetComponent<NPCdynamic>();
-            if (nPCdynamic == null) {
+            NPCdynamic npcDynamic = _currentlyFoughtNPC.GetComponent<NPCdynamic>();
+            if (npcDynamic == null) {
                 AbortFight("Fight cancelled (invalid NPC target)");
                 return;
             }
-            entityUUID = nPCdynamic.GetUUID();
+            entityUUID = npcDynamic.GetUUID();
 
             // Track local NPC fight starts to avoid double-sequencing when server echoes npc_fight_result
             _lastLocalNpcFightUuid = entityUUID;

@@ -357,9 +357,9 @@ public class NPCdynamic : Character
         }
 
         // Get a valid stroll from the NPCPathFinderMenager
-        List<PathNode> hallucinatedPath = NPCPathFinderMenager.Instance.GetRandomStroll((int)transform.position.x, (int)transform.position.y);
+        List<PathNode> strollPath = NPCPathFinderMenager.Instance.GetRandomStroll((int)transform.position.x, (int)transform.position.y);
 
-        if (hallucinatedPath == null || hallucinatedPath.Count <= 1)
+        if (strollPath == null || strollPath.Count <= 1)
         {
             return false;
         }
@@ -369,11 +369,11 @@ public class NPCdynamic : Character
 
         // Nodes are turned into per-step deltas, so n nodes give n - 1 steps; e.g. (2,3) then
         // (3,3) becomes (1,0).
-        for (int i = 0; i < hallucinatedPath.Count - 1; i++)
+        for (int i = 0; i < strollPath.Count - 1; i++)
         {
             Vector2 direction = new Vector2(
-                hallucinatedPath[i + 1].x - hallucinatedPath[i].x,
-                hallucinatedPath[i + 1].y - hallucinatedPath[i].y
+                strollPath[i + 1].x - strollPath[i].x,
+                strollPath[i + 1].y - strollPath[i].y
             );
             pathSteps.Add(direction);
         }
