@@ -267,8 +267,7 @@ public class NPCCtrl : MonoBehaviour {
         // A hero that cannot start a new fight ignores the result
         if (!hero.AbleToFight() || hero.IsBusy())
         {
-            string preState = hero.GetState();
-            Debug.LogWarning($"[NPCCtrl] Ignoring NPC fight result – hero cannot start a new fight (state='{preState}', busy={hero.IsBusy()})");
+            Debug.LogWarning($"[NPCCtrl] Ignoring NPC fight result – hero cannot start a new fight (state='{hero.GetState()}', busy={hero.IsBusy()})");
             return;
         }
 

@@ -143,7 +143,6 @@ public class NPCdynamic : Character
         if(NPCSO is AnimalSO && addBehaviors)
         {
             gameObject.AddComponent<AnimalBehaviour>();   
-            var animalSO = (AnimalSO)NPCSO; 
         }
 
         if(NPCSO is CasualNPCSO && addBehaviors)
@@ -820,8 +819,6 @@ public class NPCdynamic : Character
         {
             return false;
         }
-
-        var parameters = animator.parameters;
 
         // This is a simple check - Unity doesn't directly expose state names
         // For a more robust check, you would need to inspect the controller asset directly
