@@ -45,12 +45,12 @@ public class EnemySO : CharacterSO
             level = 1;
         }
 
-        strength = BaseChanceToDodge + level * StatGainPerLevel;
-        endurance = BaseChanceToDodge + level * StatGainPerLevel;
-        quickness = BaseChanceToDodge + level * StatGainPerLevel;
-        vitality = BaseChanceToDodge + level * StatGainPerLevel;
-        dexterity = BaseChanceToDodge + level * StatGainPerLevel;
-        intelligence = BaseChanceToDodge + level;
+        strength = 20 + level * StatGainPerLevel;
+        endurance = 20 + level * StatGainPerLevel;
+        quickness = 20 + level * StatGainPerLevel;
+        vitality = 20 + level * StatGainPerLevel;
+        dexterity = 20 + level * StatGainPerLevel;
+        intelligence = 20 + level;
 
         // Level 46 and above clamps health and stamina to 500.
         health = Mathf.Clamp(40 + level * HealthGainPerLevel, 0, 500);
@@ -70,7 +70,7 @@ public class EnemySO : CharacterSO
     public void RecalculateCombatFromBaseStats()
     {
         // Defence is fully derived from defense contributors.
-        int defenceFromStats = Mathf.RoundToInt(level * 0.75f + endurance * 0.15f + vitality * DodgeGainPerLevel);
+        int defenceFromStats = Mathf.RoundToInt(level * 0.75f + endurance * 0.15f + vitality * 0.1f);
         defence = Mathf.Clamp(defenceFromStats, 0, 500);
 
         // Damage is fully derived from offense contributors and soft-linked to defence.
