@@ -93,11 +93,11 @@ public class MiningPickaxeAnimator : MonoBehaviour {
             rt.localScale = new Vector3(-1, 1, 1);
         }
         
-        Vector3 heroPosition = worldPosition + pickaxeOffset;
+        Vector3 pickaxePosition = worldPosition + pickaxeOffset;
         
         // The screen point is assigned as the rect position, which lines up only when the canvas
         // maps one unit to one pixel.
-        Vector2 screenPosition = mainCamera.WorldToScreenPoint(heroPosition);
+        Vector2 screenPosition = mainCamera.WorldToScreenPoint(pickaxePosition);
         rt.position = screenPosition;
         
         float elapsed = 0f;

@@ -26,7 +26,7 @@ public class ProdLineSlot : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
     private CanvasGroup _canvasGroup;
 
-    public delegate void DragEndedDelegate(ProdLineSlot prodLine);
+    public delegate void DragEndedDelegate(ProdLineSlot prodLineSlot);
     public DragEndedDelegate dragEndedCallback;
 
     public void OnPointerDown(PointerEventData eventData)
