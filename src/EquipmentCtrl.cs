@@ -239,12 +239,12 @@ public class EquipmentCtrl : MonoBehaviour
   public void UndressAll()
   {
     Debug.Log("UndressAll....");
-    var qalRequest = new RequestHelper
+    var requestOptions = new RequestHelper
     {
       Uri = Globals.apiBasePath + "/baggage/unEquipHeroAll",
       EnableDebug = true
     };
-    RestClient.Post(qalRequest).Then(res =>
+    RestClient.Post(requestOptions).Then(res =>
     {
       Debug.Log(res.Text);
       SimpleAPIResponse response = SimpleAPIResponse.CreateFromJSON(res.Text);
