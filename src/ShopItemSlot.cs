@@ -40,8 +40,7 @@ public class ShopItemSlot : MonoBehaviour
         if (gold < this.shopItem.price)
         {
             Debug.Log("Not enough gold. Need: "+ this.shopItem.price + ", Have: " + gold);
-            UIManager uiManager = UIManager.Instance;
-            uiManager.ShowWarningBubble("Not enough gold to purchase "+ shopItem.item.name + ".\nNeed: "+ this.shopItem.price + " gold, Have: " + gold + " gold."); 
+            UIManager.Instance.ShowWarningBubble("Not enough gold to purchase "+ shopItem.item.name + ".\nNeed: "+ this.shopItem.price + " gold, Have: " + gold + " gold."); 
             return; // Exit if insufficient gold
         }
 
@@ -68,8 +67,7 @@ public class ShopItemSlot : MonoBehaviour
                     // Deducts the local shop price rather than a value from the response.
                     HeroStats.Instance.DecreaseGold(this.shopItem.price);
                     HeroStats.Instance.incrementNumericStat("baggage_taken", 1);
-                    UIManager uiManager = UIManager.Instance;
-                    uiManager.ShowInfoBubble("Purchased " + this.shopItem.item.name + "...");
+                    UIManager.Instance.ShowInfoBubble("Purchased " + this.shopItem.item.name + "...");
                     // The inventory is reloaded from the server rather than amended locally,
                     // unlike marketplace buys.
                     HeroInventory.Instance.ReLoadHeroInventory();
@@ -77,8 +75,7 @@ public class ShopItemSlot : MonoBehaviour
                 else
                 {
                     Debug.Log("Not Purchased. Error: " + purchaseItemResponse.error_message);
-                    UIManager uiManager = UIManager.Instance;
-                    uiManager.ShowWarningBubble("Couldn't purchase " + this.shopItem.item.name + "...\nError: " + purchaseItemResponse.error_message);
+                    UIManager.Instance.ShowWarningBubble("Couldn't purchase " + this.shopItem.item.name + "...\nError: " + purchaseItemResponse.error_message);
                 }
                 // This is not reached when the request errors into Catch.
                 RestClient.ClearDefaultParams();
