@@ -62,11 +62,11 @@ public class MarketplaceCtrl : MonoBehaviour
         gameObject.SetActive(false);
     }
 
-    private void OnScopeChanged(int arg0)
+    private void OnScopeChanged(int index)
     {
         // The dropdown index is cast directly to the enum, so the dropdown options must keep the
         // enum's order.
-        _selectedScope = (MarketplaceScope)(ushort)arg0;
+        _selectedScope = (MarketplaceScope)index;
         Debug.Log($"OnScopeChanged: {_selectedScope}");
 
         if (_marketPopup != null)
@@ -205,19 +205,18 @@ public class MarketplaceCtrl : MonoBehaviour
     private void itemPutOnMarket(int baggageitemid, string itemGuid, int quantity, int price)
     {
         Debug.Log("itemQuantityDecrease: " + baggageitemid + " - " + quantity);
-        bool newEntry = false;
-        // Despite the name, newEntry becomes true when an existing listing was found and its
-        // quantity increased.
+        bool entryFound = false;
+        // entryFound becomes true when an existing listing was found and its quantity increased.
         foreach (KeyValuePair<int, HeroItem> heroItem in myMarketItems)
         {
             if (heroItem.Key == baggageitemid)
             {
                 heroItem.Value.quantity += quantity;
-                newEntry = true;
+                entryFound = true;
             }
         }
 
-        if (!newEntry)
+        if (!entryFound)
         {
             HeroItem newMarketEntry = new HeroItem();
             newMarketEntry.hero_item_id = baggageitemid;
