@@ -169,8 +169,7 @@ public class QuestTracker : MonoBehaviour
 
         // Temporarily set as current to set up objects
         currentQuest = newQuest;
-        GameObject triggerObj = currentStepSetUp();
-        newQuest.CurrentStepTriggerObject = triggerObj;
+        newQuest.CurrentStepTriggerObject = currentStepSetUp();
         SetupCustomPointerObject(newQuest);
 
         RebuildObjectivesCache();
@@ -376,8 +375,8 @@ public class QuestTracker : MonoBehaviour
             return;
         }
 
-        ActiveQuest WorkingActiveQuest = GetActiveQuest(questSO);
-        if (WorkingActiveQuest == null)
+        ActiveQuest activeQuest = GetActiveQuest(questSO);
+        if (activeQuest == null)
         {
             Debug.LogWarning("[QuestTracker] Quest trigger fired for '" + (questSO != null ? questSO.title : "NULL") + "' but quest is not in active quests. It may be completed or not yet available.");
             return;
@@ -396,7 +395,7 @@ public class QuestTracker : MonoBehaviour
         }
 
         // Check if player is at the start of the quest
-        if (WorkingActiveQuest.currentStepIndex == 0)
+        if (activeQuest.currentStepIndex == 0)
         {
             Debug.Log("Quest is at step 0, showing quest dialog then acceptance modal.");
             // Notify that dialog is starting
@@ -405,13 +404,13 @@ public class QuestTracker : MonoBehaviour
             return;
         }
 
-        QuestStep currentStep = WorkingActiveQuest.GetCurrentStep();
+        QuestStep currentStep = activeQuest.GetCurrentStep();
         // Item pickup is checked before objective type, so a SpawnItem step is handled here
         // whatever its first objective is.
         if (currentStep.preparation != null && currentStep.preparation.type == QuestStepPrepType.SpawnItem)
         {
             // Quest item pickup — mark it collected, play a sound and advance directly, no dialog
-            if (WorkingActiveQuest.CurrentStepTriggerObject == null || !WorkingActiveQuest.CurrentStepTriggerObject.activeSelf)
+            if (activeQuest.CurrentStepTriggerObject == null || !activeQuest.CurrentStepTriggerObject.activeSelf)
             {
                 Debug.Log("Quest item already collected, ignoring trigger.");
                 return;
@@ -421,7 +420,7 @@ public class QuestTracker : MonoBehaviour
             // are ignored until MoveQuestToNextStepInternal or CompleteQuestInternal clears it, or a
             // failed save puts the item back.
             movingQuestToNextStep = true;
-            WorkingActiveQuest.CurrentStepTriggerObject.SetActive(false);
+            activeQuest.CurrentStepTriggerObject.SetActive(false);
             if (AdHocSoundPlayer.Instance != null)
             {
                 AdHocSoundPlayer.Instance.PlayQuestItemCollected();
@@ -429,7 +428,7 @@ public class QuestTracker : MonoBehaviour
             if (currentStep.objectives != null && currentStep.objectives.Length > 0)
             {
                 OnQuestDialogStateChanged?.Invoke(true);
-                _questDialogCoroutine = StartCoroutine(ShowVisitDialogThenPopup(questSO, currentStep, WorkingActiveQuest.currentStepIndex));
+                _questDialogCoroutine = StartCoroutine(ShowVisitDialogThenPopup(questSO, currentStep, activeQuest.currentStepIndex));
             }
             else
             {
@@ -439,16 +438,16 @@ public class QuestTracker : MonoBehaviour
         else if (currentStep.objectives != null && currentStep.objectives.Length > 0 && currentStep.objectives[0].objectiveType == ObjectiveType.Visit)
         {
             // Player is in a quest step that requires visiting a location
-            Debug.Log("Quest is at step " + WorkingActiveQuest.currentStepIndex + ", showing dialog then popup.");
+            Debug.Log("Quest is at step " + activeQuest.currentStepIndex + ", showing dialog then popup.");
             OnQuestDialogStateChanged?.Invoke(true);
-            _questDialogCoroutine = StartCoroutine(ShowVisitDialogThenPopup(questSO, currentStep, WorkingActiveQuest.currentStepIndex));
+            _questDialogCoroutine = StartCoroutine(ShowVisitDialogThenPopup(questSO, currentStep, activeQuest.currentStepIndex));
         }
         else if (currentStep.objectives != null && currentStep.objectives.Length > 0 && currentStep.objectives[0].objectiveType == ObjectiveType.Bring)
         {
             // Player is at a Bring step — check inventory and complete if they have the required items
             Debug.Log("Quest is at a Bring step, checking if player has required items.");
             OnQuestDialogStateChanged?.Invoke(true);
-            _questDialogCoroutine = StartCoroutine(ShowBringDialogThenPopup(questSO, currentStep, WorkingActiveQuest.currentStepIndex));
+            _questDialogCoroutine = StartCoroutine(ShowBringDialogThenPopup(questSO, currentStep, activeQuest.currentStepIndex));
         }
         else
         {
@@ -1127,8 +1126,7 @@ public class QuestTracker : MonoBehaviour
         Debug.Log("currentQuest.currentStepIndex: " + currentQuest.currentStepIndex);
 
         // Set up next quest step
-        GameObject triggerObj = currentStepSetUp();
-        currentQuest.CurrentStepTriggerObject = triggerObj;
+        currentQuest.CurrentStepTriggerObject = currentStepSetUp();
         SetupCustomPointerObject(currentQuest);
 
         // Grant step reward if one exists for this step
@@ -2072,11 +2070,11 @@ public class QuestTracker : MonoBehaviour
     /// <returns>The passage scene object or null if not found.</returns>
     private GameObject FindPassageToWorld(int targetWorldId)
     {
-        GameObject worldProps = GameObject.FindWithTag("LocationsWrapper");
-        if (worldProps == null) return null;
+        GameObject locationsWrapper = GameObject.FindWithTag("LocationsWrapper");
+        if (locationsWrapper == null) return null;
 
         // Search for passage objects in scene
-        foreach (Transform child in worldProps.transform)
+        foreach (Transform child in locationsWrapper.transform)
         {
             Location location = child.GetComponent<Location>();
             if (location == null) continue;
