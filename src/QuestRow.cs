@@ -213,19 +213,19 @@ public class QuestRow : MonoBehaviour
         string objectiveLine = "";
         if (step.objectives != null && step.objectives.Length > 0)
         {
-            QuestObjective obj = step.objectives[0];
+            QuestObjective objective = step.objectives[0];
             int   current  = progress != null && progress.Length > 0 ? progress[0].currentAmount : 0;
-            string verb    = GetObjectiveVerb(obj.objectiveType);
-            string target  = obj.what != null ? obj.what.name : "";
+            string verb    = GetObjectiveVerb(objective.objectiveType);
+            string target  = objective.what != null ? objective.what.name : "";
             // Explore objectives use the step's own text instead of verb and target.
-            if (obj.objectiveType == ObjectiveType.Explore)
+            if (objective.objectiveType == ObjectiveType.Explore)
             {
                 objectiveLine = step.objective;
             }
-            else if (obj.requiredAmount > 1)
+            else if (objective.requiredAmount > 1)
             {
                 // Counts show only when more than one is required, e.g. "Kill 5 Wolf (2/5)".
-                objectiveLine = $"{verb} {obj.requiredAmount} {target} ({current}/{obj.requiredAmount})";
+                objectiveLine = $"{verb} {objective.requiredAmount} {target} ({current}/{objective.requiredAmount})";
             }
             else
             {

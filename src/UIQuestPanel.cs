@@ -157,12 +157,12 @@ public class UIQuestPanel : MonoBehaviour
         List<QuestIDData> completedQuests = _initQuests.GetCompletedQuests();
         Debug.Log($"[UIQuestPanel] PopulateCompleted - Found {completedQuests.Count} completed quests");
 
-        foreach (QuestIDData questID in completedQuests)
+        foreach (QuestIDData completedQuest in completedQuests)
         {
-            Debug.Log($"[UIQuestPanel] Creating row for completed quest: {questID.title}");
+            Debug.Log($"[UIQuestPanel] Creating row for completed quest: {completedQuest.title}");
             QuestRow row = Instantiate(_questRowPrefab, _questsListContainer);
-            QuestSO questSO = _initQuests.GetQuestById(questID.unity_quest_id);
-            row.InitializeCompleted(questID, questSO);
+            QuestSO questSO = _initQuests.GetQuestById(completedQuest.unity_quest_id);
+            row.InitializeCompleted(completedQuest, questSO);
         }
     }
 
