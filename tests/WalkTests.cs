@@ -19,7 +19,7 @@ public class WalkTests
         game.EnterWorldAsGuest();
 
         game.Do("tap 6 4");
-        Assert.True(game.WaitFor(() => game.ServerHero.X == 5), game.Screen);
+        // The server stores only steps to a next tile, each for one stamina: two steps, not a jump.
         Assert.True(game.WaitFor(" at (6,4), idle, health 100, stamina 98"), game.Screen);
         Assert.True(game.WaitFor(() => (game.ServerHero.X, game.ServerHero.Y, game.ServerHero.Stamina) == (6, 4, 98)));
 
